@@ -5,6 +5,7 @@ using Google.ProtocolBuffers;
 using log4net;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
+using DateTime = System.DateTime;
 using Messenger_CSharp;
 using SharedUI_CSharp;
 using System.Windows.Forms;

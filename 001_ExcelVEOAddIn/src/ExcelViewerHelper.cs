@@ -9,6 +9,8 @@ using M6Geometry.ObjectProperties;
 using Microsoft.Office.Interop.Excel;
 using VeoGeneral;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
+using DateTime = System.DateTime;
 using M6Geometry.Utility;
 
 namespace ExcelVEOAddIn

@@ -8,7 +8,6 @@ using M6Geometry.ObjectProperties;
 using Google.ProtocolBuffers;
 using ExcelVEOEngine;
 using Scaffold_CSharp;
-using M6ProtocolBuffers_CSharp;
 
 using Record = M6Geometry.ObjectProperties.Record;
 

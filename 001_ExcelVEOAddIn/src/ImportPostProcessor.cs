@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Office.Interop.Excel;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
 using log4net;
 using M6Geometry.ObjectProperties;
 

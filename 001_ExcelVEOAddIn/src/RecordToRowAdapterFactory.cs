@@ -1,5 +1,5 @@
 using System;
-using m6pb_cs = M6ProtocolBuffers_CSharp;
+using m6pb_cs;
 using Excel = Microsoft.Office.Interop.Excel;
 using Cx = CxLibrary;
 using SIATADISAL = global::ExcelVEOEngine.SIATADISAL;

@@ -10,6 +10,8 @@ using Microsoft.Office.Tools.Ribbon;
 using ExcelVEOAddIn.Reports;
 
 using m6pb_cs;
+using Guid = System.Guid;
+using DateTime = System.DateTime;
 
 namespace ExcelVEOAddIn
 {

@@ -12,7 +12,6 @@ using M6Geometry.ObjectProperties;
 using M6Geometry;
 
 using CxLibrary;
-using m6pb;
 
 namespace ExcelVEOAddIn
 {

@@ -2,7 +2,6 @@ using ExcelVEOEngine;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
 using Microsoft.Office.Interop.Excel;
-using M6ProtocolBuffers_CSharp;
 using System;
 using System.Collections.Generic;
 

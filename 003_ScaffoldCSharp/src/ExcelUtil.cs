@@ -2,6 +2,7 @@ using log4net;
 using M6Geometry.ObjectProperties;
 using Microsoft.Office.Interop.Excel;
 using m6pb_cs;
+using DateTime = System.DateTime;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,7 +1,9 @@
 using System;
 using M6Geometry.ObjectProperties;
 
-using m6pb_cs = M6ProtocolBuffers_CSharp;
+using m6pb_cs;
+using M6ProtocolBuffers_CSharp = m6pb_cs;
+using Guid = System.Guid;
 
 namespace Scaffold_CSharp
 {

@@ -8,7 +8,8 @@ using log4net;
 
 using M6Geometry.Persistence;
 
-using m6pb_cs = M6ProtocolBuffers_CSharp;
+using m6pb_cs;
+using Guid = System.Guid;
 
 namespace Scaffold_CSharp
 {

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
+using DateTime = System.DateTime;
 using M6Geometry;
 using M6Geometry.ObjectProperties;
 using log4net;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using m6pb_cs;
+using DateTime = System.DateTime;
 using M6Geometry.ObjectProperties;
 using ExcelVEOAddIn;
 using System.Runtime.CompilerServices;

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 using M6Geometry.ObjectProperties;
 
-using m6pb_cs = M6ProtocolBuffers_CSharp;
+using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
+using Guid = System.Guid;
 
 namespace Scaffold_CSharp
 {

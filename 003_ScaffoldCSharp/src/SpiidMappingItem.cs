@@ -1,5 +1,6 @@
 using System;
 using m6pb_cs;
+using Guid = System.Guid;
 
 namespace Scaffold_CSharp
 {

@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
 using Guid = System.Guid;
 using User = M6Geometry.Persistence.User;
 

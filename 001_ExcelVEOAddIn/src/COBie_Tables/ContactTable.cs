@@ -10,6 +10,7 @@ using ExcelVEOEngine;
 using System.Runtime.InteropServices;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
+using Guid = System.Guid;
 
 using M6Geometry;
 

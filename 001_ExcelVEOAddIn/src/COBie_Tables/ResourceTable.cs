@@ -1,5 +1,7 @@
 using System;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
+using Guid = System.Guid;
 using Microsoft.Office.Interop.Excel;
 using M6Geometry.ObjectProperties;
 

@@ -3,6 +3,8 @@ using log4net;
 using Microsoft.Office.Interop.Excel;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
+using Guid = System.Guid;
 using System;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using System.Collections.Generic;

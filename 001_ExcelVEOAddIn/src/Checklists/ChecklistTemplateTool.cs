@@ -11,6 +11,7 @@ using Scaffold_CSharp;
 using M6Geometry.ObjectProperties;
 
 using m6pb_cs;
+using DateTime = System.DateTime;
 using Google.ProtocolBuffers;
 
 using Guid = System.Guid;

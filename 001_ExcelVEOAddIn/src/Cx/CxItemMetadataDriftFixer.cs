@@ -6,6 +6,7 @@ using log4net;
 using M6Geometry.ObjectProperties;
 using Scaffold_CSharp;
 using m6pb_cs;
+using Guid = System.Guid;
 using CxLibrary;
 using Field = m6pb_cs.Field;
 using DateTime = System.DateTime;

@@ -18,6 +18,7 @@ using ExcelVEOEngine;
 using SharedLib_CS;
 
 using m6pb_cs;
+using DateTime = System.DateTime;
 using CxLibrary;
 using Scaffold_CSharp;
 

@@ -12,6 +12,7 @@ using M6Geometry;
 using M6Geometry.Structs;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
 using messenger_cs;
 using office = Microsoft.Office.Core;
 using Scaffold_CSharp;

@@ -5,6 +5,7 @@ using System.Text;
 using log4net;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
+using DateTime = System.DateTime;
 using Microsoft.Office.Interop.Excel;
 using Scaffold_CSharp;
 using Guid = System.Guid;

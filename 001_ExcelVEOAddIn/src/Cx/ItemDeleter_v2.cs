@@ -13,6 +13,7 @@ using log4net;
 using M6Geometry.ObjectProperties;
 
 using m6pb_cs;
+using DateTime = System.DateTime;
 
 using Excel = Microsoft.Office.Interop.Excel;
 using Guid = System.Guid;

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
+using DateTime = System.DateTime;
 using System.Text;
 using CxLibrary;
 using Messenger_CSharp;
 using Microsoft.Office.Interop.Excel;
-using M6ProtocolBuffers_CSharp;
 using Scaffold_CSharp;
 
 namespace ExcelVEOAddIn.Cx

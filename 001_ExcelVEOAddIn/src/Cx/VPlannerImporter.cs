@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using CxLibrary;
 using M6Geometry.ObjectProperties;
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
 using Google.ProtocolBuffers;
 
 namespace ExcelVEOAddIn.Cx

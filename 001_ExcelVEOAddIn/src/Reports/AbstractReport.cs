@@ -4,6 +4,8 @@ using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
 using log4net;
 using m6pb_cs;
+using Guid = System.Guid;
+using DateTime = System.DateTime;
 
 namespace ExcelVEOAddIn.Reports
 {

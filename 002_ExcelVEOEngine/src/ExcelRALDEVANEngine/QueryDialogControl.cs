@@ -1,4 +1,5 @@
-using RecordModel;
+using m6pb_cs;
+using RecordModel = m6pb_cs;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

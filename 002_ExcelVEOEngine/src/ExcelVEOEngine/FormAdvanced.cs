@@ -1,4 +1,4 @@
-using RecordModel;
+using m6pb_cs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Xml;
-using Guid = RecordModel.Guid;
+using Guid = m6pb_cs.Guid;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 
 namespace ExcelVEOEngine

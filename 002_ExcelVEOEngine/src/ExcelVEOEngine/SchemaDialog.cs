@@ -7,7 +7,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using M6Geometry.ObjectProperties;
 
-using RecordModel;
+using m6pb_cs;
+using Label = System.Windows.Forms.Label;
+using RecordModel = m6pb_cs;
 using Microsoft.Win32;
 using log4net;
 using Google.ProtocolBuffers;

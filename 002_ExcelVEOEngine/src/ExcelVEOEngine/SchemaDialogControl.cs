@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using RecordModel;
+using m6pb_cs;
 using System.ComponentModel;
 
 namespace ExcelVEOEngine

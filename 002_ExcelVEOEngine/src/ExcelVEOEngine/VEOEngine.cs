@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Google.ProtocolBuffers;
-using m6pb_cs = MdsLicensing.ProtocolBuffer;
+using m6pb_cs;
+using DateTime = System.DateTime;
 using Guid = System.Guid;
 using Record = M6Geometry.ObjectProperties.Record;
 using System.Threading;
 using System.Windows.Threading;
 using System.Linq;
 using System.Windows.Forms;
-using m6pb = M6GeometryPB.ProtocolBuffer;
+using m6pb = m6pb_cs;
 using System.Diagnostics.Eventing.Reader;
 
 namespace ExcelVEOEngine

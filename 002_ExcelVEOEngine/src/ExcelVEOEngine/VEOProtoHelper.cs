@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using RecordModel;
+using m6pb_cs;
 using M6Geometry.ObjectProperties;
 using ExcelVEOAddIn;
 using System.Windows.Forms;
-using Guid = RecordModel.Guid;
+using Guid = m6pb_cs.Guid;
 
 namespace ExcelVEOEngine
 {

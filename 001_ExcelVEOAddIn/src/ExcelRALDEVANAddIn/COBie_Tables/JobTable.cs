@@ -4,6 +4,7 @@ namespace ExcelRALDEVANAddIn.COBie_Tables
     using System.Linq;
 
     using m6pb_cs;
+    using Record = M6Geometry.ObjectProperties.Record;
     using M6Geometry.ObjectProperties;
 
     using Microsoft.Office.Interop.Excel;

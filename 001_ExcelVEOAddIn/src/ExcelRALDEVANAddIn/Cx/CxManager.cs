@@ -11,6 +11,8 @@ using Microsoft.Office.Interop.Excel;
 using M6Geometry.ObjectProperties;
 
 using m6pb_cs;
+using Record = M6Geometry.ObjectProperties.Record;
+using DateTime = System.DateTime;
 
 using CxLibrary.Reports;
 
