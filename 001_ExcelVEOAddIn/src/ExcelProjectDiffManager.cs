@@ -13,7 +13,7 @@ using Scaffold_CSharp;
 
 
 namespace ExcelVEOAddIn {
-    class ExcelProjectDiffManager : ProjectDiffManager {
+    class ExcelProjectDiffManager : Scaffold_CSharp.ProjectDiffManager {
         internal ExcelProjectDiffManager(Managers managers) : base(managers)
         {
         }

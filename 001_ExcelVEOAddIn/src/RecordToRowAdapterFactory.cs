@@ -2,7 +2,6 @@ using System;
 using m6pb_cs;
 using Excel = Microsoft.Office.Interop.Excel;
 using Cx = CxLibrary;
-using SIATADISAL = global::ExcelVEOEngine.SIATADISAL;
 using M6Geometry.ObjectProperties;
 using M6Geometry;
 using System.Windows.Forms;

@@ -156,7 +156,7 @@ namespace ExcelVEOAddIn
         {
         }
 
-        public void BacNetTableSetup(System.Guid guid, BacNetAdmin bacNetAdmin)
+        public void BacNetTableSetup(System.Guid guid, BACnetAdmin bacNetAdmin)
         {
         }
     }

@@ -5,7 +5,7 @@ using System.Text;
 using System.Reflection;
 
 using m6debug_cs;
-using dotnet_excel_addin.ExcelVEOEngine;
+using ExcelVEOEngine;
 using M6Geometry.ObjectProperties;
 using M6Geometry.Utility;
 using Microsoft.Office.Interop.Excel;

@@ -9,7 +9,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 using M6Geometry.ObjectProperties;
 using M6Geometry.ObjectProperties.RecordDefinitions;
 using CxLibrary;
-using ExcelVEOAddIn.gui.Cx;
 using log4net;
 using DateTime = System.DateTime;
 using Guid = System.Guid;

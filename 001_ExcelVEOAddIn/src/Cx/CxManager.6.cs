@@ -7,7 +7,6 @@ using Google.ProtocolBuffers;
 using Google.ProtocolBuffers.Collections;
 using M6;
 using Evdevo.ProtocolBuffers;
-using Messenger;
 using log4net;
 using Microsoft.Office.Tools.Excel;
 using CxLibrary.Reports;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using m6pb_cs;
 using M6Geometry.ObjectProperties;
-using VEOExcelAddIn;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Windows.Forms;
 using System.Drawing;

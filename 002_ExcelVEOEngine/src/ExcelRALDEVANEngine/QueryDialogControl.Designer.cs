@@ -1,4 +1,4 @@
-namespace ExcelRALDEVANEngine
+namespace ExcelVEOEngine
 {
     partial class QueryDialogControl
     {

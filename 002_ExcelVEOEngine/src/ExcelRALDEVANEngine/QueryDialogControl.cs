@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-namespace ExcelRALDEVANEngine
+namespace ExcelVEOEngine
 {
     public partial class QueryDialogControl : UserControl
     {

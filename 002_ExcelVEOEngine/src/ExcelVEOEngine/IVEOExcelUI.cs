@@ -89,6 +89,6 @@ namespace ExcelVEOEngine {
 
         void SetShowLocationFields(bool p);
 
-        void BacNetTableSetup(System.Guid guid, BacNetAdmin bacNetAdmin);
+        void BacNetTableSetup(System.Guid guid, ExcelVEOAddIn.BACnetAdmin bacNetAdmin);
     }
 }

@@ -1,7 +1,6 @@
 using log4net;
 using System.Text;
 using ExcelVEOAddIn;
-using Scaffold;
 using M6Geometry;
 using M6Geometry.ObjectProperties;
 using M6Geometry.Primitives;

@@ -10,7 +10,6 @@ using log4net;
 
 using Messenger_CSharp;
 using m6pb_cs;
-using Scaffold;
 
 using std = global::System.Collections.Generic;
 using Message = m6pb_cs.Message;

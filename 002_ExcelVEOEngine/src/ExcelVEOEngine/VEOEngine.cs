@@ -27,7 +27,7 @@ namespace ExcelVEOEngine
         private NetworkManager networkManager;
         private NetworkHelper networkHelper;
         private ProjectDiffManager diffManager;
-        private BacNetAdmin bacNetAdmin;
+        private ExcelVEOAddIn.BACnetAdmin bacNetAdmin;
         private Dispatcher dispatcher;
         public Dispatcher Dispatcher { get { return this.dispatcher; } }
 
@@ -54,7 +54,7 @@ namespace ExcelVEOEngine
                 this.networkManager = new NetworkManager(this.messageHandler);
                 this.networkHelper = new NetworkHelper(this.networkManager);
                 this.diffManager = new ProjectDiffManager();
-                this.bacNetAdmin = new BacNetAdmin();
+                this.bacNetAdmin = new ExcelVEOAddIn.BACnetAdmin();
 
                 this.dispatcher = Dispatcher.CurrentDispatcher;
             }
@@ -766,8 +766,8 @@ namespace ExcelVEOEngine
             if (list.Count > 0)
             {
                 object[,] valueArray = this.convertListToObjectArray(list);
-                excelUI.CreateOrUpdateVeoTable(BacNetAdmin.TABLE_ID_PollingGroups, "Polling Groups", valueArray, true, true, true);
-                excelUI.BacNetTableSetup(BacNetAdmin.TABLE_ID_PollingGroups, this.bacNetAdmin);
+                excelUI.CreateOrUpdateVeoTable(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_PollingGroups, "Polling Groups", valueArray, true, true, true);
+                excelUI.BacNetTableSetup(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_PollingGroups, this.bacNetAdmin);
             }
         }
         public void GetSensorPollingGroups()
@@ -776,8 +776,8 @@ namespace ExcelVEOEngine
             if (list.Count > 0)
             {
                 object[,] valueArray = this.convertListToObjectArray(list);
-                excelUI.CreateOrUpdateVeoTable(BacNetAdmin.TABLE_ID_SensorsInPollingGroup, "Current Polling Group", valueArray, true, true, true);
-                excelUI.BacNetTableSetup(BacNetAdmin.TABLE_ID_SensorsInPollingGroup, this.bacNetAdmin);
+                excelUI.CreateOrUpdateVeoTable(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_SensorsInPollingGroup, "Current Polling Group", valueArray, true, true, true);
+                excelUI.BacNetTableSetup(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_SensorsInPollingGroup, this.bacNetAdmin);
             }
         }
         /// <summary>
@@ -881,9 +881,9 @@ namespace ExcelVEOEngine
             // though it has no rows.
             if (numObjectArrayRows > 0 || autofitColumns)
             {
-                excelUI.CreateOrUpdateVeoTable(BacNetAdmin.TABLE_ID_AllSensors, "All Sensors", objectArray, first, first, autofitColumns);
+                excelUI.CreateOrUpdateVeoTable(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_AllSensors, "All Sensors", objectArray, first, first, autofitColumns);
             }
-            excelUI.BacNetTableSetup(BacNetAdmin.TABLE_ID_AllSensors, this.bacNetAdmin);
+            excelUI.BacNetTableSetup(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_AllSensors, this.bacNetAdmin);
         }
 
         public void GetSensorData()
@@ -930,9 +930,9 @@ namespace ExcelVEOEngine
             int numObjectArrayRows = objectArray.GetUpperBound(0) + 1;
             if (numObjectArrayRows > 0 || autofitColumns)
             {
-                excelUI.CreateOrUpdateVeoTable(BacNetAdmin.TABLE_ID_SensorData, "Sensor Query", objectArray, first, first, autofitColumns);
+                excelUI.CreateOrUpdateVeoTable(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_SensorData, "Sensor Query", objectArray, first, first, autofitColumns);
             }
-            excelUI.BacNetTableSetup(BacNetAdmin.TABLE_ID_SensorData, this.bacNetAdmin);
+            excelUI.BacNetTableSetup(ExcelVEOAddIn.BACnetAdmin.TABLE_ID_SensorData, this.bacNetAdmin);
         }
 
         public void RequestSelectObjectsOrTagInViewer(List<string> idStrList)

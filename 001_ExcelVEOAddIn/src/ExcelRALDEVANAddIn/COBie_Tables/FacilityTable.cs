@@ -1,4 +1,4 @@
-namespace ExcelRALDEVANAddIn.COBie_Tables
+namespace ExcelVEOAddIn.COBie_Tables
 {
     using System;
     using System.Linq;
@@ -43,7 +43,7 @@ namespace ExcelRALDEVANAddIn.COBie_Tables
 
         /// <summary>
         /// The position of each name must match Facility_Column; property_group_name and
-        /// raldevan_object_id fill the ExtObject and ExtIdentifier columns.
+        /// veo_object_id fill the ExtObject and ExtIdentifier columns.
         /// </summary>
         private enum Facilty_Column_FieldNames
         {
@@ -60,7 +60,7 @@ namespace ExcelRALDEVANAddIn.COBie_Tables
             areaMeasurement,
             extSystem,
             property_group_name,
-            raldevan_object_id,
+            veo_object_id,
             extSiteObject,
             extSiteIdentifier,
             extFacilityObject,

@@ -1,4 +1,4 @@
-namespace ExcelRALDEVANAddIn.COBie_Tables
+namespace ExcelVEOAddIn.COBie_Tables
 {
     using System;
     using System.Linq;
@@ -41,7 +41,7 @@ namespace ExcelRALDEVANAddIn.COBie_Tables
 
         /// <summary>
         /// The names must match the server field names exactly, and each must sit in the same
-        /// position as its Job_Column header; property_group_name and raldevan_object_id fill the
+        /// position as its Job_Column header; property_group_name and veo_object_id fill the
         /// ExtObject and ExtIdentifier columns.
         /// </summary>
         private enum Job_Column_FieldNames
@@ -61,7 +61,7 @@ namespace ExcelRALDEVANAddIn.COBie_Tables
             frequencyUnit,
             extSystem,
             property_group_name,
-            raldevan_object_id,
+            veo_object_id,
             taskNumber,
             priors,
             resourceNames

@@ -1,4 +1,4 @@
-namespace ExcelRALDEVANAddIn.COBie_Tables
+namespace ExcelVEOAddIn.COBie_Tables
 {
     using System;
     using System.Linq;
@@ -41,7 +41,7 @@ namespace ExcelRALDEVANAddIn.COBie_Tables
 
         /// <summary>
         /// This order must mirror Type_Column, because a field's position decides which column it
-        /// is written to; property_group_name and raldevan_object_id fill the ExtObject and
+        /// is written to; property_group_name and veo_object_id fill the ExtObject and
         /// ExtIdentifier columns.
         /// </summary>
         private enum Type_Column_FieldNames
@@ -61,7 +61,7 @@ namespace ExcelRALDEVANAddIn.COBie_Tables
             warrantyDurationUnit,
             extSystem,
             property_group_name,
-            raldevan_object_id,
+            veo_object_id,
             replacementCost,
             expectedLife,
             durationUnit,

@@ -19,7 +19,7 @@ using CxLibrary.Reports;
 using Messenger_CSharp;
 
 
-namespace ExcelRALDEVANAddIn.Cx
+namespace ExcelVEOAddIn.Cx
 {
 	/// <summary>
 	/// Intel-specific sub-class of the DataSource class. This is a singleton class (in terms of just one 

@@ -1,0 +1,124 @@
+// Stand-in for M6Geometry.Persistence (the maker's record-model library M6Geometry): the signed-in User,
+// and the persistence manager that reads the local VEO cache on disk.
+//
+// The cache (PersistenceManager_SQL) is every "*.db" file in the cache directory, read as UTF-8 text with
+// one entry per line; empty lines and lines starting with '#' are skipped:
+//   project <base64 of an m6pb_cs.Project>                  a project version (Id, Version, Name, DateCreated)
+//   record <project id> <base64 of an m6pb_cs.Record>       an object property of the project (COBie or Revit parameter)
+//   file <project id> <base64 of an m6pb_cs.FileInfo>       a document of the project
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using M6Geometry.ObjectProperties;
+using m6pb_cs;
+using Guid = System.Guid;
+using DateTime = System.DateTime;
+using PGuid = m6pb_cs.Guid;
+using Record = M6Geometry.ObjectProperties.Record;
+
+namespace M6Geometry.Persistence
+{
+    public class User
+    {
+        public Guid UserId { get; set; }
+        public string UserName { get; set; } = "";
+        public string UserEmail { get; set; } = "";
+
+        public void FromProtoBuf(m6pb_cs.User user)
+        {
+            UserId = PGuid.Convert(user.UserId);
+            UserName = user.UserName;
+            UserEmail = user.UserEmail;
+        }
+    }
+
+    /// <summary>One stored version of an item (a project): its id, version and time.</summary>
+    public class PersistenceManagerItem
+    {
+        public Guid id;
+        public Guid version;
+        public DateTime timestamp;
+    }
+
+    public class PersistenceManagerResult
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; } = "";
+        public Msg_RecordQueryResponse QueryResponse { get; set; }
+    }
+
+    public abstract class PersistenceManager : IDisposable
+    {
+        public abstract List<PersistenceManagerItem> GetProjectList(User user);
+
+        /// <summary>The m6pb_cs.Project of that id and version, or null.</summary>
+        public abstract object LoadProject(Guid id, Guid version, User user);
+
+        public virtual void Dispose() { }
+    }
+
+    /// <summary>Reads the cache directory's "*.db" files (format at the top of this file) on each call.</summary>
+    public class PersistenceManager_SQL : PersistenceManager
+    {
+        readonly string cacheDir;
+
+        public PersistenceManager_SQL(string cacheDir, User user)
+        {
+            if (!Directory.Exists(cacheDir)) throw new DirectoryNotFoundException("VEO cache directory not found: " + cacheDir);
+            this.cacheDir = cacheDir;
+        }
+
+        /// <summary>The entries of one kind: (project id or null, message bytes).</summary>
+        IEnumerable<KeyValuePair<Guid, byte[]>> Entries(string kind)
+        {
+            foreach (string file in Directory.GetFiles(cacheDir, "*.db").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                int lineNo = 0;
+                foreach (string line in File.ReadAllLines(file, Encoding.UTF8))
+                {
+                    lineNo++;
+                    string[] p = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (p.Length == 0 || p[0].StartsWith("#") || p[0] != kind) continue;
+                    Guid project = Guid.Empty;
+                    if (p.Length != (kind == "project" ? 2 : 3) || kind != "project" && !Guid.TryParse(p[1], out project))
+                        throw new InvalidDataException(file + ":" + lineNo + ": malformed " + kind + " entry");
+                    yield return new KeyValuePair<Guid, byte[]>(project, Convert.FromBase64String(p[p.Length - 1]));
+                }
+            }
+        }
+
+        IEnumerable<Project> Projects() => Entries("project").Select(e => Project.ParseFrom(e.Value));
+
+        public override List<PersistenceManagerItem> GetProjectList(User user) =>
+            Projects().Select(p => new PersistenceManagerItem
+            {
+                id = PGuid.Convert(p.Id), version = PGuid.Convert(p.Version),
+                timestamp = p.HasDateCreated ? m6pb_cs.DateTime.Convert(p.DateCreated) : DateTime.MinValue,
+            }).ToList();
+
+        public override object LoadProject(Guid id, Guid version, User user) =>
+            Projects().FirstOrDefault(p => PGuid.Convert(p.Id) == id && PGuid.Convert(p.Version) == version);
+
+        /// <summary>The project's object properties: Revit parameters in one list, all other object properties (COBie) in the other.</summary>
+        public PersistenceManagerResult LoadObjectPropertiesForProject(Guid projectId, out List<Record> cobieProperties, out List<Record> revitParameters, User user)
+        {
+            cobieProperties = new List<Record>();
+            revitParameters = new List<Record>();
+            foreach (var e in Entries("record").Where(e => e.Key == projectId))
+            {
+                Record r = Record.FromRecord(m6pb_cs.Record.ParseFrom(e.Value));
+                if (r is RevitParameter) revitParameters.Add(r);
+                else if (r is ObjectProperty) cobieProperties.Add(r);
+            }
+            return new PersistenceManagerResult { Success = true, Message = cobieProperties.Count + " object properties, " + revitParameters.Count + " Revit parameters" };
+        }
+
+        public PersistenceManagerResult GetFileInfoListForCobieSheet(Guid projectId, User user, out List<m6pb_cs.FileInfo> fileInfoList)
+        {
+            fileInfoList = Entries("file").Where(e => e.Key == projectId).Select(e => m6pb_cs.FileInfo.ParseFrom(e.Value)).ToList();
+            return new PersistenceManagerResult { Success = true, Message = fileInfoList.Count + " files" };
+        }
+    }
+}
