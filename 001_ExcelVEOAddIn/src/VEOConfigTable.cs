@@ -51,6 +51,8 @@ namespace ExcelVEOAddIn {
 
         public VEOConfigTable(RecordMetadata rmd, Worksheet worksheet) {
             activeMetadata = rmd;
+            tableId = m6pb_cs.Guid.Convert(rmd.Id);
+            tableName = rmd.RecordTypeName;
             this.worksheet = worksheet;
             activeRuid = rmd.DefaultRuid;
             worksheet.Tab.Color = VeoUtil.GetExcelColor(Color.Yellow);

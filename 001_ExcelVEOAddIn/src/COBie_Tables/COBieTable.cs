@@ -35,7 +35,7 @@ namespace ExcelVEOAddIn.COBie_Tables {
             this.columnIndexUsedForVeoObjectId = columnIndexUsedForVeoObjectId;
         }
 
-        public abstract void ProcessRevitParameter(RevitParameter rp);
+        public virtual void ProcessRevitParameter(RevitParameter rp) { }
         public abstract void ProcessCobieProperty(ObjectProperty op);
         /// <summary>
         /// Returns a copy so callers cannot change the list the next selection change rebuilds.

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Xml;
 using Guid = m6pb_cs.Guid;
-using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
+using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 
 namespace ExcelVEOEngine
 {
@@ -293,9 +293,8 @@ namespace ExcelVEOEngine
             fileDialog.Filter = "VEO Excel Config File|*.veo";
             // With the filter, a name typed without an extension is saved as .veo.
             fileDialog.AddExtension = true;
-            // Microsoft.Win32.SaveFileDialog returns bool?, so both a cancel (false) and null skip
-            // the export.
-            if (fileDialog.ShowDialog() == true)
+            // A cancel skips the export.
+            if (fileDialog.ShowDialog() == DialogResult.OK)
             {
                 //write out to XML
                 XmlDocument xmlDocument = new XmlDocument();
@@ -491,7 +490,7 @@ namespace ExcelVEOEngine
             SaveFileDialog fileDialog = new SaveFileDialog();
             fileDialog.Filter = "VEO Excel Config File|*.veo";
             fileDialog.AddExtension = true;
-            if (fileDialog.ShowDialog() == true)
+            if (fileDialog.ShowDialog() == DialogResult.OK)
             {
                 XmlDocument xmlDocument = new XmlDocument();
                 XmlElement veoElement = xmlDocument.CreateElement("veo");

@@ -633,13 +633,12 @@ namespace ExcelVEOEngine {
         private void buttonImport_Click(object sender, EventArgs e)
         {
             String filename = "";
-            Microsoft.Win32.OpenFileDialog options = new Microsoft.Win32.OpenFileDialog
+            System.Windows.Forms.OpenFileDialog options = new System.Windows.Forms.OpenFileDialog
             {
                 Filter = "VEO Exporter Config File|*.veo"
             };
-            // Microsoft.Win32.OpenFileDialog returns bool?; null and false both mean no file was
-            // chosen.
-            if (options.ShowDialog() == true)
+            // A cancel means no file was chosen.
+            if (options.ShowDialog() == DialogResult.OK)
             {
 
                 filename = options.FileName;

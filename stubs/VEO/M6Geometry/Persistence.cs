@@ -115,10 +115,69 @@ namespace M6Geometry.Persistence
             return new PersistenceManagerResult { Success = true, Message = cobieProperties.Count + " object properties, " + revitParameters.Count + " Revit parameters" };
         }
 
+        /// <summary>The stored rows of the project (every table).</summary>
+        public IEnumerable<m6pb_cs.Record> Records(Guid projectId) =>
+            Entries("record").Where(e => e.Key == projectId).Select(e => m6pb_cs.Record.ParseFrom(e.Value));
+
         public PersistenceManagerResult GetFileInfoListForCobieSheet(Guid projectId, User user, out List<m6pb_cs.FileInfo> fileInfoList)
         {
             fileInfoList = Entries("file").Where(e => e.Key == projectId).Select(e => m6pb_cs.FileInfo.ParseFrom(e.Value)).ToList();
             return new PersistenceManagerResult { Success = true, Message = fileInfoList.Count + " files" };
+        }
+    }
+
+    /// <summary>Runs record queries against the local persistence manager instead of the server.</summary>
+    public class PersistenceManagerInterop
+    {
+        readonly PersistenceManager_SQL pm;
+
+        public PersistenceManagerInterop(PersistenceManager pm) { this.pm = pm as PersistenceManager_SQL; }
+
+        public PersistenceManagerResult QueryRecordTable(Guid projectId, RecordQuery query)
+        {
+            if (pm == null) return new PersistenceManagerResult { Message = "No local persistence manager" };
+            var response = new Msg_RecordQueryResponse.Builder { TableId = query.TableId };
+            foreach (m6pb_cs.Record r in pm.Records(projectId))
+                if (r.TypeId.Equals(query.TableId) && (!query.HasParticle || Matches(query.Particle, r))) response.AddRecord(r);
+            return new PersistenceManagerResult { Success = true, QueryResponse = response.Build() };
+        }
+
+        /// <summary>
+        /// Evaluates a query particle on a row: a node joins its two sides with AND/OR; a leaf compares
+        /// the row's field at the particle's field index with the particle's value.
+        /// </summary>
+        public static bool Matches(QueryParticle p, m6pb_cs.Record r)
+        {
+            if (p.HasBooleanOp)
+                return p.BooleanOp == QueryParticle.Types.BoolType.OR
+                    ? Matches(p.LeftParticle, r) || Matches(p.RightParticle, r)
+                    : Matches(p.LeftParticle, r) && Matches(p.RightParticle, r);
+            int i = p.FieldType.Index;
+            object value = i < r.FieldCount ? Record.GetFieldValueObject(r.GetField(i).ToBuilder()) : null;
+            object wanted = Record.GetFieldValueObject(p.Field.ToBuilder());
+            if (p.EvalType == QueryParticle.Types.EvalType.LIKE)
+                return value != null && System.Text.RegularExpressions.Regex.IsMatch(value.ToString(),
+                    "^" + System.Text.RegularExpressions.Regex.Escape(wanted + "").Replace("%", ".*").Replace("_", ".") + "$",
+                    System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+            int c = Compare(value, wanted);
+            switch (p.EvalType)
+            {
+                case QueryParticle.Types.EvalType.NOT_EQUALS: return c != 0;
+                case QueryParticle.Types.EvalType.LESS_THAN: return value != null && c < 0;
+                case QueryParticle.Types.EvalType.LESS_EQUALS: return value != null && c <= 0;
+                case QueryParticle.Types.EvalType.GREATER_THAN: return value != null && c > 0;
+                case QueryParticle.Types.EvalType.GREATER_EQUALS: return value != null && c >= 0;
+                default: return c == 0;
+            }
+        }
+
+        static int Compare(object a, object b)
+        {
+            if (a == null || b == null) return a == null && b == null ? 0 : a == null ? -1 : 1;
+            if (a is IConvertible && b is IConvertible && !(a is string) && !(b is string) && !(a is DateTime) && !(b is DateTime))
+                return Convert.ToDouble(a).CompareTo(Convert.ToDouble(b));
+            if (a is IComparable && a.GetType() == b.GetType()) return ((IComparable)a).CompareTo(b);
+            return string.Compare(a.ToString(), b.ToString(), StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -150,6 +150,8 @@ namespace m6pb_cs
         public Msg_PublishResponse MsgPublishResponse => Get<Msg_PublishResponse>(17);
         public Msg_PublishNotify MsgPublishNotify => Get<Msg_PublishNotify>(18);
         public Msg_PublishProcessed MsgPublishProcessed => Get<Msg_PublishProcessed>(19);
+        public Guid InReplyTo => Get<Guid>(20); public bool HasInReplyTo => Has(20);
+        public Msg_Subscribe MsgSubscribe => Get<Msg_Subscribe>(21);
         public static class Types
         {
             public enum MessageType
@@ -162,6 +164,7 @@ namespace m6pb_cs
                 MSG_T_RECORD_QUERY_REQUEST = 12, MSGRECORDQUERYRESPONSE = 13,
                 MSG_REQUEST_PUBLISH_BUNDLE = 14, MSG_T_PUBLISH_REQUEST = MSG_REQUEST_PUBLISH_BUNDLE,
                 MSGPUBLISHRESPONSE = 15, MSGPUBLISHNOTIFY = 16, MSG_PUBLISH_PROCESSED = 17,
+                MSG_SUBSCRIBE = 18,
             }
         }
         public sealed class Builder : GeneratedBuilder<Message, Builder>
@@ -185,6 +188,8 @@ namespace m6pb_cs
             public Msg_PublishResponse MsgPublishResponse { get => Get<Msg_PublishResponse>(17); set => Put(17, value); }
             public Msg_PublishNotify MsgPublishNotify { get => Get<Msg_PublishNotify>(18); set => Put(18, value); }
             public Msg_PublishProcessed MsgPublishProcessed { get => Get<Msg_PublishProcessed>(19); set => Put(19, value); }
+            public Guid InReplyTo { get => Get<Guid>(20); set => Put(20, value); }
+            public Msg_Subscribe MsgSubscribe { get => Get<Msg_Subscribe>(21); set => Put(21, value); }
         }
     }
 
@@ -235,7 +240,7 @@ namespace m6pb_cs
         {
             public enum LabelMsgType
             {
-                CreateLabelRequest = 1,
+                CreateLabelRequest = 1, CreateLabelResponse = 2,
             }
         }
         public sealed class Builder : GeneratedBuilder<Msg_Label, Builder>
@@ -390,6 +395,17 @@ namespace m6pb_cs
         public sealed class Builder : GeneratedBuilder<Msg_RecordTableListResponse, Builder>
         {
             public Builder AddRecordMetadata(RecordMetadata value) => Add(1, value);
+        }
+    }
+
+    public sealed class Msg_Subscribe : GeneratedMessage<Msg_Subscribe, Msg_Subscribe.Builder>
+    {
+        public Guid ProjectId => Get<Guid>(1);
+        public bool Subscribe => Get<bool>(2);
+        public sealed class Builder : GeneratedBuilder<Msg_Subscribe, Builder>
+        {
+            public Guid ProjectId { get => Get<Guid>(1); set => Put(1, value); }
+            public bool Subscribe { get => Get<bool>(2); set => Put(2, value); }
         }
     }
 
