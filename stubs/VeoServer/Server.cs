@@ -149,6 +149,7 @@ namespace VeoServer
                     case MessageType.MSG_REQUEST_PUBLISH_BUNDLE: return Publish(s, m);
                     case MessageType.MSGACCESS: return One(Access(m));
                     case MessageType.MSG_LABEL: return One(Labels(m));
+                    case MessageType.MSG_GET_RUID_REQUEST: return One(Ruid(m));
                     default: return One(Info(m, "This server cannot serve a " + m.Type + " message."));
                 }
             }
@@ -210,6 +211,17 @@ namespace VeoServer
             var reply = new Msg_RecordTableListResponse.Builder();
             foreach (Table t in p.Tables) reply.AddRecordMetadata(t.Metadata);
             return Reply(m, MessageType.MSGRECORDTABLELISTRESPONSE, b => b.MsgRecordTableListResponse = reply.Build());
+        }
+
+        /// <summary>The table's current metadata, with the UI descriptor last published for it.</summary>
+        Message Ruid(Message m)
+        {
+            GetRuidRequest request = m.MsgGetRuidRequest;
+            Project p = FindProject(request.ProjectId);
+            Table t = p == null ? null : p.Find(PGuid.Convert(request.TableId));
+            if (t == null) return Info(m, "No table " + PGuid.Convert(request.TableId) + " to configure.");
+            RecordMetadata rmd = t.Metadata;
+            return Reply(m, MessageType.MSG_GET_RUID_RESPONSE, b => b.MsgGetRuidResponse = new GetRuidResponse.Builder { RecordMetadata = rmd, Ruid = rmd.DefaultRuid }.Build());
         }
 
         Message Query(Message m)

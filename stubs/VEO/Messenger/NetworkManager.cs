@@ -230,6 +230,7 @@ namespace Messenger_CSharp
                 case MessageType.MSGPUBLISHRESPONSE: callback.handlePublishResponse(m.MsgPublishResponse); break;
                 case MessageType.MSG_PUBLISH_PROCESSED: callback.HandlePublishProcessed(m.MsgPublishProcessed); break;
                 case MessageType.MSGPUBLISHNOTIFY: callback.handlePublishNotify(m.MsgPublishNotify); break;
+                case MessageType.MSG_GET_RUID_RESPONSE: callback.HandleGetRuidResponse(m.MsgGetRuidResponse); break;
                 case MessageType.MSGINFO: MessageBox.Show(m.MsgInfo.MessageStr, m.MsgInfo.TitleStr); break;
                 case MessageType.MSGLOGOUT: if (UserLoggedIn) Stop(true); break;
             }

@@ -152,6 +152,8 @@ namespace m6pb_cs
         public Msg_PublishProcessed MsgPublishProcessed => Get<Msg_PublishProcessed>(19);
         public Guid InReplyTo => Get<Guid>(20); public bool HasInReplyTo => Has(20);
         public Msg_Subscribe MsgSubscribe => Get<Msg_Subscribe>(21);
+        public GetRuidRequest MsgGetRuidRequest => Get<GetRuidRequest>(22);
+        public GetRuidResponse MsgGetRuidResponse => Get<GetRuidResponse>(23);
         public static class Types
         {
             public enum MessageType
@@ -164,7 +166,7 @@ namespace m6pb_cs
                 MSG_T_RECORD_QUERY_REQUEST = 12, MSGRECORDQUERYRESPONSE = 13,
                 MSG_REQUEST_PUBLISH_BUNDLE = 14, MSG_T_PUBLISH_REQUEST = MSG_REQUEST_PUBLISH_BUNDLE,
                 MSGPUBLISHRESPONSE = 15, MSGPUBLISHNOTIFY = 16, MSG_PUBLISH_PROCESSED = 17,
-                MSG_SUBSCRIBE = 18,
+                MSG_SUBSCRIBE = 18, MSG_GET_RUID_REQUEST = 19, MSG_GET_RUID_RESPONSE = 20,
             }
         }
         public sealed class Builder : GeneratedBuilder<Message, Builder>
@@ -190,6 +192,8 @@ namespace m6pb_cs
             public Msg_PublishProcessed MsgPublishProcessed { get => Get<Msg_PublishProcessed>(19); set => Put(19, value); }
             public Guid InReplyTo { get => Get<Guid>(20); set => Put(20, value); }
             public Msg_Subscribe MsgSubscribe { get => Get<Msg_Subscribe>(21); set => Put(21, value); }
+            public GetRuidRequest MsgGetRuidRequest { get => Get<GetRuidRequest>(22); set => Put(22, value); }
+            public GetRuidResponse MsgGetRuidResponse { get => Get<GetRuidResponse>(23); set => Put(23, value); }
         }
     }
 
@@ -501,8 +505,28 @@ namespace m6pb_cs
         public sealed class Builder : GeneratedBuilder<EditAccessGroup, Builder> { }
     }
 
+    /// <summary>Asks for a table's current metadata and UI descriptor.</summary>
+    public sealed class GetRuidRequest : GeneratedMessage<GetRuidRequest, GetRuidRequest.Builder>
+    {
+        public Guid ProjectId => Get<Guid>(1);
+        public Guid TableId => Get<Guid>(2);
+        public sealed class Builder : GeneratedBuilder<GetRuidRequest, Builder>
+        {
+            public Guid ProjectId { get => Get<Guid>(1); set => Put(1, value); }
+            public Guid TableId { get => Get<Guid>(2); set => Put(2, value); }
+        }
+    }
+
     public sealed class GetRuidResponse : GeneratedMessage<GetRuidResponse, GetRuidResponse.Builder>
-    { public sealed class Builder : GeneratedBuilder<GetRuidResponse, Builder> { } }
+    {
+        public RecordMetadata RecordMetadata => Get<RecordMetadata>(1);
+        public RecordUIDescriptor Ruid => Get<RecordUIDescriptor>(2);
+        public sealed class Builder : GeneratedBuilder<GetRuidResponse, Builder>
+        {
+            public RecordMetadata RecordMetadata { get => Get<RecordMetadata>(1); set => Put(1, value); }
+            public RecordUIDescriptor Ruid { get => Get<RecordUIDescriptor>(2); set => Put(2, value); }
+        }
+    }
 
     public sealed class LibraryQueryResponse : GeneratedMessage<LibraryQueryResponse, LibraryQueryResponse.Builder>
     { public sealed class Builder : GeneratedBuilder<LibraryQueryResponse, Builder> { } }
