@@ -105,14 +105,14 @@ namespace ExcelVEOAddIn
                     var r = Record.FromRecord(recStamp);
                     foreach (var s in columnToFieldMappingList)
                     {
-                        ui = ruid.FieldUiDescriptorList[s.B];
+                        ui = ruid.FieldUiDescriptorList[s.FieldIndex];
                         try
                         {
                             // A FormatException stores "????" in the field and reports status, but
                             // adds nothing to errorMap. Any other exception leaves the field unset
                             // and appends its message to this row's errorMap entry, joined with ";
                             // ".
-                            value = values[i, s.A - firstColBeforeHiddenOnes];
+                            value = values[i, s.ColumnIndex - firstColBeforeHiddenOnes];
                             if (value is string && ((string)value).Contains('‐'))
                             {
                                 // Replace special hyphen with normal hyphen
@@ -151,7 +151,7 @@ namespace ExcelVEOAddIn
                         {
                             // Cells that do not hold strings, such as numbers or blanks, go into
                             // the path list as null entries.
-                            var cell = values[i, IntPair.A - firstColBeforeHiddenOnes] as String;
+                            var cell = values[i, IntPair.ColumnIndex - firstColBeforeHiddenOnes] as String;
                             strList.Add(cell);
                         }
 

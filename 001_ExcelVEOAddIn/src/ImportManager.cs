@@ -114,14 +114,14 @@ namespace ExcelVEOAddIn {
                     // This lookup sits outside the try. A mapping index beyond
                     // FieldUiDescriptorList is therefore not turned into a placeholder.
                     m6pb_cs.FieldUIDescriptor fuid =
-                             ruid.FieldUiDescriptorList[colField.B];
+                             ruid.FieldUiDescriptorList[colField.FieldIndex];
                     try {
                         // Value2 returns a 1-based block that starts at the used range's first
                         // column, so columnStart shifts sheet column numbers into block columns.
                         // For example, if the used range starts at column C, columnStart is 2 and
                         // sheet column 5 reads block column 3. The row number is used as the block
                         // row with no shift.
-                        object excelVal = workSheetBlock[row, colField.A - columnStart];
+                        object excelVal = workSheetBlock[row, colField.ColumnIndex - columnStart];
                         if (excelVal is string) {
                             // Deal with non parsable characters
                             String s = (string)excelVal;

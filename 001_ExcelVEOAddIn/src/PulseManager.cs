@@ -25,7 +25,7 @@ namespace ExcelVEOAddIn {
         }
 
         internal void SetConnectionString_Garvorio() {
-            bacnetAdmin.SetConnectionString_Garvorio();
+            bacnetAdmin.SetConnectionString_Columbia();
         }
 
         internal void SetConnectionString_Demo() {

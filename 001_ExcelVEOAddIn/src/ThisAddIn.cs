@@ -189,6 +189,19 @@ namespace ExcelVEOAddIn
       }
     }
 
+    PersistenceManagerInterop persistenceManagerInterop = null;
+    public PersistenceManagerInterop PersistenceManagerInterop
+    {
+      get
+      {
+        if (persistenceManagerInterop == null)
+        {
+          persistenceManagerInterop = new PersistenceManagerInterop(pm);
+        }
+        return persistenceManagerInterop;
+      }
+    }
+
     public AttachmentManager AttachmentManager
     {
       get
@@ -1479,6 +1492,36 @@ namespace ExcelVEOAddIn
       Application.StatusBar = false;
     }
 
+    /// <summary>
+    /// Names the workbook's sheets after the Sheets members, creates the table of each sheet in
+    /// cobieTableMap and routes the workbook's sheet events to them.
+    /// </summary>
+    private void initializeCobieWorksheets(Excel.Workbook cobieWorkbook)
+    {
+      foreach (Sheets cw in Enum.GetValues(typeof(Sheets)))
+      {
+        ((Excel.Worksheet)cobieWorkbook.Worksheets.get_Item(cw)).Name = cw.ToString();
+      }
+      Project project = (Project)pm.LoadProject(Util.Convert(ActiveVEOProject.ProjectId), Util.Convert(ActiveVEOProject.LatestVersion), User);
+      cobieTableMap.Clear();
+      cobieTableMap[Sheets.Information] = new ExcelVEOAddIn.COBie_Tables.InformationTable(Guid.NewGuid(), cobieWorkbook, project);
+      cobieTableMap[Sheets.Contact] = new ExcelVEOAddIn.COBie_Tables.ContactTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Facility] = new ExcelVEOAddIn.COBie_Tables.FacilityTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Floor] = new ExcelVEOAddIn.COBie_Tables.FloorTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Space] = new ExcelVEOAddIn.COBie_Tables.SpaceTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Zone] = new ExcelVEOAddIn.COBie_Tables.ZoneTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Type] = new ExcelVEOAddIn.COBie_Tables.TypeTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Component] = new ExcelVEOAddIn.COBie_Tables.ComponentTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.System] = new ExcelVEOAddIn.COBie_Tables.SystemTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Spare] = new ExcelVEOAddIn.COBie_Tables.SpareTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Resource] = new ExcelVEOAddIn.COBie_Tables.ResourceTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Job] = new ExcelVEOAddIn.COBie_Tables.JobTable(Guid.NewGuid(), cobieWorkbook);
+      cobieTableMap[Sheets.Document] = new ExcelVEOAddIn.COBie_Tables.DocumentTable(Guid.NewGuid(), cobieWorkbook);
+      cobieWorkbook.SheetSelectionChange += new Excel.WorkbookEvents_SheetSelectionChangeEventHandler(cobieWorkbook_SheetSelectionChange);
+      cobieWorkbook.SheetChange += new Excel.WorkbookEvents_SheetChangeEventHandler(cobieWorkbook_SheetChange);
+      cobieWorkbook.SheetBeforeDoubleClick += new Excel.WorkbookEvents_SheetBeforeDoubleClickEventHandler(cobieWorkbook_SheetBeforeDoubleClick);
+    }
+
     private void processRevitParameters(Excel.Workbook cobieWorkbook, List<Record> revitParametersList)
     {
       throw new Exception("unimplemented. need to get sceneId for object");
@@ -1587,6 +1630,63 @@ namespace ExcelVEOAddIn
     {
       this.Startup += new System.EventHandler(ThisAddIn_Startup);
       this.Shutdown += new System.EventHandler(ThisAddIn_Shutdown);
+    }
+
+    private void ThisAddIn_Startup(object sender, System.EventArgs e)
+    {
+      log4net.Config.BasicConfigurator.Configure();
+      logger.Info("-------- ThisAddIn_Startup() --------");
+      _dispatcher = Dispatcher.CurrentDispatcher;
+      ServerUrl = Properties.Settings.Default.M6_LAST_SELECTED_SERVER_URL;
+
+      projectDiffManager = new ExcelProjectDiffManager(this);
+      projectDiffManager.AddProjectDiffManagerListener(this);
+      networkCallback = (ExcelNetworkCallback)NetworkManagerCallback;
+      networkManager = NetworkManager;
+
+      veoEngine = new ExcelVEOEngine.VEOEngine(new VEOExcelUI(), false);
+      if (!string.IsNullOrEmpty(Properties.Settings.Default.VIEWER_PORT))
+      {
+        veoEngine.SetPort(Properties.Settings.Default.VIEWER_PORT);
+      }
+
+      taskPaneControl_CxPhaseSummary = new TaskPaneControl_CxPhaseSummary();
+      taskPaneValue_CxPhaseSummary = CustomTaskPanes.Add(taskPaneControl_CxPhaseSummary, "Cx Phase Summary");
+      taskPaneValue_CxPhaseSummary.Visible = false;
+      taskPaneControl_CxDependencies = new TaskPaneControl_CxDependencies();
+      taskPaneValue_CxDependencies = CustomTaskPanes.Add(taskPaneControl_CxDependencies, "Cx Dependencies");
+      taskPaneValue_CxDependencies.Visible = false;
+
+      RegisterRecordPostProcessors();
+      UIManager.Reset();
+      // The report manager fills the ribbon's date mode drop-down when it is created.
+      ReportManager.Reset();
+
+      Application.WorkbookOpen += new Excel.AppEvents_WorkbookOpenEventHandler(Application_WorkbookOpen);
+      Application.WorkbookBeforeClose += new Excel.AppEvents_WorkbookBeforeCloseEventHandler(Application_WorkbookBeforeClose);
+      Application.WorkbookBeforeSave += new Excel.AppEvents_WorkbookBeforeSaveEventHandler(Application_WorkbookBeforeSave);
+      if (Application.ActiveWorkbook != null)
+      {
+        _activeWorkbook = Application.ActiveWorkbook;
+        addWorkbookEventHandlers(_activeWorkbook);
+      }
+    }
+
+    /// <summary>
+    /// Routes a workbook's sheet events to the table handlers. Each workbook is wired once.
+    /// </summary>
+    private void addWorkbookEventHandlers(Excel.Workbook workbook)
+    {
+      if (_workbookEventHandlersAdded.Contains(workbook))
+      {
+        return;
+      }
+      _workbookEventHandlersAdded.Add(workbook);
+      workbook.SheetSelectionChange += new Excel.WorkbookEvents_SheetSelectionChangeEventHandler(activeWorkbook_SheetSelectionChange);
+      workbook.SheetChange += new Excel.WorkbookEvents_SheetChangeEventHandler(activeWorkbook_SheetChange);
+      workbook.SheetBeforeDoubleClick += new Excel.WorkbookEvents_SheetBeforeDoubleClickEventHandler(activeWorkbook_SheetBeforeDoubleClick);
+      workbook.SheetDeactivate += new Excel.WorkbookEvents_SheetDeactivateEventHandler(activeWorkbook_SheetDeactivate);
+      workbook.SheetActivate += new Excel.WorkbookEvents_SheetActivateEventHandler(activeWorkbook_SheetActivate);
     }
 
     #endregion
@@ -2135,6 +2235,12 @@ namespace ExcelVEOAddIn
         ShowLocationIDFields = p;
       }
     }
+
+    /// <summary>
+    /// Whether records that come from the server are processed automatically. Callers that need
+    /// it on for one step save it, set it and restore it afterwards.
+    /// </summary>
+    internal bool AutoProcessRecordsFromServer { get; set; }
 
     internal void HandleGetRuidResponse(GetRuidResponse grr)
     {

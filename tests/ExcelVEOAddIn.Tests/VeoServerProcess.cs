@@ -18,11 +18,11 @@ namespace ExcelVEOAddIn.Tests
     /// </summary>
     public sealed class VeoServerProcess : IDisposable
     {
-        public const string Account = "testfirm", Admin = "alice", AdminPassword = "alice-secret", Viewer = "bob", ViewerPassword = "bob-secret";
+        public const string Account = "testfirm", Admin = "superuser", AdminPassword = "superuser-secret", Viewer = "bob", ViewerPassword = "bob-secret";
         public const string Team = "Commissioning", TowerName = "Test Tower", CampusName = "Test Campus";
 
         const string Seed = "account " + Account + "\n"
-            + "user " + Admin + " " + AdminPassword + " admin alice@testfirm.example\n"
+            + "user " + Admin + " " + AdminPassword + " admin superuser@testfirm.example\n"
             + "user " + Viewer + " " + ViewerPassword + " readonly\n"
             + "team " + Team + " " + Admin + " " + Viewer + "\n"
             + "project 0d1c6a52-5d0e-4d9b-8f31-6c3e2b9a7f10 " + TowerName + "\n"

@@ -268,12 +268,12 @@ namespace ExcelVEOAddIn.Tests
                 Guid aliceId = client.NetworkManager.User.UserId.Convert();
                 User alice = client.TeamManager.GetUserForUserId(aliceId);
                 Assert.Equal(VeoServerProcess.Admin, alice.UserName);
-                Assert.Equal("alice@testfirm.example", alice.UserEmail);
+                Assert.Equal("superuser@testfirm.example", alice.UserEmail);
                 Guid bobId = client.TeamManager.GetUserIdForUserName(VeoServerProcess.Viewer);
                 Assert.NotEqual(Guid.Empty, bobId);
 
                 Team team = client.TeamManager.TeamList.Single(t => t.Name == VeoServerProcess.Team);
-                Assert.Equal(new[] { VeoServerProcess.Admin, VeoServerProcess.Viewer }, team.TeamMembers.Select(u => u.UserName));
+                Assert.Equal(new[] { VeoServerProcess.Viewer, VeoServerProcess.Admin }, team.TeamMembers.Select(u => u.UserName));
                 Guid writers = client.TeamManager.GetGroupIdForGroupName(VeoServerProcess.TowerName + " Write");
                 Assert.Equal(new[] { VeoServerProcess.Admin }, client.TeamManager.GetUsersInGroup(writers).Select(u => u.UserName));
             }

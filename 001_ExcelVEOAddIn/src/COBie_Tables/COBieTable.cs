@@ -26,6 +26,7 @@ namespace ExcelVEOAddIn.COBie_Tables {
         private int columnIndexUsedForVeoObjectId = -1;
         private List<string> selectedVeoObjectIdStrings = new List<string>();
         protected Microsoft.Office.Interop.Excel.Worksheet worksheet;
+        protected Microsoft.Office.Interop.Excel.Application ExcelAppObj { get { return worksheet.Application; } }
         #endregion
 
         public COBieTable(Guid tableId, string tableName, Microsoft.Office.Interop.Excel.Worksheet worksheet, int columnIndexUsedForVeoObjectId) {

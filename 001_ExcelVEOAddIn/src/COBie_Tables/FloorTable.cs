@@ -147,7 +147,7 @@ namespace ExcelVEOAddIn.COBie_Tables
 
         private void setupFloorSheet()
         {
-            worksheet.Name = COBieTable.Sheets.Floor;
+            worksheet.Name = COBieTable.Sheets.Floor.ToString();
 
             foreach (Floor_Column e in Enum.GetValues(typeof(Floor_Column)))
             {

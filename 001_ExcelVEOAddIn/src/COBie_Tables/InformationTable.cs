@@ -13,7 +13,7 @@ namespace ExcelVEOAddIn.COBie_Tables
     class InformationTable : COBieTable
     {
         public InformationTable(Guid tableId, Excel.Workbook workbook, m6pb_cs.Project project)
-            : base(tableId, "Information", workbook.Worksheets[COBieTable.Sheets.Information], -1)
+            : base(tableId, "Information", (Excel.Worksheet)workbook.Worksheets[COBieTable.Sheets.Information], -1)
         {
             setupInformationSheet(project);
 

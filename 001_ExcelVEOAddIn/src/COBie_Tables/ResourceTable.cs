@@ -118,19 +118,19 @@ namespace ExcelVEOAddIn.COBie_Tables
             // The colour ranges A–H must stay aligned with the eight Resource_Column values;
             // adding a column means extending these ranges and the header range.
             worksheet.get_Range("A1", "A1")
-                .EntireColumn.Interior.Color = COBieTable.columnColor_required;
+                .EntireColumn.Interior.Color = columnColor_required;
 
             worksheet.get_Range("B1", "B1")
-                .EntireColumn.Interior.Color = COBieTable.columnColor_foreignKey;
+                .EntireColumn.Interior.Color = columnColor_foreignKey;
 
             worksheet.get_Range("C1", "D1")
-                .EntireColumn.Interior.Color = COBieTable.columnColor_required;
+                .EntireColumn.Interior.Color = columnColor_required;
 
             worksheet.get_Range("E1", "G1")
-                .EntireColumn.Interior.Color = COBieTable.columnColor_externalReference;
+                .EntireColumn.Interior.Color = columnColor_externalReference;
 
             worksheet.get_Range("H1", "H1")
-                .EntireColumn.Interior.Color = COBieTable.columnColor_ifSpecifiedAsRequired;
+                .EntireColumn.Interior.Color = columnColor_ifSpecifiedAsRequired;
 
             worksheet.get_Range("A1", "H1")
                 .EntireColumn.Borders.LineStyle = XlLineStyle.xlContinuous;

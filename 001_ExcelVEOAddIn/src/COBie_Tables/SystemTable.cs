@@ -18,7 +18,7 @@ namespace ExcelVEOAddIn.COBie_Tables
         int currentRow_System = 2;
 
         public SystemTable(Guid tableId, Excel.Workbook workbook)
-            : base(tableId, "System", workbook.Worksheets[COBieTable.Sheets.System], 8)
+            : base(tableId, "System", (Excel.Worksheet)workbook.Worksheets[COBieTable.Sheets.System], 8)
         {
             setupSystemSheet();
         }

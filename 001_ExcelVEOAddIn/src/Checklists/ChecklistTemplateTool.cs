@@ -856,14 +856,14 @@ namespace ExcelVEOAddIn.Checklists
             RecordMetadata rmd = ChecklistTemplateRecord.RecordMetadata;
             Microsoft.Office.Interop.Excel.Worksheet worksheet = _importMap[rmd];
 
-            // A is the worksheet column and B is the record field index. Field 2 is not mapped
+            // ColumnIndex is the worksheet column and FieldIndex the record field index. Field 2 is not mapped
             // here, and columns 3 and 4 go to fields 3 and 4.
             List<IntPair> ColumnToFieldMappingList = new List<IntPair>
             {
-                new IntPair() {A = 1, B = 0},
-                new IntPair() {A = 2, B = 1},
-                new IntPair() {A = 3, B = 3},
-                new IntPair() {A = 4, B = 4}
+                new IntPair() {ColumnIndex = 1, FieldIndex = 0},
+                new IntPair() {ColumnIndex = 2, FieldIndex = 1},
+                new IntPair() {ColumnIndex = 3, FieldIndex = 3},
+                new IntPair() {ColumnIndex = 4, FieldIndex = 4}
             };
 
             // The starting row 2 skips the header row written by the generator.
@@ -882,16 +882,16 @@ namespace ExcelVEOAddIn.Checklists
 
             List<IntPair> ColumnToFieldMappingList = new List<IntPair>
             {
-                new IntPair() {A = 1, 
-                    B = 0},
-                new IntPair() {A = 2, 
-                    B = 1},
-                new IntPair() {A = 3, 
-                    B = 2},
-                new IntPair() {A = 4, 
-                    B = 3},
-                new IntPair() {A = 5, 
-                    B = 4},
+                new IntPair() {ColumnIndex = 1, 
+                    FieldIndex = 0},
+                new IntPair() {ColumnIndex = 2, 
+                    FieldIndex = 1},
+                new IntPair() {ColumnIndex = 3, 
+                    FieldIndex = 2},
+                new IntPair() {ColumnIndex = 4, 
+                    FieldIndex = 3},
+                new IntPair() {ColumnIndex = 5, 
+                    FieldIndex = 4},
             };
 
             doImport(rmd, worksheet, ColumnToFieldMappingList, 2, true);
@@ -909,22 +909,22 @@ namespace ExcelVEOAddIn.Checklists
 
             List<IntPair> ColumnToFieldMappingList = new List<IntPair>
             {
-                new IntPair() {A = 1, 
-                    B = 0},
-                new IntPair() {A = 2, 
-                    B = 1},
-                new IntPair() {A = 3, 
-                    B = 2},
-                new IntPair() {A = 4, 
-                    B = 3},
-                new IntPair() {A = 5, 
-                    B = 4},
-                new IntPair() {A = 6, 
-                    B = 5},
-                new IntPair() {A = 7, 
-                    B = 6},
-                new IntPair() {A = 8, 
-                    B = 7},
+                new IntPair() {ColumnIndex = 1, 
+                    FieldIndex = 0},
+                new IntPair() {ColumnIndex = 2, 
+                    FieldIndex = 1},
+                new IntPair() {ColumnIndex = 3, 
+                    FieldIndex = 2},
+                new IntPair() {ColumnIndex = 4, 
+                    FieldIndex = 3},
+                new IntPair() {ColumnIndex = 5, 
+                    FieldIndex = 4},
+                new IntPair() {ColumnIndex = 6, 
+                    FieldIndex = 5},
+                new IntPair() {ColumnIndex = 7, 
+                    FieldIndex = 6},
+                new IntPair() {ColumnIndex = 8, 
+                    FieldIndex = 7},
             };
 
             doImport(rmd, worksheet, ColumnToFieldMappingList, 2, true);

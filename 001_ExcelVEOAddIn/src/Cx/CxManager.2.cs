@@ -276,7 +276,7 @@ namespace ExcelVEOAddIn.Cx {
             if (this.existingTableIdList.Contains(GenericPickListRecord.RecordMetadataId)) {
                 List<Guid> guidList = new List<Guid>();
                 guidList.Add(GenericPickListRecord.RecordMetadataId);
-                QueryTask qt = new QueryTask(Globals.ThisAddIn, guidList);
+                QueryTask qt = new QueryTask(Globals.ThisAddIn, guidList, xxx => { });
 
                 // setup query
                 QueryParticle.Builder qpb1 = QueryParticle.CreateBuilder();
@@ -633,6 +633,18 @@ namespace ExcelVEOAddIn.Cx {
 
             }
             return intelCxItemPhaseRecordList;
+        }
+
+
+        /// <summary>
+        /// The phase's position in its workspace's phase set, the order the phase set table gave,
+        /// or -1 when the workspace has no phase set or the set lacks the phase.
+        /// </summary>
+        internal int getPhaseOrdinal(String workspace, String phaseName) {
+            if (!workspacePhaseMap.ContainsKey(workspace)) {
+                return -1;
+            }
+            return workspacePhaseMap[workspace].IndexOf(phaseName);
         }
         #endregion Phase Sets
     }

@@ -680,6 +680,78 @@ namespace ExcelVEOAddIn.Cx
             return null;
         }
 
+        /// <summary>
+        /// Queries the checklist question responses with the given response ids and hands their
+        /// records to the callback once the reply has arrived. An empty id list calls back at once
+        /// with an empty list.
+        /// </summary>
+        internal void getChecklistQuestionResponses(List<m6pb_cs.Guid> responseIdList, Action<List<m6pb_cs.Record>> callback)
+        {
+            queryChecklistQuestionResponses(ChecklistQuestionResponseRecord.FMD_RESPONSE_ID, responseIdList, callback);
+        }
+
+        /// <summary>
+        /// Like getChecklistQuestionResponses, for the responses of the given checklists.
+        /// </summary>
+        internal void getChecklistQuestionResponsesForChecklistIds(List<m6pb_cs.Guid> checklistIdList, Action<List<m6pb_cs.Record>> callback)
+        {
+            queryChecklistQuestionResponses(ChecklistQuestionResponseRecord.FMD_CHECKLIST_ID, checklistIdList, callback);
+        }
+
+        /// <summary>
+        /// Runs one QueryTask on the response table for the rows whose field fmd holds one of the
+        /// ids. The reply's records are collected by the table action, which runs before the
+        /// completion action that calls back.
+        /// </summary>
+        private void queryChecklistQuestionResponses(FieldMetadata fmd, List<m6pb_cs.Guid> idList, Action<List<m6pb_cs.Record>> callback)
+        {
+            List<m6pb_cs.Record> responseRecordList = new List<m6pb_cs.Record>();
+            if (idList.Count == 0)
+            {
+                callback(responseRecordList);
+                return;
+            }
+
+            RecordQuery.Builder rqb = RecordQuery.CreateBuilder();
+            rqb.TableId = m6pb_cs.Guid.Convert(ChecklistQuestionResponseRecord.RecordMetadataId);
+            rqb.Particle = createParticleMatchingAnyId(fmd, idList, 0, idList.Count);
+
+            List<Guid> tablesToQuery = new List<Guid>();
+            tablesToQuery.Add(ChecklistQuestionResponseRecord.RecordMetadataId);
+            QueryTask responseTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (xxx) => {
+                callback(responseRecordList);
+            });
+            responseTask.SetQueryForTable(rqb, ChecklistQuestionResponseRecord.RecordMetadataId);
+            responseTask.SetActionForTable((rqr) => {
+                responseRecordList.AddRange(rqr.RecordList);
+            }, ChecklistQuestionResponseRecord.RecordMetadataId);
+            queryRequestIdToQueryTaskMap[responseTask.TaskId] = responseTask;
+            responseTask.Go();
+        }
+
+        /// <summary>
+        /// "fmd equals one of idList[start .. start+count-1]" as a balanced tree of OR particles,
+        /// so the nesting depth grows only with the logarithm of the id count.
+        /// </summary>
+        private static QueryParticle createParticleMatchingAnyId(FieldMetadata fmd, List<m6pb_cs.Guid> idList, int start, int count)
+        {
+            QueryParticle.Builder qpb = QueryParticle.CreateBuilder();
+            if (count == 1)
+            {
+                Field.Builder fb = Field.CreateBuilder();
+                fb.ValueGuid = idList[start];
+                qpb.Field = fb.Build();
+                qpb.FieldType = fmd;
+                qpb.EvalType = QueryParticle.Types.EvalType.EQUALS;
+                return qpb.Build();
+            }
+            qpb.ParticleType = QueryParticle.Types.ParticleType.BOOLEAN;
+            qpb.LeftParticle = createParticleMatchingAnyId(fmd, idList, start, count / 2);
+            qpb.RightParticle = createParticleMatchingAnyId(fmd, idList, start + count / 2, count - count / 2);
+            qpb.BooleanOp = QueryParticle.Types.BoolType.OR;
+            return qpb.Build();
+        }
+
         #endregion
 
         #region CREATE WORKFLOW RULES
@@ -905,6 +977,173 @@ namespace ExcelVEOAddIn.Cx
             // records this import changed.
             tablesWeHaveAlreadyQueried.Clear();
             callback();
+        }
+
+        #endregion
+
+        #region RECORD DIFFS
+
+        private const int MAX_ROWS_PER_DIFF = 10000;
+
+        /// <summary>
+        /// Stamps the creation info on the records and queues diffs that add them to table rmd, at
+        /// most MAX_ROWS_PER_DIFF rows per diff. An empty list queues nothing.
+        /// </summary>
+        internal void createRecordDiffsForNewRecords(RecordMetadata rmd, List<Record> recordList)
+        {
+            for (int start = 0; start < recordList.Count; start += MAX_ROWS_PER_DIFF)
+            {
+                ProjectDiff_RecordTable.Builder prt = createRecordTableDiff(rmd, ProjectDiff_RecordTable.Types.RecordTableDiffType.RowsAdded);
+                foreach (Record rcd in recordList.Skip(start).Take(MAX_ROWS_PER_DIFF))
+                {
+                    Globals.ThisAddIn.RecordTableManager.SetCreationInfoForCurrentUser(Globals.ThisAddIn.NetworkManager.User, rcd);
+                    m6pb_cs.Record.Builder fmrb = m6pb_cs.Record.CreateBuilder();
+                    rcd.ToRecord(fmrb);
+                    prt.AddRow(fmrb);
+                }
+                addProjectDiff(prt, String.Format("Created {0} {1} records.", prt.RowCount, rmd.RecordTypeName));
+            }
+        }
+
+        /// <summary>
+        /// Writes each pair's changed fields (A before, B after) into changelog and, when
+        /// createDiffs is set, queues column-update diffs that make them, at most
+        /// MAX_ROWS_PER_DIFF records per diff; without it this only reports. A changelog entry is
+        /// keyed by the record's instance id and starts with that id and the record's own id (the
+        /// Cx item id, or the SPIID of an issue or checklist). A phase goes into its Cx item's
+        /// entry as its phase name followed by its changes. Each change is one tab-separated cell:
+        /// the field name, then " from 'old'" when logOldValues and " to 'new'" when logNewValues.
+        /// </summary>
+        internal void createRecordDiffsForUpdatedRecords(RecordMetadata rmd, List<RecordPair> recordPairList, Dictionary<Guid, StringBuilder> changelog, bool createDiffs, bool logOldValues, bool logNewValues)
+        {
+            List<ColumnUpdate.Builder> columnUpdateList = new List<ColumnUpdate.Builder>();
+            foreach (RecordPair rp in recordPairList)
+            {
+                StringBuilder changelogEntry = getChangelogEntry(rp.B, changelog);
+
+                ColumnUpdate.Builder cu = ColumnUpdate.CreateBuilder();
+                Column.Builder primCol = Column.CreateBuilder();
+                primCol.Index = rmd.FieldIndexInstanceId;
+                Field.Builder primKeyField = Field.CreateBuilder();
+                primKeyField.ValueGuid = m6pb_cs.Guid.Convert(rp.A.InstanceId);
+                primCol.Field = primKeyField.Build();
+                cu.AddPrimaryKey(primCol);
+
+                foreach (FieldMetadata fmd in rmd.FieldMetadataList)
+                {
+                    Field.Builder av = rp.A.GetField(fmd);
+                    Field.Builder bv = rp.B.GetField(fmd);
+                    if (Record.FieldValuesEqual(fmd, av, bv))
+                    {
+                        continue;
+                    }
+
+                    Column.Builder updateCol = Column.CreateBuilder();
+                    updateCol.Index = fmd.Index;
+                    updateCol.Field = bv.Build();
+                    cu.AddUpdate(updateCol);
+
+                    Column.Builder undoCol = Column.CreateBuilder();
+                    undoCol.Index = fmd.Index;
+                    undoCol.Field = av.Build();
+                    cu.AddUndo(undoCol);
+
+                    changelogEntry.Append("\t").Append(fmd.FieldName);
+                    if (logOldValues)
+                    {
+                        changelogEntry.Append(" from '").Append(getFieldValueString(av)).Append("'");
+                    }
+                    if (logNewValues)
+                    {
+                        changelogEntry.Append(" to '").Append(getFieldValueString(bv)).Append("'");
+                    }
+                }
+
+                if (cu.UpdateCount > 0)
+                {
+                    columnUpdateList.Add(cu);
+                }
+            }
+
+            if (!createDiffs)
+            {
+                return;
+            }
+            for (int start = 0; start < columnUpdateList.Count; start += MAX_ROWS_PER_DIFF)
+            {
+                ProjectDiff_RecordTable.Builder prt = createRecordTableDiff(rmd, ProjectDiff_RecordTable.Types.RecordTableDiffType.RowsUpdated);
+                foreach (ColumnUpdate.Builder cu in columnUpdateList.Skip(start).Take(MAX_ROWS_PER_DIFF))
+                {
+                    prt.AddColumnUpdate(cu);
+                }
+                addProjectDiff(prt, String.Format("Updated {0} {1} records.", prt.ColumnUpdateCount, rmd.RecordTypeName));
+            }
+        }
+
+        /// <summary>
+        /// The changelog entry the record's changes go into, started with its key id and record
+        /// id when it is new. A phase's entry is its Cx item's, and the phase name is appended.
+        /// </summary>
+        private StringBuilder getChangelogEntry(Record record, Dictionary<Guid, StringBuilder> changelog)
+        {
+            Guid key = record.InstanceId;
+            Record keyRecord = record;
+            IntelCxItemPhaseRecord phaseRecord = record as IntelCxItemPhaseRecord;
+            if (phaseRecord != null)
+            {
+                key = m6pb_cs.Guid.Convert(phaseRecord.GetField(IntelCxItemPhaseRecord.FMD_PARENT_INSTANCE_ID).ValueGuid);
+                keyRecord = getCxItemWithCxItemGuid(key);
+            }
+
+            if (!changelog.ContainsKey(key))
+            {
+                string recordId = "";
+                if (keyRecord is IntelCxItemRecord)
+                {
+                    recordId = keyRecord.GetField(IntelCxItemRecord.FMD_CX_ITEM_ID).ValueString;
+                }
+                else if (keyRecord is TrackedIssueRecord)
+                {
+                    recordId = keyRecord.GetField(TrackedIssueRecord.FMD_SPIID).ValueString;
+                }
+                else if (keyRecord is IntelChecklistRecord)
+                {
+                    recordId = keyRecord.GetField(IntelChecklistRecord.FMD_SPIID).ValueString;
+                }
+                changelog[key] = new StringBuilder().Append(key).Append("\t").Append(recordId);
+            }
+
+            StringBuilder changelogEntry = changelog[key];
+            if (phaseRecord != null)
+            {
+                changelogEntry.Append("\t").Append(phaseRecord.GetField(IntelCxItemPhaseRecord.FMD_PHASE_NAME).ValueString);
+            }
+            return changelogEntry;
+        }
+
+        private static string getFieldValueString(Field.Builder field)
+        {
+            object value = Record.GetFieldValueObject(field);
+            return value != null ? value.ToString() : "null";
+        }
+
+        private static ProjectDiff_RecordTable.Builder createRecordTableDiff(RecordMetadata rmd, ProjectDiff_RecordTable.Types.RecordTableDiffType diffType)
+        {
+            ProjectDiff_RecordTable.Builder prt = ProjectDiff_RecordTable.CreateBuilder();
+            prt.DiffType = diffType;
+            prt.TableId = rmd.Id;
+            prt.TableDefinition = rmd;
+            return prt;
+        }
+
+        private static void addProjectDiff(ProjectDiff_RecordTable.Builder prt, String summaryText)
+        {
+            ProjectDiff.Builder pd = ProjectDiff.CreateBuilder();
+            pd.ProjectDiffId = m6pb_cs.Guid.Convert(Guid.NewGuid());
+            pd.ProjectDiffRecordTable = prt.Build();
+            pd.SummaryText = summaryText;
+            pd.VeoCommandCallback = ProjectDiff.Types.VeoCommandCallback.FILE_SYNCTABLE;
+            Globals.ThisAddIn.ProjectDiffManager.AddProjectDiff(pd.Build());
         }
 
         #endregion

@@ -238,6 +238,29 @@ namespace ExcelVEOAddIn.Cx
             return wasHandled;
         }
 
+        /// <summary>
+        /// Tables whose replies HandleRecordQueryResponse loads into the caches by table id.
+        /// </summary>
+        private static readonly Guid[] tableIdsCachedFromAnyReply = {
+            IntelCxItemRecord.RecordMetadataId, IntelCxItemPhaseRecord.RecordMetadataId, IntelCxItemPhaseSetRecord.RecordMetadataId,
+            TaskDependencyRecord.RecordMetadataId, IntelUPNRecord.RecordMetadataId, ItemLinkRecord.RecordMetadataId,
+            TrackedIssueRecord.RecordMetadataId, ChecklistTemplateRecord.RecordMetadataId, IntelChecklistRecord.RecordMetadataId,
+            ChecklistQuestionRecord.RecordMetadataId };
+
+        /// <summary>
+        /// Called once a reply that no manager claimed has filled the table's sheet. Such a reply
+        /// for a table in tableIdsCachedFromAnyReply has already been loaded into the caches by
+        /// HandleRecordQueryResponse, so the table counts as queried and the lazy lookups answer
+        /// from the caches instead of querying it again.
+        /// </summary>
+        internal void VeoTableCreatedOrUpdatedFollowingRecordQueryResponse(VEOTable veoTable)
+        {
+            if (Array.IndexOf(tableIdsCachedFromAnyReply, veoTable.TableId) >= 0)
+            {
+                tablesWeHaveAlreadyQueried.Add(veoTable.TableId);
+            }
+        }
+
         private List<IntelCxItemRecord> itemRecordList = new List<IntelCxItemRecord>();
         private void processQueryResponseCxItem(Msg_RecordQueryResponse rqr)
         {

@@ -231,7 +231,7 @@ namespace ExcelVEOEngine
         public m6pb_cs.ProjectInfo ShowProjectSelectionDialog(List<m6pb_cs.ProjectInfo> list, bool p)
         {
             m6pb_cs.ProjectInfo projectInfo = null;
-            DialogProjectSelection dps = new DialogProjectSelection();
+            SharedUI_CSharp.ProjectSelectionDialog dps = new SharedUI_CSharp.ProjectSelectionDialog();
             dps.PopulateProjectList(list);
             DialogResult result = dps.ShowDialog();
             if (result == DialogResult.OK)
@@ -311,7 +311,6 @@ namespace ExcelVEOEngine
             {
                 m6pb_cs.RecordMetadata rmd = schemaDialog.RMD;
                 M6Geometry.ObjectProperties.Record.RegisterForeignRecordMetadata(rmd);
-                Guid defaultRuid = rmd.DefaultRuid;
                 bool success = true;
                 if (success)
                 {
@@ -689,7 +688,7 @@ namespace ExcelVEOEngine
             // SavedQueryMap directly. They come back through EditQueries and RemoveQueries.
             form.SavedQueryMap = new Dictionary<KeyValuePair<string, string>, KeyValuePair<m6pb_cs.Guid, m6pb_cs.RecordQuery>>(savedQueryMap);
             form.AdminOptions = adminOptions;
-            form.MITARELOptions = mitarelMode;
+            form.MSIXOptions = mitarelMode;
             form.AdminPreserve = preserve;
             form.AdminReadOnly = readOnly;
             form.ShowLocations = showLocations;
@@ -809,7 +808,7 @@ namespace ExcelVEOEngine
         }
         public void RemoveSelected()
         {
-            this.bacNetAdmin.RemoveSelectedSonsorsFromCurrentPollingGroup();
+            this.bacNetAdmin.RemoveSelectedSensorsFromCurrentPollingGroup();
         }
 
         public void SetPulseDate(DateTime start, DateTime end)

@@ -284,7 +284,7 @@ namespace ExcelVEOAddIn
         public static readonly FieldMetadata FMD_WBS = S.Str("WBS");
         public static readonly RecordMetadata RecordMetadata = S.Build();
         public static readonly Guid RecordMetadataId = S.Id;
-        IntelCxItemRecord() : base(RecordMetadata, true) { }
+        public IntelCxItemRecord() : base(RecordMetadata, true) { }
     }
 
     public class IntelUPNRecord : Record

@@ -146,6 +146,44 @@ namespace ExcelVEOAddIn.Cx
 
 
         /// <summary>
+        /// The Issue counterpart of getChecklistFmdPairs: the reciprocal Issue and CxItem FMDs used
+        /// by compareCxItemMetadataVsIssueMetadata. The CX item id pair comes first.
+        /// </summary>
+        internal static List<FmdPair> getIssueFmdPairs()
+        {
+            List<FmdPair> fmdPairList = new List<FmdPair>();
+
+            FmdPair tuple1 = new FmdPair();
+            tuple1.CxItemFmd = IntelCxItemRecord.FMD_CX_ITEM_ID;
+            tuple1.IssueFmd = TrackedIssueRecord.FMD_CX_ITEM_NUMBER;
+            fmdPairList.Add(tuple1);
+
+            // Core UPN and Sub UPN are integers on the CX item and strings on the issue.
+            FmdPair tuple2 = new FmdPair();
+            tuple2.CxItemFmd = IntelCxItemRecord.FMD_CORE_UPN;
+            tuple2.IssueFmd = TrackedIssueRecord.FMD_CORE_UPN;
+            fmdPairList.Add(tuple2);
+
+            FmdPair tuple3 = new FmdPair();
+            tuple3.CxItemFmd = IntelCxItemRecord.FMD_SUB_UPN;
+            tuple3.IssueFmd = TrackedIssueRecord.FMD_SUB_UPN;
+            fmdPairList.Add(tuple3);
+
+            FmdPair tuple4 = new FmdPair();
+            tuple4.CxItemFmd = IntelCxItemRecord.FMD_SPATIAL_HIERARCHY;
+            tuple4.IssueFmd = TrackedIssueRecord.FMD_SPATIAL_HIERARCHY;
+            fmdPairList.Add(tuple4);
+
+            FmdPair tuple5 = new FmdPair();
+            tuple5.CxItemFmd = IntelCxItemRecord.FMD_SPATIAL_NODE_LOCATION;
+            tuple5.IssueFmd = TrackedIssueRecord.FMD_SPATIAL_NODE_LOCATION;
+            fmdPairList.Add(tuple5);
+
+            return fmdPairList;
+        }
+
+
+        /// <summary>
 		/// Sub that performs a Checklist generating a cross record list of like-kind FMDs between the child (Intel checklist) and its
 		/// parent (CX item) The Core UPN and Sub UPN fields require special handling due to their changing data types from Checklist
 		/// to CX Item.
@@ -288,6 +326,53 @@ namespace ExcelVEOAddIn.Cx
 					throw new NotImplementedException("Unknown storage type: " + fmdPair.CxItemFmd.ValueStorageType);
 			}
 		}
+
+
+        /// <summary>
+        /// Compares the issue with its CX item over the given pairs. The issue is never changed:
+        /// updatedIssue is a copy of it that takes the CX item's value of every pair that differs.
+        /// Returns whether any pair differed.
+        /// </summary>
+        internal static bool compareCxItemMetadataVsIssueMetadata(IntelCxItemRecord cxItem, TrackedIssueRecord issue, List<FmdPair> issueFmdPairs, out TrackedIssueRecord updatedIssue)
+        {
+            m6pb_cs.Record.Builder builder = m6pb_cs.Record.CreateBuilder();
+            issue.ToRecord(builder);
+            updatedIssue = Record.FromRecord(builder.Build()) as TrackedIssueRecord;
+            return copyCxItemMetadata(cxItem, updatedIssue, issueFmdPairs);
+        }
+
+
+        /// <summary>
+        /// The checklist counterpart of compareCxItemMetadataVsIssueMetadata.
+        /// </summary>
+        internal static bool compareCxItemMetadataVsChecklistMetadata(IntelCxItemRecord cxItem, IntelChecklistRecord checklist, List<FmdPair> checklistFmdPairs, out IntelChecklistRecord updatedChecklist)
+        {
+            m6pb_cs.Record.Builder builder = m6pb_cs.Record.CreateBuilder();
+            checklist.ToRecord(builder);
+            updatedChecklist = Record.FromRecord(builder.Build()) as IntelChecklistRecord;
+            return copyCxItemMetadata(cxItem, updatedChecklist, checklistFmdPairs);
+        }
+
+
+        /// <summary>
+        /// Copies the CX item's value into the issue or checklist for every pair whose values
+        /// differ, and returns whether it copied any.
+        /// </summary>
+        private static bool copyCxItemMetadata(IntelCxItemRecord cxItem, Record issueOrChecklist, List<FmdPair> fmdPairs)
+        {
+            bool updateNeeded = false;
+            foreach (FmdPair fmdPair in fmdPairs)
+            {
+                FieldMetadata checkfmd = fmdPair.IssueFmd != null ? fmdPair.IssueFmd : fmdPair.ChecklistFmd;
+                Field.Builder fbCxItem = cxItem.GetField(fmdPair.CxItemFmd);
+                if (!FieldValuesEqual(fmdPair, fbCxItem, issueOrChecklist.GetField(checkfmd)))
+                {
+                    issueOrChecklist.SetField(checkfmd, crossRecordFieldCopy(fmdPair, fbCxItem));
+                    updateNeeded = true;
+                }
+            }
+            return updateNeeded;
+        }
 	}
 	
 

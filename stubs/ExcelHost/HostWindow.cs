@@ -1,0 +1,227 @@
+// Stand-in for Excel's window: the add-in's ribbon tabs as WinForms controls wired to the ribbon
+// events, the active worksheet as a grid (an edit writes the cell, a selection selects the range,
+// both raising Excel's events), one tab per sheet, the visible task panes at the side and the
+// status bar. It redraws from the object model on a timer, so added and deleted sheets show up.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Office.Tools.Ribbon;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace ExcelHost
+{
+    public class HostWindow : Form
+    {
+        readonly HostSession session;
+        readonly TabControl ribbon = new TabControl { Dock = DockStyle.Top, Height = 150 };
+        readonly DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersWidth = 50 };
+        readonly TabControl sheets = new TabControl { Dock = DockStyle.Bottom, Height = 24 };
+        readonly FlowLayoutPanel panes = new FlowLayoutPanel { Dock = DockStyle.Right, Width = 320, FlowDirection = FlowDirection.TopDown, AutoScroll = true };
+        readonly StatusStrip status = new StatusStrip();
+        readonly ToolStripStatusLabel statusText = new ToolStripStatusLabel();
+        readonly Timer refresh = new Timer { Interval = 400 };
+        bool ribbonChanged = true, drawing;
+        string shownRibbon = "", shownSheets = "", shownPanes = "";
+        Excel.Worksheet shownSheet;
+
+        const int Rows = 200, Columns = 40;
+
+        public HostWindow(HostSession session)
+        {
+            this.session = session;
+            Text = "Excel (stand-in)";
+            Size = new Size(1200, 800);
+            status.Items.Add(statusText);
+            Controls.Add(grid);
+            Controls.Add(panes);
+            Controls.Add(sheets);
+            Controls.Add(ribbon);
+            Controls.Add(status);
+            for (int c = 1; c <= Columns; c++) grid.Columns.Add("C" + c, ColumnName(c));
+            grid.Rows.Add(Rows);
+            for (int r = 0; r < Rows; r++) grid.Rows[r].HeaderCell.Value = (r + 1).ToString();
+            grid.CellEndEdit += (s, e) => Sheet.Cells[e.RowIndex + 1, e.ColumnIndex + 1].Value2 = grid[e.ColumnIndex, e.RowIndex].Value;
+            grid.SelectionChanged += (s, e) => SelectInSheet();
+            grid.CellDoubleClick += (s, e) => { SelectInSheet(); session.Application.DoubleClick(); };
+            sheets.SelectedIndexChanged += (s, e) => { if (!drawing && sheets.SelectedTab != null) ((Excel.Worksheet)sheets.SelectedTab.Tag).Activate(); };
+            foreach (OfficeRibbon r in session.AddIn.RibbonObjects) Watch(r);
+            refresh.Tick += (s, e) => Redraw();
+            refresh.Start();
+            session.Application.Hwnd = Handle.ToInt32();
+            FormClosed += (s, e) => session.Stop();
+            Redraw();
+        }
+
+        Excel.Worksheet Sheet { get { return session.Application.ActiveSheet; } }
+
+        static string ColumnName(int c) { return c <= 26 ? ((char)('A' + c - 1)).ToString() : ColumnName((c - 1) / 26) + ColumnName((c - 1) % 26 + 1); }
+
+        /// <summary>Any change to the ribbon's controls or collections redraws the ribbon.</summary>
+        void Watch(object o)
+        {
+            var rc = o as RibbonComponent;
+            if (rc != null) rc.PropertyChanged += (s, e) => ribbonChanged = true;
+            foreach (var coll in Children(o))
+                coll.CollectionChanged += (s, e) => { ribbonChanged = true; foreach (object n in e.NewItems ?? new object[0]) Watch(n); };
+            foreach (var child in Children(o).SelectMany(c => ((System.Collections.IEnumerable)c).Cast<object>())) Watch(child);
+        }
+
+        static IEnumerable<System.Collections.Specialized.INotifyCollectionChanged> Children(object o)
+        {
+            if (o is OfficeRibbon) yield return ((OfficeRibbon)o).Tabs;
+            if (o is RibbonTab) yield return ((RibbonTab)o).Groups;
+            if (o is RibbonGroup) yield return ((RibbonGroup)o).Items;
+            if (o is RibbonMenu) yield return ((RibbonMenu)o).Items;
+            if (o is RibbonDropDown) yield return ((RibbonDropDown)o).Items;
+        }
+
+        void Redraw()
+        {
+            drawing = true;
+            try
+            {
+                if (ribbonChanged) { ribbonChanged = false; DrawRibbon(); }
+                DrawSheets();
+                DrawGrid();
+                DrawPanes();
+                statusText.Text = session.Application.StatusBar is string ? (string)session.Application.StatusBar : "Ready";
+            }
+            finally { drawing = false; }
+        }
+
+        void DrawRibbon()
+        {
+            var tabs = session.AddIn.RibbonObjects.SelectMany(r => r.Tabs).Where(t => t.Visible).ToList();
+            string key = string.Join("|", tabs.Select(t => t.Label));
+            string selected = ribbon.SelectedTab == null ? null : ribbon.SelectedTab.Text;
+            ribbon.TabPages.Clear();
+            foreach (RibbonTab tab in tabs)
+            {
+                var page = new TabPage(tab.Label);
+                var row = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, AutoScroll = true };
+                foreach (RibbonGroup group in tab.Groups.Where(g => g.Visible))
+                {
+                    var box = new GroupBox { Text = group.Label, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+                    var items = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = true, MaximumSize = new Size(600, 110) };
+                    foreach (RibbonControl item in group.Items.Where(i => i.Visible)) items.Controls.Add(ControlFor(item));
+                    box.Controls.Add(items);
+                    row.Controls.Add(box);
+                }
+                page.Controls.Add(row);
+                ribbon.TabPages.Add(page);
+                if (tab.Label == selected) ribbon.SelectedTab = page;
+            }
+            shownRibbon = key;
+        }
+
+        Control ControlFor(RibbonControl item)
+        {
+            if (item is RibbonButton)
+            {
+                var b = new Button { Text = item.Label, AutoSize = true, Enabled = item.Enabled };
+                b.Click += (s, e) => ((RibbonButton)item).PerformClick();
+                return b;
+            }
+            if (item is RibbonCheckBox || item is RibbonToggleButton)
+            {
+                bool isChecked = item is RibbonCheckBox ? ((RibbonCheckBox)item).Checked : ((RibbonToggleButton)item).Checked;
+                var c = new CheckBox { Text = item.Label, AutoSize = true, Enabled = item.Enabled, AutoCheck = false, Checked = isChecked };
+                c.Click += (s, e) => { if (item is RibbonCheckBox) ((RibbonCheckBox)item).PerformClick(); else ((RibbonToggleButton)item).PerformClick(); };
+                return c;
+            }
+            if (item is RibbonDropDown)
+            {
+                var dd = (RibbonDropDown)item;
+                var combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 200, Enabled = item.Enabled };
+                foreach (RibbonDropDownItem i in dd.Items) combo.Items.Add(i.Label ?? "");
+                combo.SelectedIndex = dd.SelectedItemIndex < dd.Items.Count ? dd.SelectedItemIndex : -1;
+                combo.SelectionChangeCommitted += (s, e) => dd.PerformSelectionChanged(combo.SelectedIndex);
+                var panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
+                panel.Controls.Add(new Label { Text = item.Label, AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
+                panel.Controls.Add(combo);
+                return panel;
+            }
+            if (item is RibbonMenu)
+            {
+                var menu = (RibbonMenu)item;
+                var b = new Button { Text = item.Label + " \u25BE", AutoSize = true, Enabled = item.Enabled };
+                b.Click += (s, e) =>
+                {
+                    var strip = new ContextMenuStrip();
+                    foreach (RibbonControl sub in menu.Items.Where(i => i.Visible))
+                    {
+                        var mi = new ToolStripMenuItem(sub.Label) { Enabled = sub.Enabled };
+                        var button = sub as RibbonButton;
+                        if (button != null) mi.Click += (s2, e2) => button.PerformClick();
+                        strip.Items.Add(mi);
+                    }
+                    if (strip.Items.Count == 0) strip.Items.Add(new ToolStripMenuItem("(empty)") { Enabled = false });
+                    strip.Show(b, new Point(0, b.Height));
+                };
+                return b;
+            }
+            return new Label { Text = item.Label, AutoSize = true };
+        }
+
+        void DrawSheets()
+        {
+            Excel.Workbook wb = session.Application.ActiveWorkbook;
+            var list = wb == null ? new List<Excel.Worksheet>() : wb.Worksheets.Cast<Excel.Worksheet>().ToList();
+            string key = string.Join("|", list.Select(w => w.Name)) + "#" + (wb == null ? "" : Sheet.Name);
+            if (key == shownSheets) return;
+            shownSheets = key;
+            sheets.TabPages.Clear();
+            foreach (Excel.Worksheet ws in list)
+            {
+                var page = new TabPage(ws.Name) { Tag = ws };
+                sheets.TabPages.Add(page);
+                if (ws == Sheet) sheets.SelectedTab = page;
+            }
+        }
+
+        void DrawGrid()
+        {
+            if (grid.IsCurrentCellInEditMode || session.Application.ActiveWorkbook == null) return;
+            Excel.Worksheet ws = Sheet;
+            for (int r = 1; r <= Rows; r++)
+                for (int c = 1; c <= Columns; c++)
+                {
+                    object text = ((Excel.Range)ws.Cells[r, c]).Text;
+                    string value = text == null ? "" : text.ToString();
+                    if (!value.Equals(grid[c - 1, r - 1].Value as string ?? "")) grid[c - 1, r - 1].Value = value;
+                    bool bold = true.Equals(((Excel.Range)ws.Cells[r, c]).Font.Bold);
+                    if (bold != (grid[c - 1, r - 1].Style.Font != null)) grid[c - 1, r - 1].Style.Font = bold ? new Font(grid.Font, FontStyle.Bold) : null;
+                }
+            shownSheet = ws;
+        }
+
+        void DrawPanes()
+        {
+            var visible = session.AddIn.TaskPanes.Where(p => p.Visible).ToList();
+            string key = string.Join("|", visible.Select(p => p.Title));
+            if (key == shownPanes) return;
+            shownPanes = key;
+            panes.Controls.Clear();
+            panes.Visible = visible.Count > 0;
+            foreach (var pane in visible)
+            {
+                panes.Controls.Add(new Label { Text = pane.Title, AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
+                pane.Control.Width = panes.Width - 25;
+                panes.Controls.Add(pane.Control);
+            }
+        }
+
+        /// <summary>The grid's selection as the sheet's selection: SheetSelectionChange.</summary>
+        void SelectInSheet()
+        {
+            if (drawing || grid.SelectedCells.Count == 0) return;
+            var cells = grid.SelectedCells.Cast<DataGridViewCell>().ToList();
+            int r1 = cells.Min(c => c.RowIndex) + 1, r2 = cells.Max(c => c.RowIndex) + 1;
+            int c1 = cells.Min(c => c.ColumnIndex) + 1, c2 = cells.Max(c => c.ColumnIndex) + 1;
+            Excel.Worksheet ws = Sheet;
+            ws.get_Range(ws.Cells[r1, c1], ws.Cells[r2, c2]).Select();
+        }
+    }
+}
