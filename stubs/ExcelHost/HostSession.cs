@@ -11,9 +11,14 @@ namespace ExcelHost
         public Excel.Application Application { get; private set; }
         public ThisAddIn AddIn { get; private set; }
 
-        /// <summary>Excel starts with one workbook open, then loads the add-in (Initialize, ribbons, Startup).</summary>
-        public static HostSession Start()
+        /// <summary>
+        /// Excel starts with one workbook open, then loads the add-in (Initialize, ribbons, Startup). A server
+        /// address or viewer port given here is put into the add-in's settings first, as if the user had saved them.
+        /// </summary>
+        public static HostSession Start(string serverUrl = null, string viewerPort = null)
         {
+            if (serverUrl != null) ExcelVEOAddIn.Properties.Settings.Default.M6_LAST_SELECTED_SERVER_URL = serverUrl;
+            if (viewerPort != null) ExcelVEOAddIn.Properties.Settings.Default.VIEWER_PORT = viewerPort;
             var session = new HostSession { Application = new Excel.Application() };
             session.Application.Workbooks.Add();
             session.AddIn = new ThisAddIn();

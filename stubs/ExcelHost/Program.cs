@@ -1,5 +1,5 @@
 // Stand-in for Excel as a program: starts the add-in as Excel does and shows the Excel window.
-// Usage: mono ExcelHost.exe   (the add-in's server and viewer settings come from ExcelHost.exe.config)
+// Usage: mono ExcelHost.exe [--server HOST:PORT] [--viewer-port PORT]   (the add-in's server and viewer settings)
 using System;
 using System.Windows.Forms;
 
@@ -8,10 +8,11 @@ namespace ExcelHost
     static class Program
     {
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
             Application.EnableVisualStyles();
-            HostSession session = HostSession.Start();
+            int server = Array.IndexOf(args, "--server"), viewer = Array.IndexOf(args, "--viewer-port");
+            HostSession session = HostSession.Start(server >= 0 ? args[server + 1] : null, viewer >= 0 ? args[viewer + 1] : null);
             Application.Run(new HostWindow(session));
         }
     }

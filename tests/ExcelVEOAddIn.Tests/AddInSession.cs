@@ -19,8 +19,7 @@ namespace ExcelVEOAddIn.Tests
 
         public AddInSession()
         {
-            Properties.Settings.Default.M6_LAST_SELECTED_SERVER_URL = Server.HostAndPort;
-            Host = HostSession.Start();
+            Host = HostSession.Start(Server.HostAndPort);
         }
 
         public ThisAddIn AddIn => Host.AddIn;

@@ -50,7 +50,7 @@ namespace Messenger_CSharp
 
         readonly NetworkManagerCallback callback;
         readonly Messenger messenger;
-        readonly Uri uri;
+        readonly Uri uri;   // null when hostAndPort is no address: logging in then fails with a message
         readonly Dictionary<System.Guid, Action<Message>> replyActions = new Dictionary<System.Guid, Action<Message>>();
         System.Guid session = System.Guid.Empty;
 
@@ -59,7 +59,7 @@ namespace Messenger_CSharp
         {
             Hostname = hostAndPort;
             this.callback = callback;
-            uri = hostAndPort.Contains("://") ? new Uri(hostAndPort) : new Uri("http://" + hostAndPort + "/");
+            Uri.TryCreate(hostAndPort.Contains("://") ? hostAndPort : "http://" + hostAndPort + "/", UriKind.Absolute, out uri);
             messenger = new Messenger(this, null);
             ProjectList = new List<ProjectInfo>();
         }
@@ -84,6 +84,7 @@ namespace Messenger_CSharp
                     Msg_LoginReply reply;
                     try
                     {
+                        if (uri == null) throw new WebException("No valid server address is set.");
                         messenger.StartClient(uri, false);
                         session = messenger.GetRemoteSessionId(uri);
                         reply = Login(form.Username, form.Account, form.Password, clientInfo);
