@@ -1634,7 +1634,10 @@ namespace ExcelVEOAddIn
 
     private void ThisAddIn_Startup(object sender, System.EventArgs e)
     {
-      log4net.Config.BasicConfigurator.Configure();
+      if (!log4net.LogManager.GetRepository().Configured)
+      {
+        log4net.Config.BasicConfigurator.Configure();
+      }
       logger.Info("-------- ThisAddIn_Startup() --------");
       _dispatcher = Dispatcher.CurrentDispatcher;
       ServerUrl = Properties.Settings.Default.M6_LAST_SELECTED_SERVER_URL;

@@ -56,10 +56,16 @@ namespace ExcelVEOAddIn.Tests
             WaitFor(() => AddIn.TeamManager.GetUserForUserId(userId) != null && Ribbon.menuCreateTable.Items.Count > 0, "the project's access list and tables");
         }
 
+        /// <summary>Excel closes; what the network had still handed on runs before the next add-in starts.</summary>
         public void Dispose()
         {
             Host.Stop();
             Server.Dispose();
+            for (int i = 0; i < 10; i++)
+            {
+                System.Windows.Threading.Dispatcher.CurrentDispatcher.DoEvents(20);
+                Application.DoEvents();
+            }
         }
     }
 }

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using ExcelVEOEngine;
+using m6pb_cs;
+using Microsoft.Office.Tools.Ribbon;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+using Guid = System.Guid;
+
+namespace ExcelVEOAddIn.Tests
+{
+    /// <summary>The main ribbon's jobs, on a GenericPickListRecord table the add-in creates and saves.</summary>
+    public class RibbonJobTests
+    {
+        const string Table = "GenericPickListRecord";
+        static readonly int ItemColumn = VEOProtoHelper.GetColumnIndex(GenericPickListRecord.RecordMetadata, GenericPickListRecord.FMD_ITEM_NAME);
+
+        static Excel.Range Cell(Excel.Worksheet ws, int row, int column) => (Excel.Range)ws.Cells[row, column];
+
+        static List<string> Items(Excel.Worksheet ws)
+        {
+            var items = new List<string>();
+            for (int row = 2; Cell(ws, row, ItemColumn).Value2 != null; row++) items.Add((string)Cell(ws, row, ItemColumn).Value2);
+            return items;
+        }
+
+        static RibbonButton QueryItem(AddInSession s) => s.Ribbon.menuQueryTable.Items.OfType<RibbonButton>().SingleOrDefault(i => i.Label == Table);
+
+        /// <summary>Save on the ribbon, then wait until the publish is complete and the table is queryable again.</summary>
+        static void Save(AddInSession s)
+        {
+            s.Ribbon.buttonSave.PerformClick();
+            s.WaitFor(() => !s.AddIn.ProjectDiffManager.HasPendingProjectDiffs && QueryItem(s) != null && QueryItem(s).Enabled, "the publish");
+        }
+
+        /// <summary>A new table with one row per item, saved; its sheet shows the server's rows.</summary>
+        static Excel.Worksheet SavedTable(AddInSession s, params string[] items)
+        {
+            s.Ribbon.menuCreateTable.Items.OfType<RibbonButton>().First(i => i.Label == Table).PerformClick();
+            Excel.Worksheet ws = s.ActiveSheet;
+            for (int i = 0; i < items.Length; i++) Cell(ws, 2 + i, ItemColumn).Value2 = items[i];
+            Save(s);
+            s.WaitFor(() => Cell(ws, 2, 1).Value2 != null && Items(ws).Count == items.Length, "the saved rows back from the server");
+            return ws;
+        }
+
+        static Action<Form> Press(string button, List<string> shown = null) => form =>
+        {
+            if (shown != null) shown.Add(form.Text);
+            All(form).OfType<Button>().First(b => b.Text == button).PerformClick();
+        };
+
+        static IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+
+        [Fact]
+        public void LogInAndChooseAProject()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn(VeoServerProcess.CampusName);
+                Assert.Equal(VeoServerProcess.CampusName, s.AddIn.ActiveVEOProject.ProjectName);
+                Assert.Equal(new[] { VeoServerProcess.TowerName, VeoServerProcess.CampusName }, s.Ribbon.dropDownProjects.Items.Select(i => i.Label));
+                Assert.Equal(VeoServerProcess.CampusName, s.Ribbon.dropDownProjects.SelectedItem.Label);
+            }
+        }
+
+        [Fact]
+        public void QueryATableIntoASheet()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                SavedTable(s, "Pump", "Fan");
+                ((Excel.Worksheet)s.App.ActiveWorkbook.Worksheets["Sheet1"]).Activate();
+
+                QueryItem(s).PerformClick();
+                s.WaitFor(() => s.ActiveSheet.Name == Table, "the table's sheet in front");
+                Assert.Equal(new[] { "Pump", "Fan" }, Items(s.ActiveSheet));
+            }
+        }
+
+        [Fact]
+        public void EditARowAndSave()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                Excel.Worksheet ws = SavedTable(s, "Pump", "Fan");
+                Cell(ws, 2, ItemColumn).Value2 = "Pump 2";
+                Assert.True(s.Ribbon.buttonSave.Enabled);
+                Save(s);
+
+                Cell(ws, 2, ItemColumn).Value2 = null;
+                QueryItem(s).PerformClick();
+                s.WaitFor(() => Cell(ws, 2, ItemColumn).Value2 != null, "the second query");
+                Assert.Equal(new[] { "Pump 2", "Fan" }, Items(ws));
+            }
+        }
+
+        [Fact]
+        public void AddARowAndDeleteARow()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                Excel.Worksheet ws = SavedTable(s, "Pump", "Fan");
+                Cell(ws, 4, ItemColumn).Value2 = "Valve";
+                Assert.NotNull(Cell(ws, 4, 1).Value2);
+                ((Excel.Range)ws.Rows[2]).EntireRow.Delete();
+                Assert.Equal(2, s.AddIn.ProjectDiffManager.DiffList.Count);
+                Save(s);
+
+                QueryItem(s).PerformClick();
+                s.WaitFor(() => Items(ws).SequenceEqual(new[] { "Fan", "Valve" }), "the rows after the add and the delete");
+            }
+        }
+
+        [Fact]
+        public void DiscardPendingChanges()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                Excel.Worksheet ws = SavedTable(s, "Pump");
+                Cell(ws, 2, ItemColumn).Value2 = "Pump 2";
+                using (new DialogAnswers(DialogAnswers.Close(new List<string>())))
+                    s.Ribbon.buttonDiscard.PerformClick();
+
+                Assert.False(s.AddIn.ProjectDiffManager.HasPendingProjectDiffs);
+                Assert.False(s.Ribbon.buttonSave.Enabled);
+                s.WaitFor(() => "Pump".Equals(Cell(ws, 2, ItemColumn).Value2), "the table as the server has it");
+            }
+        }
+
+        [Fact]
+        public void AnUpdateNoticeFromAnotherClientsPublishThenUpdate()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                Excel.Worksheet ws = SavedTable(s, "Pump");
+                using (var other = new TestClient(s.Server))
+                {
+                    other.LogIn(VeoServerProcess.Admin, VeoServerProcess.AdminPassword, VeoServerProcess.TowerName);
+                    var fan = new GenericPickListRecord();
+                    fan.SetField(GenericPickListRecord.FMD_ITEM_NAME, Field.CreateBuilder().SetValueString("Fan"));
+                    other.RecordTableManager.createProjectDiffIfChangedAndAddToProjectDiffManager(null, fan, false, "Fan");
+                    var shown = new List<string>();
+                    using (new DialogAnswers(Press("Update Later", shown)))
+                    {
+                        Assert.True(other.Publish().Success);
+                        s.WaitFor(() => shown.Count == 1, "the updates notice");
+                    }
+                    Assert.Equal("Updates Available", shown[0]);
+                    Assert.Equal("Update (available)", s.Ribbon.buttonUpdate.Label);
+                }
+                s.Ribbon.buttonUpdate.PerformClick();
+                s.WaitFor(() => Items(ws).Count == 2, "the updated table");
+                Assert.Equal("Update", s.Ribbon.buttonUpdate.Label);
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordThreeTimesLeavesTheUserLoggedOut()
+        {
+            using (var s = new AddInSession())
+            {
+                var shown = new List<string>();
+                Action<Form> wrong = DialogAnswers.LogIn(VeoServerProcess.Admin, VeoServerProcess.Account, "wrong");
+                using (var answers = new DialogAnswers(wrong, DialogAnswers.Close(shown), wrong, DialogAnswers.Close(shown), wrong, DialogAnswers.Close(shown)))
+                {
+                    s.Ribbon.buttonConnect.PerformClick();
+                    Assert.Equal(0, answers.Unused);
+                }
+                Assert.Equal(3, shown.Count);
+                Assert.False(s.AddIn.NetworkManager.UserLoggedIn);
+                Assert.Empty(s.Ribbon.dropDownProjects.Items);
+            }
+        }
+    }
+}
