@@ -41,18 +41,26 @@ namespace ExcelVEOAddIn
 			connectionString = cs;
 		}
 
+        /// <summary>
+        /// The add-in's BACNET_DB_HOST setting, when set, in place of the given host.
+        /// </summary>
+        private static string databaseHost(string host) {
+            string setting = Properties.Settings.Default.BACNET_DB_HOST;
+            return string.IsNullOrEmpty(setting) ? host : setting;
+        }
+
         public void SetConnectionString_Columbia() {
             Guid projectId = new Guid("e051c539-0db4-4f21-8012-2dfa00eaf219");
 			// The database name is the project id with hyphens turned into underscores, e.g.
 			// e051c539-0db4-... gives Project_e051c539_0db4_...
 			string dbName = "Project_" + projectId.ToString ().Replace ('-', '_');
-            SetConnectionString(string.Format("server={0};uid={1};pwd={2};database={3}", "db-production.example", "DB_USER_PLACEHOLDER", "DB_PASSWORD_PLACEHOLDER", dbName));
+            SetConnectionString(string.Format("server={0};uid={1};pwd={2};database={3}", databaseHost("db-production.example"), "DB_USER_PLACEHOLDER", "DB_PASSWORD_PLACEHOLDER", dbName));
         }
 
         public void SetConnectionString_Demo() {
             Guid projectId = new Guid("5cbbd402-78a9-4396-be86-76cf3ffc6a80");
             string dbName = "Project_" + projectId.ToString().Replace('-', '_');
-            SetConnectionString(string.Format("server={0};uid={1};pwd={2};database={3}", "db-demo.example", "DB_USER_PLACEHOLDER", "DB_PASSWORD_PLACEHOLDER", dbName));
+            SetConnectionString(string.Format("server={0};uid={1};pwd={2};database={3}", databaseHost("db-demo.example"), "DB_USER_PLACEHOLDER", "DB_PASSWORD_PLACEHOLDER", dbName));
         }
 
 		public List<List<object> > GetPollingGroups() {
@@ -594,7 +602,7 @@ namespace ExcelVEOAddIn
 		}
 
 		public void RequestTriggerAlarm() {
-			VEOTable t = null;
+			VEOTable t = Globals.ThisAddIn.GetActiveVeoTable();
 			List<string> selectedIdList = t.GetSelectedVeoObjectIdList();
 			foreach (String veoId in selectedIdList) {
                 List<string> alarmValues = new List<string>();
@@ -622,7 +630,7 @@ namespace ExcelVEOAddIn
 		}
 
 		public void RequestAlarmReturnToNormal() {
-			VEOTable t = null;
+			VEOTable t = Globals.ThisAddIn.GetActiveVeoTable();
 			List<string> idList = t.GetSelectedVeoObjectIdList();
 			// An empty selection sends no request and shows no message.
 			if (idList.Count == 0) {

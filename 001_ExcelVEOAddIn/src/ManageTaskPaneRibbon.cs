@@ -413,11 +413,13 @@ namespace ExcelVEOAddIn
         internal void SetAutoSelect(bool value)
         {
             checkBoxAutoSelect.Checked = value;
+            if (viewerPaneControl != null) viewerPaneControl.SetAutoSelect(value);
         }
 
         internal void SetAutoFrame(bool value)
         {
             checkBoxAutoFrame.Checked = value;
+            if (viewerPaneControl != null) viewerPaneControl.SetAutoFrame(value);
         }
 
         internal void SetWarnAutoTag(bool value)

@@ -171,6 +171,18 @@ namespace ExcelVEOAddIn {
         internal void RemoveSelectedSensorsFromCurrentPollingGroup() {
             bacnetAdmin.RemoveSelectedSensorsFromCurrentPollingGroup();
         }
+
+        internal void CopyReadSensorCommandToClipboard() {
+            bacnetAdmin.CopyReadSensorCommandToClipboard();
+        }
+
+        internal void RequestTriggerAlarm() {
+            bacnetAdmin.RequestTriggerAlarm();
+        }
+
+        internal void RequestAlarmReturnToNormal() {
+            bacnetAdmin.RequestAlarmReturnToNormal();
+        }
         #endregion
     }
 }

@@ -282,6 +282,13 @@ namespace ExcelVEOAddIn
       return ExcelVEOEngine.VEOEngine.LOCAL_VIEWER_URL;
     }
 
+    /// <summary>Reports the tags of the scene nodes selected in the local viewer (TaskPaneControl's Query Tags).</summary>
+    public void QuerySceneGraphNodes()
+    {
+      M6Geometry.Utility.ExternalRequestHelperResult result = M6Geometry.Utility.ExternalRequestHelper.RequestGetSelectedTags(GetLocalViewerURL(), Guid.Empty.ToString());
+      ReportStatus(result.Success ? result.Response : result.ErrorMessage);
+    }
+
     private void ThisAddIn_Shutdown(object sender, System.EventArgs e)
     {
       if (_pm != null)
@@ -1459,6 +1466,21 @@ namespace ExcelVEOAddIn
       {
         Cursor.Current = Cursors.Default;
       }
+    }
+
+    /// <summary>TaskPaneControl's COBie button: the COBie deliverable.</summary>
+    public void GoCOBie()
+    {
+      CreateCobieDeliverable();
+    }
+
+    /// <summary>Reports how many object properties the local cache holds for the active project, the COBie deliverable's source.</summary>
+    public void QueryObjectProperties()
+    {
+      List<Record> cobieProperties, revitParameters;
+      Guid projectId = ActiveVEOProject == null ? Guid.Empty : Util.Convert(ActiveVEOProject.ProjectId);
+      ((PersistenceManager_SQL)pm).LoadObjectPropertiesForProject(projectId, out cobieProperties, out revitParameters, User);
+      ReportStatus(cobieProperties.Count + " COBie properties, " + revitParameters.Count + " Revit parameters");
     }
 
     private void populateCobieWorksheets_DEPRECATED(Excel.Workbook cobieWorkbook)

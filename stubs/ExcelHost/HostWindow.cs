@@ -23,7 +23,7 @@ namespace ExcelHost
         readonly ToolStripStatusLabel statusText = new ToolStripStatusLabel();
         readonly Timer refresh = new Timer { Interval = 400 };
         bool ribbonChanged = true, drawing;
-        string shownRibbon = "", shownSheets = "", shownPanes = "";
+        string shownRibbon = "", shownSheets = "", shownPanes;
         Excel.Worksheet shownSheet;
 
         const int Rows = 200, Columns = 40;
@@ -104,8 +104,15 @@ namespace ExcelHost
                 foreach (RibbonGroup group in tab.Groups.Where(g => g.Visible))
                 {
                     var box = new GroupBox { Text = group.Label, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
-                    var items = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = true, MaximumSize = new Size(600, 110) };
-                    foreach (RibbonControl item in group.Items.Where(i => i.Visible)) items.Controls.Add(ControlFor(item));
+                    // Side by side columns of at most 100 pixels (Mono sizes a wrapping panel, and a group box around a docked one, wrongly).
+                    var items = new FlowLayoutPanel { Location = new Point(3, 16), AutoSize = true, WrapContents = false };
+                    FlowLayoutPanel column = null;
+                    foreach (Control c in group.Items.Where(i => i.Visible).Select(ControlFor))
+                    {
+                        if (column == null || column.PreferredSize.Height + c.PreferredSize.Height + c.Margin.Vertical > 100)
+                            items.Controls.Add(column = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false });
+                        column.Controls.Add(c);
+                    }
                     box.Controls.Add(items);
                     row.Controls.Add(box);
                 }
@@ -141,6 +148,17 @@ namespace ExcelHost
                 var panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
                 panel.Controls.Add(new Label { Text = item.Label, AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
                 panel.Controls.Add(combo);
+                return panel;
+            }
+            if (item is RibbonEditBox)
+            {
+                var eb = (RibbonEditBox)item;
+                var text = new TextBox { Text = eb.Text, Width = 130, Enabled = item.Enabled };
+                text.Leave += (s, e) => { if (text.Text != eb.Text) eb.PerformTextChanged(text.Text); };
+                text.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) eb.PerformTextChanged(text.Text); };
+                var panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
+                panel.Controls.Add(new Label { Text = item.Label, AutoSize = true, Padding = new Padding(0, 6, 0, 0) });
+                panel.Controls.Add(text);
                 return panel;
             }
             if (item is RibbonMenu)
@@ -221,7 +239,9 @@ namespace ExcelHost
             int r1 = cells.Min(c => c.RowIndex) + 1, r2 = cells.Max(c => c.RowIndex) + 1;
             int c1 = cells.Min(c => c.ColumnIndex) + 1, c2 = cells.Max(c => c.ColumnIndex) + 1;
             Excel.Worksheet ws = Sheet;
-            ws.get_Range(ws.Cells[r1, c1], ws.Cells[r2, c2]).Select();
+            // Excel drops what an add-in's event handler throws; the selection stands.
+            try { ws.get_Range(ws.Cells[r1, c1], ws.Cells[r2, c2]).Select(); }
+            catch (Exception) { }
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for VSTO 3's ribbon (Microsoft.Office.Tools.Ribbon): OfficeRibbon with its tabs, groups and
 // controls as plain objects. Office's part (showing them, a user pressing them) is played by a host or
-// a test: PerformClick / PerformSelectionChanged raise the events, PropertyChanged and the collections'
+// a test: PerformClick / PerformSelectionChanged / PerformTextChanged raise the events, PropertyChanged and the collections'
 // CollectionChanged tell a host what to redraw. RibbonReadOnlyCollection finds the ribbons AddIn.Start made.
 using System;
 using System.Collections.ObjectModel;
@@ -115,6 +115,20 @@ namespace Microsoft.Office.Tools.Ribbon
   }
 
   public class RibbonLabel : RibbonControl { }
+
+  public class RibbonEditBox : RibbonControl
+  {
+    string text = "";
+    public string Text { get { return text; } set { Set(ref text, value ?? "", "Text"); } }
+    public event EventHandler<RibbonControlEventArgs> TextChanged;
+    /// <summary>Host hook: a user types text and leaves the box (or presses Enter); TextChanged is raised.</summary>
+    public void PerformTextChanged(string value)
+    {
+      if (!Enabled) return;
+      Text = value;
+      var h = TextChanged; if (h != null) h(this, Args);
+    }
+  }
 
   public class RibbonMenu : RibbonControl
   {

@@ -37,5 +37,17 @@ namespace ExcelVEOAddIn.Properties {
                 this["VIEWER_PORT"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string BACNET_DB_HOST {
+            get {
+                return ((string)(this["BACNET_DB_HOST"]));
+            }
+            set {
+                this["BACNET_DB_HOST"] = value;
+            }
+        }
     }
 }

@@ -149,6 +149,7 @@ namespace ExcelVEOAddIn.Reports
             this.subcontractorIdSet.Clear();
             this.subcontractorIdListSortedBySubName.Clear();
             this.inspectionIdToSubIdMap.Clear();
+            base.reportComplete();
         }
 
 
@@ -529,6 +530,7 @@ namespace ExcelVEOAddIn.Reports
             Excel.Range chartDataRange = chartSheet.get_Range(chartSheet.Cells[1, 1], chartSheet.Cells[NUM_STATUSES + 1, 2]);
             chartObj.Chart.SetSourceData(chartDataRange, Excel.XlRowCol.xlColumns);
             chartObj.Chart.ChartType = Excel.XlChartType.xlPie;
+            chartObj.Chart.HasTitle = true;
             chartObj.Chart.ChartTitle.Text = chartTitle;
             chartObj.Chart.ChartTitle.Font.Size = 10;
 

@@ -150,6 +150,7 @@ namespace ExcelVEOAddIn.Reports
             this.responsibleTeamIdSet.Clear();
             this.responsibleTeamIdListSortedByName.Clear();
             this.issueIdToResponsibleTeamIdMap.Clear();
+            base.reportComplete();
         }
 
         public override bool handleRecordQueryResponse(m6pb_cs.Msg_RecordQueryResponse rqr)

@@ -218,7 +218,9 @@ namespace Messenger_CSharp
                     System.Guid id = m6pb_cs.Guid.Convert(m.InReplyTo);
                     if (replyActions.TryGetValue(id, out onReply)) replyActions.Remove(id);
                 }
-            callback.GetDispatcher().BeginInvoke(onReply ?? (Action<Message>)Route, m);
+            Action<Message> handle = onReply ?? Route;
+            // A message still queued when the session ends (log out, stop) is dropped.
+            callback.GetDispatcher().BeginInvoke((Action)(() => { if (sessionId == session) handle(m); }));
         }
 
         void Route(Message m)
