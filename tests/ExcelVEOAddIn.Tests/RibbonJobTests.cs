@@ -163,6 +163,65 @@ namespace ExcelVEOAddIn.Tests
         }
 
         [Fact]
+        public void SaveTheActiveTablesQueryUnderANameAndRunIt()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                Excel.Worksheet ws = SavedTable(s, "Pump", "Fan");
+                using (new DialogAnswers(form => { All(form).OfType<TextBox>().Single().Text = "All items"; form.DialogResult = DialogResult.OK; }))
+                    s.Ribbon.buttonSaveQuery.PerformClick();
+                Save(s);
+                s.WaitFor(() => s.Ribbon.menuSavedQueries.Items.Count == 1, "the saved query from the server");
+                Assert.Equal(Table + ": All items", s.Ribbon.menuSavedQueries.Items[0].Label);
+
+                Cell(ws, 2, ItemColumn).Value2 = null;
+                ((RibbonButton)s.Ribbon.menuSavedQueries.Items[0]).PerformClick();
+                s.WaitFor(() => Items(ws).Count == 2, "the saved query's rows");
+            }
+        }
+
+        [Fact]
+        public void DeleteTheActiveTable()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                SavedTable(s, "Pump");
+                using (new DialogAnswers(Press("Yes")))
+                    s.Ribbon.buttonDeleteTable.PerformClick();
+                Assert.DoesNotContain(s.App.ActiveWorkbook.Worksheets.Cast<Excel.Worksheet>(), w => w.Name == Table);
+                s.Ribbon.buttonSave.PerformClick();
+                s.WaitFor(() => !s.AddIn.ProjectDiffManager.HasPendingProjectDiffs && QueryItem(s) == null, "the table gone from the server's list");
+            }
+        }
+
+        [Fact]
+        public void AColumnRenamedInTheConfigSheetReachesTheServerOnSave()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                s.Ribbon.menuCreateTable.Items.OfType<RibbonButton>().First(i => i.Label == "TrackedIssueRecord").PerformClick();
+                s.Ribbon.buttonSave.PerformClick();
+                Func<RibbonButton> item = () => s.Ribbon.menuQueryTable.Items.OfType<RibbonButton>().SingleOrDefault(i => i.Label == "TrackedIssueRecord");
+                s.WaitFor(() => item() != null && item().Enabled, "the new table");
+
+                s.Ribbon.buttonConfigureTable.PerformClick();
+                s.WaitFor(() => s.ActiveSheet.Name == "TrackedIssueRecord-Config", "the config sheet");
+                Excel.Worksheet config = s.ActiveSheet;
+                Assert.Equal("FMD_SPATIAL_NODE_LOCATION", Cell(config, 2, 1).Value2);
+                Cell(config, 2, 2).Value2 = "Location";
+                Assert.True(s.AddIn.ProjectDiffManager.HasPendingProjectDiffs);
+                s.Ribbon.buttonSave.PerformClick();
+
+                Func<string> shown = () => ((RecordMetadata)item().Tag).DefaultRuid.FieldUiDescriptorList
+                    .Single(f => f.Fmd.FieldName == "FMD_SPATIAL_NODE_LOCATION").FieldDisplayName;
+                s.WaitFor(() => !s.AddIn.ProjectDiffManager.HasPendingProjectDiffs && item() != null && shown() == "Location", "the renamed column in the table list");
+            }
+        }
+
+        [Fact]
         public void AWrongPasswordThreeTimesLeavesTheUserLoggedOut()
         {
             using (var s = new AddInSession())
