@@ -4,7 +4,6 @@
 # MariaDB (see the README), and the viewer stand-in on 8441. Closing the window stops them all.
 set -euo pipefail
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
 mono VeoServer/bin/Debug/net48/VeoServer.exe --port 8440 --seed VeoServer/bin/Debug/net48/seed.txt < <(sleep infinity) &
 server=$!
 # The viewer stand-in on 8441 reads "select ID..." and "show" from this terminal (clicks in the viewer).

@@ -23,8 +23,7 @@ namespace ExcelHost
         readonly ToolStripStatusLabel statusText = new ToolStripStatusLabel();
         readonly Timer refresh = new Timer { Interval = 400 };
         bool ribbonChanged = true, drawing;
-        string shownRibbon = "", shownSheets = "", shownPanes;
-        Excel.Worksheet shownSheet;
+        string shownSheets = "", shownPanes;
 
         const int Rows = 200, Columns = 40;
 
@@ -94,7 +93,6 @@ namespace ExcelHost
         void DrawRibbon()
         {
             var tabs = session.AddIn.RibbonObjects.SelectMany(r => r.Tabs).Where(t => t.Visible).ToList();
-            string key = string.Join("|", tabs.Select(t => t.Label));
             string selected = ribbon.SelectedTab == null ? null : ribbon.SelectedTab.Text;
             ribbon.TabPages.Clear();
             foreach (RibbonTab tab in tabs)
@@ -120,7 +118,6 @@ namespace ExcelHost
                 ribbon.TabPages.Add(page);
                 if (tab.Label == selected) ribbon.SelectedTab = page;
             }
-            shownRibbon = key;
         }
 
         Control ControlFor(RibbonControl item)
@@ -185,9 +182,8 @@ namespace ExcelHost
 
         void DrawSheets()
         {
-            Excel.Workbook wb = session.Application.ActiveWorkbook;
-            var list = wb == null ? new List<Excel.Worksheet>() : wb.Worksheets.Cast<Excel.Worksheet>().ToList();
-            string key = string.Join("|", list.Select(w => w.Name)) + "#" + (wb == null ? "" : Sheet.Name);
+            var list = session.Application.ActiveWorkbook.Worksheets.Cast<Excel.Worksheet>().ToList();
+            string key = string.Join("|", list.Select(w => w.Name)) + "#" + Sheet.Name;
             if (key == shownSheets) return;
             shownSheets = key;
             sheets.TabPages.Clear();
@@ -201,7 +197,7 @@ namespace ExcelHost
 
         void DrawGrid()
         {
-            if (grid.IsCurrentCellInEditMode || session.Application.ActiveWorkbook == null) return;
+            if (grid.IsCurrentCellInEditMode) return;
             Excel.Worksheet ws = Sheet;
             for (int r = 1; r <= Rows; r++)
                 for (int c = 1; c <= Columns; c++)
@@ -212,7 +208,6 @@ namespace ExcelHost
                     bool bold = true.Equals(((Excel.Range)ws.Cells[r, c]).Font.Bold);
                     if (bold != (grid[c - 1, r - 1].Style.Font != null)) grid[c - 1, r - 1].Style.Font = bold ? new Font(grid.Font, FontStyle.Bold) : null;
                 }
-            shownSheet = ws;
         }
 
         void DrawPanes()

@@ -15,11 +15,12 @@ namespace System.Windows.Threading
   {
     [ThreadStatic] static Dispatcher current;
     readonly Queue<Action> queue = new Queue<Action>();
+    readonly Thread thread;
     readonly Control marshal;   // its messages are handled by the creating thread's message loop
 
     Dispatcher()
     {
-      Thread = Thread.CurrentThread;
+      thread = Thread.CurrentThread;
       try { marshal = new Control(); marshal.CreateControl(); if (marshal.Handle == IntPtr.Zero) marshal = null; }
       catch (Exception) { marshal = null; }   // no display: DoEvents only
     }
@@ -27,10 +28,8 @@ namespace System.Windows.Threading
     /// <summary>The dispatcher of the calling thread, created on first use.</summary>
     public static Dispatcher CurrentDispatcher { get { return current ?? (current = new Dispatcher()); } }
 
-    public Thread Thread { get; private set; }
-
     /// <summary>Whether the calling thread is the dispatcher's thread.</summary>
-    public bool CheckAccess() { return Thread == Thread.CurrentThread; }
+    bool CheckAccess() { return thread == Thread.CurrentThread; }
 
     /// <summary>Queues method(args) to run later on the dispatcher's thread.</summary>
     public void BeginInvoke(Delegate method, params object[] args) { Post(() => Call(method, args)); }
@@ -69,7 +68,7 @@ namespace System.Windows.Threading
     /// </summary>
     public int DoEvents(int waitMilliseconds = 0)
     {
-      if (Thread != Thread.CurrentThread) throw new InvalidOperationException("DoEvents belongs to the dispatcher's thread");
+      if (!CheckAccess()) throw new InvalidOperationException("DoEvents belongs to the dispatcher's thread");
       int n = 0;
       lock (queue) if (queue.Count == 0 && waitMilliseconds > 0) Monitor.Wait(queue, waitMilliseconds);
       while (true)

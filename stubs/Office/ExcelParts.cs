@@ -111,10 +111,10 @@ namespace Microsoft.Office.Interop.Excel
     readonly Range range;
     internal FormatConditions(Range range) { this.range = range; }
 
-    /// <summary>A 2- or 3-colour scale over the range (lowest value, 50th percentile, highest), Excel's default colours.</summary>
+    /// <summary>A 3-colour scale over the range (lowest value, 50th percentile, highest), Excel's default colours (the add-in asks for 3).</summary>
     public object AddColorScale(int ColorScaleType)
     {
-      var scale = new ColorScale(range.Sheet, range.Rects, ColorScaleType == 2 ? new[] { 7039480.0, 8109667.0 } : new[] { 7039480.0, 8711167.0, 8109667.0 });
+      var scale = new ColorScale(range.Sheet, range.Rects, new[] { 7039480.0, 8711167.0, 8109667.0 });
       range.Sheet.Scales.Add(scale);
       return scale;
     }
@@ -140,7 +140,6 @@ namespace Microsoft.Office.Interop.Excel
       var colors = criteria.Select(c => Convert.ToDouble(c.FormatColor.Color)).ToList();
       double lo = nums.First(), hi = nums.Last();
       if (hi == lo) return colors[0];
-      if (colors.Count == 2) return XL.Blend(colors[0], colors[1], (v - lo) / (hi - lo));
       double pos = (nums.Count - 1) * 0.5, mid = nums[(int)pos] + (pos % 1) * (nums[Math.Min((int)pos + 1, nums.Count - 1)] - nums[(int)pos]);
       return v <= mid ? XL.Blend(colors[0], colors[1], mid == lo ? 1 : (v - lo) / (mid - lo)) : XL.Blend(colors[1], colors[2], (v - mid) / (hi - mid));
     }
@@ -172,14 +171,13 @@ namespace Microsoft.Office.Interop.Excel
     readonly Worksheet ws;
     readonly List<ChartObject> list = new List<ChartObject>();
     internal ChartObjects(Worksheet ws) { this.ws = ws; }
-    public int Count { get { return list.Count; } }
     internal ChartObject this[object Index] { get { return list[XL.Int(Index) - 1]; } }
     public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
 
-    /// <summary>A new, empty embedded chart at Left/Top with Width/Height (points).</summary>
+    /// <summary>A new, empty embedded chart (its place and size are not kept).</summary>
     public ChartObject Add(double Left, double Top, double Width, double Height)
     {
-      var o = new ChartObject { Left = Left, Top = Top, Width = Width, Height = Height, Chart = new Chart() };
+      var o = new ChartObject { Chart = new Chart() };
       list.Add(o);
       return o;
     }
@@ -188,10 +186,6 @@ namespace Microsoft.Office.Interop.Excel
   public class ChartObject
   {
     public Chart Chart { get; internal set; }
-    public double Left { get; set; }
-    public double Top { get; set; }
-    public double Width { get; set; }
-    public double Height { get; set; }
   }
 
   public class Chart
@@ -208,51 +202,37 @@ namespace Microsoft.Office.Interop.Excel
     public Legend Legend { get { if (!HasLegend) throw XL.Fail("This object has no legend."); return legend; } }
 
     /// <summary>
-    /// Series from a block of cells: one per column (xlColumns, default) or row. A first column (row)
-    /// of text gives the categories, a first row (column) of text the series names. A single series
-    /// gives the chart a title, its name.
+    /// Series from a block of cells, one per column (the add-in plots by columns, then gives series 1
+    /// its own values and categories and the chart its title).
     /// </summary>
     public void SetSourceData(Range Source, object PlotBy = null)
     {
       var raw = Source.Value2;
       var data = raw as object[,] ?? new object[,] { { raw } };
-      int lr = data.GetLowerBound(0), lc = data.GetLowerBound(1);
-      bool byRows = !XL.Missing(PlotBy) && XL.Int(PlotBy) == (int)XlRowCol.xlRows;
-      int lines = byRows ? data.GetLength(0) : data.GetLength(1), points = byRows ? data.GetLength(1) : data.GetLength(0);
-      Func<int, int, object> at = (line, point) => byRows ? data[lr + line, lc + point] : data[lr + point, lc + line];
-      bool cats = lines > 1 && Enumerable.Range(1, points - 1).Any(p => at(0, p) is string) || lines > 1 && at(0, 0) == null;
-      bool names = points > 1 && Enumerable.Range(cats ? 1 : 0, lines - (cats ? 1 : 0)).Any(l => at(l, 0) is string);
-      int first = names ? 1 : 0;
+      int lr = data.GetLowerBound(0), lc = data.GetLowerBound(1), points = data.GetLength(0);
       series.Clear();
-      for (int l = cats ? 1 : 0; l < lines; l++)
-      {
-        var s = new Series
+      for (int c = 0; c < data.GetLength(1); c++)
+        series.Add(new Series
         {
-          Values = Enumerable.Range(first, points - first).Select(p => (object)(at(l, p) is double ? (double)at(l, p) : 0.0)).ToArray(),
-          XValues = Enumerable.Range(first, points - first).Select(p => (object)(cats ? XL.Display(at(0, p), null) : (p - first + 1).ToString())).ToArray(),
-        };
-        s.Name = names ? XL.Display(at(l, 0), null) : "Series" + (series.Count + 1);
-        series.Add(s);
-      }
-      HasTitle = series.Count == 1;
-      if (HasTitle) title.Text = series[0].Name;
+          Values = Enumerable.Range(0, points).Select(p => (object)(data[lr + p, lc + c] is double ? (double)data[lr + p, lc + c] : 0.0)).ToArray(),
+          XValues = Enumerable.Range(1, points).Select(p => (object)p.ToString()).ToArray(),
+        });
     }
 
-    /// <summary>The chart's series, or (with an index) one of them.</summary>
+    /// <summary>One of the chart's series.</summary>
     public object SeriesCollection(object Index = null)
     {
-      if (XL.Missing(Index)) return series.ToList();
       int i = XL.Int(Index);
       if (i < 1 || i > series.Count) throw XL.Fail("Invalid series index");
       return series[i - 1];
     }
 
-    /// <summary>Turns on data labels on every point of every series, showing the value (or the percentage).</summary>
+    /// <summary>Turns on data labels on every point of every series, showing the value (the add-in's Type).</summary>
     public void ApplyDataLabels(XlDataLabelsType Type = XlDataLabelsType.xlDataLabelsShowValue, object LegendKey = null, object AutoText = null,
       object HasLeaderLines = null, object ShowSeriesName = null, object ShowCategoryName = null, object ShowValue = null,
       object ShowPercentage = null, object ShowBubbleSize = null, object Separator = null)
     {
-      foreach (var s in series) s.Label(Type == XlDataLabelsType.xlDataLabelsShowValue, Type == XlDataLabelsType.xlDataLabelsShowPercent);
+      foreach (var s in series) s.Label();
     }
   }
 
@@ -271,41 +251,34 @@ namespace Microsoft.Office.Interop.Excel
   {
     readonly List<Point> points = new List<Point>();
     List<DataLabel> labels;
-    internal string Name;
 
     public object Values { get; set; }
     public object XValues { get; set; }
 
+    /// <summary>The values as numbers (the cells' numbers, or the numbers the add-in set).</summary>
     internal List<double> Numbers()
     {
-      var range = Values as Range;
-      object v = range != null ? range.Value2 : Values;
-      var arr = v as Array;
-      if (arr == null) return v == null ? new List<double>() : new List<double> { Convert.ToDouble(v) };
-      return arr.Cast<object>().Select(x => x is string || x == null || x is bool ? 0.0 : Convert.ToDouble(x)).ToList();
+      var arr = Values as Array;
+      return arr == null ? new List<double>() : arr.Cast<object>().Select(x => Convert.ToDouble(x)).ToList();
     }
 
-    internal void Label(bool value, bool percent)
+    internal void Label()
     {
-      labels = new List<DataLabel>();
-      foreach (var p in Numbers()) labels.Add(new DataLabel(this, labels.Count) { ShowValue = value, ShowPercentage = percent });
+      labels = Numbers().Select((v, i) => new DataLabel(this, i) { ShowValue = true }).ToList();
     }
 
-    /// <summary>The series' data labels (after ApplyDataLabels), or (with an index) one of them.</summary>
+    /// <summary>The series' data labels (after ApplyDataLabels).</summary>
     public object DataLabels(object Index = null)
     {
       if (labels == null) throw XL.Fail("Unable to get the DataLabels property of the Series class");
-      while (labels.Count < Numbers().Count) labels.Add(new DataLabel(this, labels.Count) { ShowValue = labels.FirstOrDefault()?.ShowValue ?? true });
-      var list = new DataLabels(labels.Take(Numbers().Count).ToList());
-      return XL.Missing(Index) ? (object)list : list[XL.Int(Index)];
+      return new DataLabels(labels);
     }
 
-    /// <summary>The series' points (one per value), or (with an index) one of them.</summary>
+    /// <summary>One of the series' points (one per value).</summary>
     public object Points(object Index = null)
     {
       int n = Numbers().Count;
       while (points.Count < n) points.Add(new Point());
-      if (XL.Missing(Index)) return points.Take(n).ToList();
       int i = XL.Int(Index);
       if (i < 1 || i > n) throw XL.Fail("Invalid point index");
       return points[i - 1];
@@ -321,7 +294,6 @@ namespace Microsoft.Office.Interop.Excel
   {
     readonly List<DataLabel> list;
     internal DataLabels(List<DataLabel> list) { this.list = list; }
-    internal DataLabel this[int Index] { get { return list[Index - 1]; } }
     public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
   }
 
@@ -352,25 +324,25 @@ namespace Microsoft.Office.Interop.Excel
   // ---------------- enums (Excel's values) ----------------
 
   public enum XlAutoFilterOperator { xlAnd = 1, xlOr = 2, xlFilterValues = 7 }
-  public enum XlBordersIndex { xlEdgeLeft = 7, xlEdgeTop = 8, xlEdgeBottom = 9, xlEdgeRight = 10 }
+  public enum XlBordersIndex { xlEdgeBottom = 9 }
   public enum XlCellType { xlCellTypeVisible = 12 }
   public enum XlChartType { xlColumnClustered = 51, xlPie = 5 }
   public enum XlDataLabelPosition { xlLabelPositionBestFit = 5 }
-  public enum XlDataLabelsType { xlDataLabelsShowValue = 2, xlDataLabelsShowPercent = 3 }
+  public enum XlDataLabelsType { xlDataLabelsShowValue = 2 }
   public enum XlFindLookIn { xlValues = -4163 }
   public enum XlHAlign { xlHAlignCenter = -4108 }
-  public enum XlInsertShiftDirection { xlShiftDown = -4121, xlShiftToRight = -4161 }
+  public enum XlInsertShiftDirection { xlShiftDown = -4121 }
   public enum XlLegendPosition { xlLegendPositionBottom = -4107, xlLegendPositionRight = -4152 }
-  public enum XlLineStyle { xlContinuous = 1, xlDouble = -4119, xlLineStyleNone = -4142 }
+  public enum XlLineStyle { xlContinuous = 1, xlDouble = -4119 }
   public enum XlLookAt { xlWhole = 1, xlPart = 2 }
   public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
-  public enum XlRowCol { xlRows = 1, xlColumns = 2 }
+  public enum XlRowCol { xlColumns = 2 }
   public enum XlSearchDirection { xlNext = 1, xlPrevious = 2 }
   public enum XlSearchOrder { xlByRows = 1, xlByColumns = 2 }
   public enum XlSortDataOption { xlSortNormal = 0 }
   public enum XlSortMethod { xlPinYin = 1 }
   public enum XlSortOrder { xlAscending = 1, xlDescending = 2 }
-  public enum XlSortOrientation { xlSortColumns = 1, xlSortRows = 2 }
+  public enum XlSortOrientation { xlSortRows = 2 }
   public enum XlVAlign { xlVAlignCenter = -4108 }
-  public enum XlYesNoGuess { xlGuess = 0, xlYes = 1, xlNo = 2 }
+  public enum XlYesNoGuess { xlGuess = 0, xlNo = 2 }
 }

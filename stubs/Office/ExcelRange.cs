@@ -36,7 +36,6 @@ namespace Microsoft.Office.Interop.Excel
     Grid G { get { return Sheet.Grid; } }
     Range Cell(int r, int c) { return new Range(Sheet, new Rect(r, c, r, c)); }
     Range With(int mode) { return new Range(Sheet, Rects, mode); }
-    internal bool Is(int r, int c) { return Rects.Any(a => a.Has(r, c)); }
     internal IEnumerable<Tuple<int, int>> CellsOf(Rect a)
     {
       for (int r = a.R1; r <= a.R2; r++) for (int c = a.C1; c <= a.C2; c++) yield return Tuple.Create(r, c);
@@ -96,8 +95,7 @@ namespace Microsoft.Office.Interop.Excel
     public string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, object ReferenceStyle = null, object External = null, object RelativeTo = null)
     {
       bool r1c1 = !XL.Missing(ReferenceStyle) && XL.Int(ReferenceStyle) == (int)XlReferenceStyle.xlR1C1;
-      string s = string.Join(",", Rects.Select(a => XL.Address(a, XL.Bool(RowAbsolute, true), XL.Bool(ColumnAbsolute, true), r1c1)));
-      return XL.Bool(External, false) ? "[" + Sheet.Parent.Name + "]" + Sheet.Name + "!" + s : s;
+      return string.Join(",", Rects.Select(a => XL.Address(a, XL.Bool(RowAbsolute, true), XL.Bool(ColumnAbsolute, true), r1c1)));
     }
 
     // ---- values ----
@@ -251,19 +249,18 @@ namespace Microsoft.Office.Interop.Excel
 
     // ---- structure ----
 
-    /// <summary>Inserts cells above (xlShiftDown, default) or left of (xlShiftToRight) the range; whole rows or columns for such ranges.</summary>
-    public object Insert(object Shift = null, object CopyOrigin = null) { Move(Shift, +1); return true; }
+    /// <summary>Inserts cells above the range (the add-in asks for xlShiftDown); whole columns for a columns range.</summary>
+    public object Insert(object Shift = null, object CopyOrigin = null) { Move(+1); return true; }
 
-    /// <summary>Deletes the cells, shifting the rest up (xlShiftUp) or left (xlShiftToLeft); whole rows or columns for such ranges.</summary>
-    public object Delete(object Shift = null) { Move(Shift, -1); return true; }
+    /// <summary>Deletes the cells, shifting the rest up (the callers delete whole rows); whole columns for a columns range.</summary>
+    public object Delete(object Shift = null) { Move(-1); return true; }
 
-    void Move(object shift, int sign)
+    void Move(int sign)
     {
       var before = Rects;
       foreach (var a in before.OrderByDescending(x => x.R1).ThenByDescending(x => x.C1))
       {
-        bool down = a.FullRows || !a.FullCols && (XL.Missing(shift) ? sign > 0 || a.Cols >= a.Rows
-          : XL.Int(shift) == (int)XlInsertShiftDirection.xlShiftDown || XL.Int(shift) == -4162);
+        bool down = a.FullRows || !a.FullCols;
         var m = down ? new LineMove(true, a.R1, sign * a.Rows, a.C1, a.C2) : new LineMove(false, a.C1, sign * a.Cols, a.R1, a.R2);
         G.Shift(m.Rows, m.At, m.N, m.Lo, m.Hi);
         Sheet.Moved(m);
@@ -282,18 +279,11 @@ namespace Microsoft.Office.Interop.Excel
       return true;
     }
 
-    /// <summary>Makes a cell of the selection the active cell, or selects the range.</summary>
-    public object Activate()
-    {
-      if (Sheet.IsActive && First.Cells == 1 && Sheet.Selection.Is(Row, Column)) { Sheet.ActiveCellAt = Cell(Row, Column); return true; }
-      return Select();
-    }
-
     // ---- search, special cells, sort, filter ----
 
     /// <summary>
-    /// Searches the shown values for What (wildcards * ? ~), after After (default the top left cell,
-    /// which is looked at last), by rows or columns, forwards or backwards, wrapping around. LookIn,
+    /// Searches the shown values for What (wildcards * ? ~), after the top left cell (which is looked
+    /// at last; the add-in passes no After), by rows or columns, forwards or backwards, wrapping around. LookIn,
     /// LookAt and SearchOrder are remembered between calls as in Excel. Null when nothing matches.
     /// </summary>
     public Range Find(object What, object After = null, object LookIn = null, object LookAt = null, object SearchOrder = null,
@@ -306,8 +296,7 @@ namespace Microsoft.Office.Interop.Excel
       string what = What is double ? XL.General((double)What) : What is DateTime ? ((DateTime)What).ToShortDateString() : Convert.ToString(What);
       var rx = XL.Wildcard(what, app.FindLookAt == XlLookAt.xlWhole, XL.Bool(MatchCase, false));
       Func<int, int, long> order = (r, c) => byRows ? ((long)r << 20) + c : ((long)c << 21) + r;
-      var after = XL.Missing(After) ? Cell(Row, Column) : (Range)After;
-      long start = order(after.Row, after.Column);
+      long start = order(Row, Column);
       var hits = new List<Tuple<long, int, int>>();
       lock (G)
         foreach (var a in Rects)
@@ -351,8 +340,8 @@ namespace Microsoft.Office.Interop.Excel
 
     /// <summary>
     /// Sorts the rows of the first area (within the used rows) by up to three key columns, values and
-    /// cell formats moving together; blanks last. With a header (xlYes, or xlGuess on the sheet's
-    /// AutoFilter range or a bold text first row) the first row stays.
+    /// cell formats moving together; blanks last. With a header (xlGuess on the sheet's AutoFilter range
+    /// or a bold text first row) the first row stays.
     /// </summary>
     public object Sort(object Key1 = null, XlSortOrder Order1 = XlSortOrder.xlAscending, object Key2 = null, object Type = null,
       XlSortOrder Order2 = XlSortOrder.xlAscending, object Key3 = null, XlSortOrder Order3 = XlSortOrder.xlAscending,
@@ -368,7 +357,7 @@ namespace Microsoft.Office.Interop.Excel
         .ToList();
       if (keys.Count == 0) throw XL.Fail("Sort method of Range class failed");
       var af = Sheet.Filter;
-      bool header = Header == XlYesNoGuess.xlYes || Header == XlYesNoGuess.xlGuess &&
+      bool header = Header == XlYesNoGuess.xlGuess &&
         (af != null && af.Rect.R1 == f.R1 || keys.All(k => G.Get(f.R1, k.Item1) is string && true.Equals(G.Format(f.R1, k.Item1, "Font.Bold"))));
       var used = Sheet.UsedRect;
       int top = header ? f.R1 + 1 : f.R1, bottom = Math.Min(f.R2, used.R2), right = Math.Max(keys.Max(k => k.Item1), Math.Min(f.C2, used.C2)), width = right - f.C1 + 1;
@@ -409,18 +398,16 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// Sets up the sheet's AutoFilter on this range (a single row: down its current region) and filters
     /// column Field by Criteria1/Criteria2 ("=x", "&lt;&gt;x", "&gt;5", "*part*", a value list with
-    /// xlFilterValues); no criteria shows that column again; no Field turns the AutoFilter off.
+    /// xlFilterValues); no criteria shows that column again.
     /// </summary>
     public object AutoFilter(object Field = null, object Criteria1 = null, XlAutoFilterOperator Operator = XlAutoFilterOperator.xlAnd, object Criteria2 = null, object VisibleDropDown = null)
     {
       var af = Sheet.Filter;
-      if (XL.Missing(Field) && af != null) { Sheet.AutoFilterMode = false; return true; }
       if (af == null)
       {
         var f = First; var reg = Sheet.Region(f.R1, f.C1);
         Sheet.Filter = af = new AutoFilter(Sheet, f.Rows > 1 ? f : new Rect(f.R1, Math.Min(f.C1, reg.C1), Math.Max(f.R2, reg.R2), Math.Max(f.C2, reg.C2)));
       }
-      if (XL.Missing(Field)) return true;
       int i = XL.Int(Field);
       if (i < 1 || i > af.Filters.Count) throw XL.Fail("AutoFilter method of Range class failed");
       af.Filters[i].Define(Criteria1, Operator, Criteria2);

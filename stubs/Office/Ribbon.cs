@@ -10,8 +10,6 @@ using Microsoft.Office.Tools;
 
 namespace Microsoft.Office.Tools.Ribbon
 {
-  public class RibbonUIEventArgs : EventArgs { }
-
   public class RibbonControlEventArgs : EventArgs
   {
     internal RibbonControlEventArgs(RibbonControl control) { Control = control; }
@@ -23,8 +21,6 @@ namespace Microsoft.Office.Tools.Ribbon
   {
     public string Name { get; set; }
     public ObservableCollection<RibbonTab> Tabs { get; } = new ObservableCollection<RibbonTab>();
-    public event EventHandler<RibbonUIEventArgs> Load;
-    internal void RaiseLoad() { var h = Load; if (h != null) h(this, new RibbonUIEventArgs()); }
   }
 
   /// <summary>Globals.Ribbons: the ribbons of the running add-in, by class.</summary>
@@ -134,6 +130,4 @@ namespace Microsoft.Office.Tools.Ribbon
   {
     public ObservableCollection<RibbonControl> Items { get; } = new ObservableCollection<RibbonControl>();
   }
-
-  public class RibbonSeparator : RibbonControl { }
 }

@@ -45,15 +45,6 @@ namespace Microsoft.Office.Core
   public enum MsoTriState { msoFalse = 0, msoTrue = -1 }
 }
 
-namespace Microsoft.Office.Tools.Excel
-{
-  [AttributeUsage(AttributeTargets.Assembly)]
-  public sealed class ExcelLocale1033Attribute : Attribute
-  {
-    public ExcelLocale1033Attribute(bool value) { }
-  }
-}
-
 namespace Microsoft.Office.Tools.Excel.Extensions
 {
   public static class WorkbookExtensions { }
@@ -63,8 +54,8 @@ namespace Microsoft.Office.Tools
 {
   /// <summary>
   /// VSTO 3's add-in base. Excel's part is played by a host: Start(application) runs Initialize,
-  /// InitializeDataBindings, creates the add-in's ribbons (each OfficeRibbon class in its assembly)
-  /// and raises their Load, then FinishInitialization (which raises Startup); Stop() runs OnShutdown
+  /// InitializeDataBindings, creates the add-in's ribbons (each OfficeRibbon class in its assembly),
+  /// then FinishInitialization (which raises Startup); Stop() runs OnShutdown
   /// (which raises Shutdown).
   /// </summary>
   public class AddIn
@@ -118,7 +109,6 @@ namespace Microsoft.Office.Tools
         var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
         if (ctor != null) ribbons.Add((OfficeRibbon)ctor.Invoke(null));
       }
-      foreach (var ribbon in ribbons) ribbon.RaiseLoad();
       FinishInitialization();
     }
 

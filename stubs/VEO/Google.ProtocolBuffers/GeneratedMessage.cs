@@ -242,15 +242,9 @@ namespace Google.ProtocolBuffers
         protected TBuilder Clear(int n) { fields.Clear(n); return (TBuilder)this; }
         protected IList<T> List<T>(int n) => fields.List<T>(n, true);
         protected int Count(int n) => fields.Count(n);
-        protected T Item<T>(int n, int index) => fields.List<T>(n, true)[index];
         protected TBuilder Add<T>(int n, T value)
         {
             fields.List<T>(n, true).Add(value == null ? throw new ArgumentNullException(nameof(value)) : value);
-            return (TBuilder)this;
-        }
-        protected TBuilder AddRange<T>(int n, IEnumerable<T> values)
-        {
-            foreach (T v in values) Add(n, v);
             return (TBuilder)this;
         }
         protected TBuilder SetAt<T>(int n, int index, T value) { fields.List<T>(n, true)[index] = value; return (TBuilder)this; }

@@ -106,9 +106,9 @@ namespace M6Geometry.Persistence
         {
             cobieProperties = new List<Record>();
             revitParameters = new List<Record>();
-            foreach (var e in Entries("record").Where(e => e.Key == projectId))
+            foreach (m6pb_cs.Record row in Records(projectId))
             {
-                Record r = Record.FromRecord(m6pb_cs.Record.ParseFrom(e.Value));
+                Record r = Record.FromRecord(row);
                 if (r is RevitParameter) revitParameters.Add(r);
                 else if (r is ObjectProperty) cobieProperties.Add(r);
             }

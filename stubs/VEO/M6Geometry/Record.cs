@@ -337,8 +337,6 @@ namespace M6Geometry.ObjectProperties
             if (userId) fuid.GuidSubtype = FieldUIDescriptor.Types.GuidSubtype.USER_IDENTIFIER;
             return fuid;
         }
-
-        protected static Guid IdOf(RecordMetadata rmd) => PGuid.Convert(rmd.Id);
         #endregion
 
         #region field values
@@ -349,11 +347,6 @@ namespace M6Geometry.ObjectProperties
             : t == VST.UNSIGNED_INT ? Kind.UInt : t == VST.FLOAT ? Kind.Float : t == VST.DOUBLE ? Kind.Double : t == VST.FVST_BOOL ? Kind.Bool
             : t == VST.GUID ? Kind.Guid : t == VST.FVST_UTCTIMESTAMP ? Kind.Time : t == VST.FVST_LOCAL_TIMESTAMP ? Kind.LocalTime
             : t == VST.kBytes ? Kind.Bytes : Kind.None;
-
-        static VST TypeOf(Kind k) =>
-            k == Kind.Int ? VST.FVST_INT32 : k == Kind.Long ? VST.FVST_INT64 : k == Kind.UInt ? VST.UNSIGNED_INT : k == Kind.Float ? VST.FLOAT
-            : k == Kind.Double ? VST.DOUBLE : k == Kind.Bool ? VST.FVST_BOOL : k == Kind.Guid ? VST.GUID : k == Kind.Time ? VST.FVST_UTCTIMESTAMP
-            : k == Kind.LocalTime ? VST.FVST_LOCAL_TIMESTAMP : k == Kind.Bytes ? VST.kBytes : VST.FVST_STRING;
 
         static bool Holds(Field f, Kind k)
         {

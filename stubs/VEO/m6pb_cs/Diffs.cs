@@ -22,7 +22,7 @@ namespace m6pb_cs
     {
         public IList<Column> PrimaryKeyList => List<Column>(1);
         public IList<Column> UpdateList => List<Column>(2); public int UpdateCount => Count(2);
-        public IList<Column> UndoList => List<Column>(3); public int UndoCount => Count(3);
+        public int UndoCount => Count(3);
         public sealed class Builder : GeneratedBuilder<ColumnUpdate, Builder>
         {
             public Builder AddPrimaryKey(Column value) => Add(1, value);
@@ -144,7 +144,6 @@ namespace m6pb_cs
         public Types.VeoCommandCallback VeoCommandCallback => Get<Types.VeoCommandCallback>(3);
         public ProjectDiff_RecordTable ProjectDiffRecordTable => Get<ProjectDiff_RecordTable>(4);
         public bool HasProjectDiffRecordTable => Has(4);
-        public ProjectDiff_Document ProjectDiffDocument => Get<ProjectDiff_Document>(5);
         public static class Types
         {
             public enum VeoCommandCallback
@@ -169,7 +168,6 @@ namespace m6pb_cs
             public Builder SetVeoCommandCallback(Types.VeoCommandCallback value) => Set(3, value);
             public ProjectDiff_RecordTable ProjectDiffRecordTable { get => Get<ProjectDiff_RecordTable>(4); set => Put(4, value); }
             public Builder SetProjectDiffRecordTable(ProjectDiff_RecordTable value) => Set(4, value);
-            public ProjectDiff_Document ProjectDiffDocument { get => Get<ProjectDiff_Document>(5); set => Put(5, value); }
             public Builder SetProjectDiffDocument(ProjectDiff_Document value) => Set(5, value);
         }
     }
@@ -177,7 +175,6 @@ namespace m6pb_cs
     public sealed class ProjectDiff_Document : GeneratedMessage<ProjectDiff_Document, ProjectDiff_Document.Builder>
     {
         public Types.DocumentDiffType DocumentDiffType => Get<Types.DocumentDiffType>(1);
-        public IList<DirectoryDiff> DirectoryDiffList => List<DirectoryDiff>(2);
         public static class Types
         {
             public enum DocumentDiffType
@@ -199,7 +196,7 @@ namespace m6pb_cs
         public Guid TableId => Get<Guid>(2);
         public RecordMetadata TableDefinition => Get<RecordMetadata>(3);
         public IList<Record> RowList => List<Record>(4); public int RowCount => Count(4);
-        public IList<Record> UndoRowList => List<Record>(5); public int UndoRowCount => Count(5);
+        public int UndoRowCount => Count(5);
         public IList<ColumnUpdate> ColumnUpdateList => List<ColumnUpdate>(6);
         public string RuidName => Get<string>(7);
         public RecordUIDescriptor Ruid => Get<RecordUIDescriptor>(8);

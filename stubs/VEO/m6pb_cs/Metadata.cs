@@ -252,7 +252,6 @@ namespace m6pb_cs
             public RecordUIDescriptor DefaultRuid { get => Get<RecordUIDescriptor>(5); set => Put(5, value); }
             public int FieldIndexInstanceId { get => Get<int>(6); set => Put(6, value); }
             public int DEPRECATEDAssetTagField { get => Get<int>(7); set => Put(7, value); }
-            public Builder AddDEPRECATEDAutoTagField(int value) => Add(8, value);
         }
     }
 
@@ -274,7 +273,6 @@ namespace m6pb_cs
         public IList<int> UniqueIdTagList => List<int>(3); public int UniqueIdTagCount => Count(3);
         public IList<int> AutoTagFieldList => List<int>(4);
         public IList<int> SpatialFieldList => List<int>(5); public int SpatialFieldCount => Count(5);
-        public int ThumbnailIdField => Get<int>(6);
         public IList<FieldRelationshipInfo> DependentFieldInfoList => List<FieldRelationshipInfo>(7);
         public IList<ResultOrder> DefaultResultOrderList => List<ResultOrder>(8);
         public int DefaultResultOrderCount => Count(8);
@@ -293,8 +291,6 @@ namespace m6pb_cs
             public int UniqueIdTagCount => Count(3);
             public Builder AddUniqueIdTag(int value) => Add(3, value);
             public Builder AddAutoTagField(int value) => Add(4, value);
-            public Builder AddSpatialField(int value) => Add(5, value);
-            public int ThumbnailIdField { get => Get<int>(6); set => Put(6, value); }
             public Builder SetThumbnailIdField(int value) => Set(6, value);
             public Builder AddDependentFieldInfo(FieldRelationshipInfo value) => Add(7, value);
             public Builder AddDependentFieldInfo(FieldRelationshipInfo.Builder value) => Add(7, value.Build());

@@ -13,7 +13,6 @@ namespace m6pb_cs
         public string Name => Get<string>(2);
         public EditAccessGroup.Types.AccessGroupType AccessGroupType => Get<EditAccessGroup.Types.AccessGroupType>(3);
         public IList<Guid> UserIdList => List<Guid>(4); public int UserIdCount => Count(4);
-        public IList<Guid> SubGroupIdList => List<Guid>(5);
         public int SubGroupIdCount => Count(5);
         public Guid GetSubGroupId(int index) => Item<Guid>(5, index);
         public Guid Id => Get<Guid>(6);
@@ -23,7 +22,6 @@ namespace m6pb_cs
             public string Name { get => Get<string>(2); set => Put(2, value); }
             public EditAccessGroup.Types.AccessGroupType AccessGroupType { get => Get<EditAccessGroup.Types.AccessGroupType>(3); set => Put(3, value); }
             public Builder AddUserId(Guid value) => Add(4, value);
-            public Builder AddSubGroupId(Guid value) => Add(5, value);
             public Guid Id { get => Get<Guid>(6); set => Put(6, value); }
         }
     }
@@ -90,7 +88,7 @@ namespace m6pb_cs
             public Guid ProjectId { get => Get<Guid>(2); set => Put(2, value); }
             public string Prefix { get => Get<string>(3); set => Put(3, value); }
             public int PadTo { get => Get<int>(4); set => Put(4, value); }
-            public IList<Guid> GuidList => List<Guid>(5); public Builder AddGuid(Guid value) => Add(5, value);
+            public IList<Guid> GuidList => List<Guid>(5);
         }
     }
 
