@@ -337,6 +337,8 @@ namespace ExcelVEOAddIn
                 {
                     veoConfigTable.ClearPendingChange();
                 }
+                Globals.ThisAddIn.QueriesToBeDeleted.Clear();
+                Globals.ThisAddIn.OriginalForEditedSavedQueryMap.Clear();
 
                 Globals.Ribbons.ManageTaskPaneRibbon.EnableTableCreation();
             }

@@ -365,7 +365,8 @@ namespace ExcelVEOAddIn.Tests
                 Publish(s, new Record[0], ChecklistTemplateRecord.RecordMetadata);
                 NewSheet(s, new object[] { "Name of the checklist", "Parent category", "Name of the category", "Question text", "Question response type", "Options", "Acceptable to pass" },
                     new object[] { "AHU start-up", "Mechanical", "Fans", "Do the fans turn?", "text", "", "" },
-                    new object[] { "AHU start-up", "Mechanical", "Fans", "Are the belts tight?", "text", "", "" });
+                    new object[] { "AHU start-up", "Mechanical", "Fans", "Are the belts tight?", "text", "", "" },
+                    new object[] { "AHU start-up", "Mechanical", "Mechanical", "Is the unit level?", "text", "", "" });
 
                 using (new DialogAnswers(Press("OK")))
                 {
@@ -384,8 +385,9 @@ namespace ExcelVEOAddIn.Tests
                 }
                 Assert.Contains("Import is successful.", shown.Single());
                 Assert.Equal("AHU start-up", Pending(s, ChecklistTemplateRecord.RecordMetadata).Single().RowList.Single().GetField(ChecklistTemplateRecord.FMD_TEMPLATE_NAME.Index).ValueString);
-                Assert.Equal(2, Pending(s, ChecklistQuestionRecord.RecordMetadata).Single().RowCount);
-                Assert.Single(Pending(s, ChecklistQuestionCategoryRecord.RecordMetadata));
+                Assert.Equal(3, Pending(s, ChecklistQuestionRecord.RecordMetadata).Single().RowCount);
+                // "Mechanical" once, as its own level 1 row and as the parent of "Fans".
+                Assert.Equal(2, Pending(s, ChecklistQuestionCategoryRecord.RecordMetadata).Single().RowCount);
                 Assert.False(s.Ribbon.buttonImportChecklists.Enabled);
             }
         }
@@ -451,6 +453,8 @@ namespace ExcelVEOAddIn.Tests
                 var phases = PaneControl<ListView>(s.AddIn.TaskPane_CxPhaseSummary, "listView_Phases");
                 Assert.Equal(FirstPhase, phases.Items.Cast<ListViewItem>().Single().Text);
                 Assert.Equal("In Progress", phases.Items[0].SubItems[1].Text);
+                ws.get_Range(Cell(ws, 2, IntelCxItemRecord.RecordMetadata, IntelCxItemRecord.FMD_CX_ITEM_ID), Cell(ws, 3, IntelCxItemRecord.RecordMetadata, IntelCxItemRecord.FMD_CX_ITEM_ID)).Select();
+                Assert.Equal("<select a single Cx item row>", PaneControl<Control>(s.AddIn.TaskPane_CxPhaseSummary, "labelSelectedCxItem").Text);
                 s.Ribbon.toggleButtonCxPhaseSummary.PerformClick();
                 Assert.False(s.AddIn.TaskPane_CxPhaseSummary.Visible);
             }

@@ -80,6 +80,7 @@ namespace ExcelVEOAddIn.Tests
                 session.Ribbon.buttonSave.PerformClick();
                 session.WaitFor(() => SavedOnServer(session, Pumps) && SavedOnServer(session, Fans), "the saved queries back from the server");
 
+                byte[] unfiltered = session.AddIn.SavedQueryMap[Pumps].Value.ToByteArray();
                 Action<Form> advanced = form =>
                 {
                     Find<ComboBox>(form, "comboBoxTable").SelectedItem = Pumps.Key;
@@ -100,6 +101,13 @@ namespace ExcelVEOAddIn.Tests
                     session.Ribbon.buttonAdvanced.PerformClick();
                 session.Ribbon.buttonSave.PerformClick();
                 session.WaitFor(() => !session.AddIn.ProjectDiffManager.HasPendingProjectDiffs, "the publish");
+
+                // A Discard after the Save keeps the saved queries as saved.
+                ((Excel.Range)session.ActiveSheet.Cells[2, column]).Value2 = "Valve";
+                using (new DialogAnswers(DialogAnswers.Close(new List<string>())))
+                    session.Ribbon.buttonDiscard.PerformClick();
+                Assert.DoesNotContain(session.Ribbon.menuSavedQueries.Items, i => Fans.Equals(i.Tag));
+                Assert.NotEqual(unfiltered, session.AddIn.SavedQueryMap[Pumps].Value.ToByteArray());
 
                 // Logged in again (the table sheets closed), the saved queries are what the server holds.
                 using (new DialogAnswers(form => form.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick()))

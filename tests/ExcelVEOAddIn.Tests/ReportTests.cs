@@ -162,6 +162,7 @@ namespace ExcelVEOAddIn.Tests
                 PublishIssues(s);
 
                 Excel.Worksheet ws = Run(s, s.Ribbon.buttonIssueStatsByGroupPie, "VEO Issue Report");
+                Assert.EndsWith("| | | | | ", Line(ws, 1, 6));
                 Assert.Equal(new[] { "Commissioning: Open 1, In Progress 1, Closed 1", Writers + ": Closed 1, Disputed 1", "Project TOTALS: Open 1, In Progress 1, Closed 2, Disputed 1" }, Pies(ws));
                 var disputed = (Excel.Point)((Excel.Series)((Excel.ChartObject)ws.ChartObjects(2)).Chart.SeriesCollection(1)).Points(2);
                 Assert.Equal((double)System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(192, 80, 77)), disputed.Interior.Color);

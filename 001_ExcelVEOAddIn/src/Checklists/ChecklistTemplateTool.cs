@@ -279,9 +279,10 @@ namespace ExcelVEOAddIn.Checklists
 
                 Guid id = Guid.Empty;
                 // The key includes template and parent, so the same category name under a
-                // different parent or template gets a separate id.
+                // different parent or template gets a separate id. A level 1 row is keyed with an
+                // empty parent part, as its children key it.
                 StringTriple st = new StringTriple() {
-                    s1 = templateName, s2 = pName, s3 = name };
+                    s1 = templateName, s2 = pName == name ? "" : pName, s3 = name };
                 if (!tempMap.ContainsKey(st))
                 {
                     id = Guid.NewGuid();

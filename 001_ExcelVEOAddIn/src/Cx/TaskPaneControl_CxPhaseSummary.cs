@@ -97,8 +97,8 @@ namespace ExcelVEOAddIn.Cx {
         private void syncSelection(IntelCxItemRecord cxItem) {
             selectedCxItem = cxItem;
             if (cxItem == null) {
-                this.labelSelectedCxItem.Text = "<select a single Cx item row>";
                 populatePhasesListView(null,null);
+                this.labelSelectedCxItem.Text = "<select a single Cx item row>";
                 populateIssuesListView("",null);
                 return;
             }

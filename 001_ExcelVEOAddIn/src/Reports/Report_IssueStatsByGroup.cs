@@ -339,7 +339,7 @@ namespace ExcelVEOAddIn.Reports
                 {
                     Excel.Range tlr = chartSheet.get_Range(
                         chartSheet.Cells[1, 2], chartSheet.Cells[1, COL_LAST_STATUS]);
-                    tlr.Value2 = new string[] { " ", " ", " " };
+                    tlr.Value2 = Enumerable.Repeat(" ", STATUS_NAMES.Length).ToArray();
 
                     // In chart-only mode column 1 is widened so the charts sit over a single wide
                     // column.
