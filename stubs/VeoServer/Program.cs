@@ -14,6 +14,7 @@ using System.Text;
 using System.Threading;
 using Google.ProtocolBuffers;
 using Message = m6pb_cs.Message;
+using RecordMetadata = m6pb_cs.RecordMetadata;
 
 namespace VeoServer
 {
@@ -23,12 +24,13 @@ namespace VeoServer
     ///   user NAME PASSWORD admin|readonly [EMAIL]
     ///   team NAME USER...
     ///   project GUID NAME...
+    ///   table PROJECT-GUID RECORD-TYPE-NAME   (an empty table of a record class of stubs/VEO, as if another client had published it)
     /// </summary>
     sealed class Seed
     {
         public sealed class User { public string Name, Password, Email; public bool Admin; public Guid Id; }
         public sealed class Team { public string Name; public List<string> Members; }
-        public sealed class Project { public Guid Id; public string Name; }
+        public sealed class Project { public Guid Id; public string Name; public readonly List<RecordMetadata> Tables = new List<RecordMetadata>(); }
 
         public string Account = "";
         public Guid AccountId;
@@ -52,6 +54,10 @@ namespace VeoServer
                     seed.Users.Add(new User { Name = w[1], Password = w[2], Admin = w[3] == "admin", Email = w.Length == 5 ? w[4] : "" });
                 else if (w[0] == "team" && w.Length >= 3) seed.Teams.Add(new Team { Name = w[1], Members = w.Skip(2).ToList() });
                 else if (w[0] == "project" && w.Length >= 3 && Guid.TryParse(w[1], out Guid id)) seed.Projects.Add(new Project { Id = id, Name = rest });
+                else if (w[0] == "table" && w.Length == 3 && Guid.TryParse(w[1], out Guid projectId)
+                    && seed.Projects.FirstOrDefault(p => p.Id == projectId) is Project project
+                    && typeof(M6Geometry.ObjectProperties.Record).Assembly.GetType("ExcelVEOAddIn." + w[2])?.GetField("RecordMetadata")?.GetValue(null) is RecordMetadata rmd)
+                    project.Tables.Add(rmd);
                 else throw new FormatException(path + ":" + lineNo + ": cannot read '" + line + "'");
             }
             seed.AccountId = NameGuid("account/" + seed.Account);

@@ -61,7 +61,11 @@ namespace VeoServer
         public Server(Seed seed)
         {
             Seed = seed;
-            foreach (Seed.Project p in seed.Projects) projects[p.Id] = new Project(p.Id, p.Name, AccessGroups(p));
+            foreach (Seed.Project p in seed.Projects)
+            {
+                projects[p.Id] = new Project(p.Id, p.Name, AccessGroups(p));
+                projects[p.Id].Tables.AddRange(p.Tables.Select(rmd => new Table { Id = PGuid.Convert(rmd.Id), Definition = rmd }));
+            }
         }
 
         /// <summary>Per project: "NAME Write" (the admin users), "NAME Read" (all users) and one group per seed team.</summary>

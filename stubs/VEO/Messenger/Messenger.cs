@@ -105,7 +105,7 @@ namespace Messenger_CSharp
         {
             Client c = Find(session);
             try { Http("POST", SessionUri(c, "/send"), message.ToByteArray(), out HttpStatusCode _); }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e is IOException)
             {
                 c.Receiving = false;
                 Deliver(() => handler.HandleException(session, e));
