@@ -1,7 +1,9 @@
 // Stand-in for Excel's window: the add-in's ribbon tabs as WinForms controls wired to the ribbon
 // events, the active worksheet as a grid (an edit writes the cell, a selection selects the range,
-// both raising Excel's events), one tab per sheet, the visible task panes at the side and the
-// status bar. It redraws from the object model on a timer, so added and deleted sheets show up.
+// both raising Excel's events; cells drawn in their fill and font colours), one tab per sheet, the
+// visible task panes at the side and the status bar. Right-click menus: the grid's Delete (the
+// selected rows) and Fill Colour..., the sheet tabs' Insert and Rename.... It redraws from the
+// object model on a timer, so added and deleted sheets show up.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -16,7 +18,7 @@ namespace ExcelHost
     {
         readonly HostSession session;
         readonly TabControl ribbon = new TabControl { Dock = DockStyle.Top, Height = 150 };
-        readonly DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersWidth = 50 };
+        readonly DataGridView grid = new SheetGrid { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersWidth = 50 };
         readonly TabControl sheets = new TabControl { Dock = DockStyle.Bottom, Height = 24 };
         readonly FlowLayoutPanel panes = new FlowLayoutPanel { Dock = DockStyle.Right, Width = 320, FlowDirection = FlowDirection.TopDown, AutoScroll = true };
         readonly StatusStrip status = new StatusStrip();
@@ -45,6 +47,22 @@ namespace ExcelHost
             grid.SelectionChanged += (s, e) => SelectInSheet();
             grid.CellDoubleClick += (s, e) => { SelectInSheet(); session.Application.DoubleClick(); };
             sheets.SelectedIndexChanged += (s, e) => { if (!drawing && sheets.SelectedTab != null) ((Excel.Worksheet)sheets.SelectedTab.Tag).Activate(); };
+            grid.ContextMenuStrip = new ContextMenuStrip();
+            grid.ContextMenuStrip.Items.Add("Delete", null, (s, e) => OnSelection(range => range.EntireRow.Delete()));
+            grid.ContextMenuStrip.Items.Add("Fill Colour...", null, (s, e) =>
+            {
+                using (var dialog = new ColorDialog())
+                    if (dialog.ShowDialog(this) == DialogResult.OK) OnSelection(range => range.Interior.Color = ColorTranslator.ToOle(dialog.Color));
+            });
+            sheets.ContextMenuStrip = new ContextMenuStrip();
+            sheets.ContextMenuStrip.Items.Add("Insert", null, (s, e) => session.Application.ActiveWorkbook.Worksheets.Add());
+            sheets.ContextMenuStrip.Items.Add("Rename...", null, (s, e) => RenameSheet());
+            // As in Excel, a right-click on a sheet's tab makes it the active sheet first.
+            sheets.MouseDown += (s, e) =>
+            {
+                for (int i = 0; e.Button == MouseButtons.Right && i < sheets.TabCount; i++)
+                    if (sheets.GetTabRect(i).Contains(e.Location)) sheets.SelectedIndex = i;
+            };
             foreach (OfficeRibbon r in session.AddIn.RibbonObjects) Watch(r);
             refresh.Tick += (s, e) => Redraw();
             refresh.Start();
@@ -207,7 +225,41 @@ namespace ExcelHost
                     if (!value.Equals(grid[c - 1, r - 1].Value as string ?? "")) grid[c - 1, r - 1].Value = value;
                     bool bold = true.Equals(((Excel.Range)ws.Cells[r, c]).Font.Bold);
                     if (bold != (grid[c - 1, r - 1].Style.Font != null)) grid[c - 1, r - 1].Style.Font = bold ? new Font(grid.Font, FontStyle.Bold) : null;
+                    Color back = OleColor(((Excel.Range)ws.Cells[r, c]).Interior.Color, 16777215), fore = OleColor(((Excel.Range)ws.Cells[r, c]).Font.Color, 0);
+                    if (grid[c - 1, r - 1].Style.BackColor != back) grid[c - 1, r - 1].Style.BackColor = back;
+                    if (grid[c - 1, r - 1].Style.ForeColor != fore) grid[c - 1, r - 1].Style.ForeColor = fore;
                 }
+        }
+
+        /// <summary>An Excel colour (BGR) as the grid's colour; Excel's default (white fill, black font) as the grid's own.</summary>
+        static Color OleColor(object value, int excelDefault)
+        {
+            int ole = value is double ? (int)(double)value : excelDefault;
+            return ole == excelDefault ? Color.Empty : ColorTranslator.FromOle(ole);
+        }
+
+        /// <summary>The active sheet's new name, typed in a small input box; a name Excel refuses is said so.</summary>
+        void RenameSheet()
+        {
+            var name = new TextBox { Text = Sheet.Name, Dock = DockStyle.Top };
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            using (var box = new Form { Text = "Rename Sheet", ClientSize = new Size(280, 60), AcceptButton = ok, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent })
+            {
+                box.Controls.Add(name);
+                box.Controls.Add(ok);
+                if (box.ShowDialog(this) != DialogResult.OK) return;
+                try { Sheet.Name = name.Text; }
+                catch (Exception e) { MessageBox.Show(this, e.Message, "Rename Sheet"); }
+            }
+        }
+
+        /// <summary>An action on the grid's selection as the sheet's selection.</summary>
+        void OnSelection(Action<Excel.Range> action)
+        {
+            SelectInSheet();
+            // Excel drops what an add-in's event handler throws; the action stands.
+            try { action((Excel.Range)session.Application.Selection); }
+            catch (Exception) { }
         }
 
         void DrawPanes()
@@ -223,6 +275,17 @@ namespace ExcelHost
                 panes.Controls.Add(new Label { Text = pane.Title, AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
                 pane.Control.Width = panes.Width - 25;
                 panes.Controls.Add(pane.Control);
+            }
+        }
+
+        /// <summary>A right-click in the selection keeps it for the right-click menu, as in Excel (Mono's grid would select the one cell).</summary>
+        class SheetGrid : DataGridView
+        {
+            protected override void OnMouseDown(MouseEventArgs e)
+            {
+                HitTestInfo hit = HitTest(e.X, e.Y);
+                bool inSelection = hit.RowIndex >= 0 && (hit.ColumnIndex < 0 ? Rows[hit.RowIndex].Selected : this[hit.ColumnIndex, hit.RowIndex].Selected);
+                if (e.Button != MouseButtons.Right || !inSelection) base.OnMouseDown(e);
             }
         }
 
