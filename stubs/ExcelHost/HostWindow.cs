@@ -294,11 +294,14 @@ namespace ExcelHost
         {
             if (drawing || grid.SelectedCells.Count == 0) return;
             var cells = grid.SelectedCells.Cast<DataGridViewCell>().ToList();
-            int r1 = cells.Min(c => c.RowIndex) + 1, r2 = cells.Max(c => c.RowIndex) + 1;
             int c1 = cells.Min(c => c.ColumnIndex) + 1, c2 = cells.Max(c => c.ColumnIndex) + 1;
+            // One area per block of adjacent selected rows, spanning the selected columns, as Excel keeps rows picked apart.
+            var rows = cells.Select(c => c.RowIndex + 1).Distinct().OrderBy(r => r).ToList();
+            var areas = rows.Where((r, i) => i == 0 || rows[i - 1] != r - 1)
+                .Select(r1 => ColumnName(c1) + r1 + ":" + ColumnName(c2) + Enumerable.Range(r1, rows.Count).TakeWhile(rows.Contains).Last());
             Excel.Worksheet ws = Sheet;
             // Excel drops what an add-in's event handler throws; the selection stands.
-            try { ws.get_Range(ws.Cells[r1, c1], ws.Cells[r2, c2]).Select(); }
+            try { ws.get_Range(string.Join(",", areas)).Select(); }
             catch (Exception) { }
         }
     }

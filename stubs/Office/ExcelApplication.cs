@@ -297,8 +297,9 @@ namespace Microsoft.Office.Interop.Excel
       get { return name; }
       set
       {
-        if (string.IsNullOrEmpty(value) || value.Length > 31 || value.IndexOfAny(@":\/?*[]".ToCharArray()) >= 0
-          || Parent.List.Any(s => s != this && s.name.Equals(value, StringComparison.OrdinalIgnoreCase)))
+        if (string.IsNullOrEmpty(value) || value.Length > 31 || value.IndexOfAny(@":\/?*[]".ToCharArray()) >= 0)
+          throw XL.Fail("The sheet name is not valid: it must have 1 to 31 characters and none of : \\ / ? * [ ].");
+        if (Parent.List.Any(s => s != this && s.name.Equals(value, StringComparison.OrdinalIgnoreCase)))
           throw XL.Fail("Cannot rename a sheet to the same name as another sheet, a referenced object library or a workbook referenced by Visual Basic.");
         name = value;
       }
