@@ -634,7 +634,8 @@ namespace ExcelVEOAddIn
                 if (newRowCount < lastKnownRowCount)
                 {
                     handleRowDeletion(Target);
-                    lastKnownRowCount = actualRange.Rows.Count;
+                    // counted again: a deletion the user answers No to puts its rows back.
+                    lastKnownRowCount = ExcelUtil.GetActualUsedRange(worksheet).Rows.Count;
                     return;
                 }
 
@@ -876,6 +877,7 @@ namespace ExcelVEOAddIn
                 DialogResult dr = MessageBox.Show("WARNING: You are about to delete ALL rows in current table. Are you sure?", "VEO Excel Plugin", MessageBoxButtons.YesNo);
                 if (dr == DialogResult.No)
                 {
+                    putRemovedRowsBack(Target, rowToBeRemovedGuidMap.Values.ToList());
                     return;
                 }
                 else
@@ -891,14 +893,7 @@ namespace ExcelVEOAddIn
                 DialogResult dr = MessageBox.Show("WARNING: You are about to delete " + rowToBeRemovedGuidMap.Count + " rows in current table. Are you sure?", "VEO Excel Plugin", MessageBoxButtons.YesNo);
                 if (dr == DialogResult.No)
                 {
-                    Microsoft.Office.Interop.Excel.Range r = worksheet.Rows[Target.Row, System.Reflection.Missing.Value] as Microsoft.Office.Interop.Excel.Range;
-                    int rowCount = Target.Rows.Count;
-                    for (int j = 0; j < rowCount; j++)
-                    {
-                        r.Insert(Microsoft.Office.Interop.Excel.XlInsertShiftDirection.xlShiftDown, System.Reflection.Missing.Value);
-                    }
-                    // add the rows that's been removed back.
-                    addRowsOptimized(rowToBeRemovedGuidMap.Values.ToList(), r.Row - rowCount);
+                    putRemovedRowsBack(Target, rowToBeRemovedGuidMap.Values.ToList());
                     return;
                 }
             }
@@ -913,6 +908,18 @@ namespace ExcelVEOAddIn
             List<Record> recordList = new List<Record>(rowToBeRemovedGuidMap.Values);
             createRecordDiffsForRemovedRecords(recordList);
 
+        }
+
+        private void putRemovedRowsBack(Range Target, List<Record> removedRecords)
+        {
+            Microsoft.Office.Interop.Excel.Range r = worksheet.Rows[Target.Row, System.Reflection.Missing.Value] as Microsoft.Office.Interop.Excel.Range;
+            int rowCount = Target.Rows.Count;
+            for (int j = 0; j < rowCount; j++)
+            {
+                r.Insert(Microsoft.Office.Interop.Excel.XlInsertShiftDirection.xlShiftDown, System.Reflection.Missing.Value);
+            }
+            // add the rows that's been removed back.
+            addRowsOptimized(removedRecords, r.Row - rowCount);
         }
 
         private void createRecordDiffsForNewRecords(List<Record> recordList)

@@ -112,8 +112,19 @@ namespace ExcelVEOAddIn.Tests
                 Assert.Equal(2, s.AddIn.ProjectDiffManager.DiffList.Count);
                 Save(s);
 
+                s.App.StatusBar = "";
                 QueryItem(s).PerformClick();
-                s.WaitFor(() => Items(ws).SequenceEqual(new[] { "Fan", "Valve" }), "the rows after the add and the delete");
+                s.WaitFor(() => (s.App.StatusBar as string ?? "").Contains("Query response complete"), "the query's answer");
+                Assert.Equal(new[] { "Fan", "Valve" }, Items(ws));
+
+                // Deleting all rows and answering No to the warning puts them back, with nothing pending; the next edit is an edit.
+                using (new DialogAnswers(Press("No")))
+                    ws.get_Range("A2:A3").EntireRow.Delete();
+                Assert.Equal(new[] { "Fan", "Valve" }, Items(ws));
+                Assert.False(s.AddIn.ProjectDiffManager.HasPendingProjectDiffs);
+                using (new DialogAnswers(Press("OK")))
+                    Cell(ws, 2, ItemColumn).Value2 = "Fan 2";
+                Assert.Single(s.AddIn.ProjectDiffManager.DiffList);
             }
         }
 
