@@ -154,6 +154,32 @@ namespace ExcelVEOAddIn.Tests
         }
 
         [Fact]
+        public void ARangedReportLeavesTheTablesOwnQueryForTheRefreshAfterASave()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                PublishIssues(s);
+                int idColumn = ExcelVEOEngine.VEOProtoHelper.GetColumnIndex(IssueRecord.RecordMetadata, IssueRecord.FMD_SPIID);
+                Func<Excel.Worksheet, int> rows = sheet => Enumerable.Range(2, 10).Count(r => ((Excel.Range)sheet.Cells[r, idColumn]).Value2 != null);
+                Func<Microsoft.Office.Tools.Ribbon.RibbonButton> item = () => s.Ribbon.menuQueryTable.Items.OfType<Microsoft.Office.Tools.Ribbon.RibbonButton>().FirstOrDefault(i => i.Label == "IssueRecord");
+                s.WaitFor(() => item() != null, "IssueRecord under Query Table");
+                item().PerformClick();
+                s.WaitFor(() => s.ActiveSheet.Name == "IssueRecord" && rows(s.ActiveSheet) == 5, "the issues' sheet");
+                Excel.Worksheet issues = s.ActiveSheet;
+
+                s.Ribbon.dropDownReportDateMode.PerformSelectionChanged(Last30Days);
+                Run(s, s.Ribbon.buttonIssueStatsByGroup, "VEO Issue Report");
+                issues.Activate();
+                ((Excel.Range)issues.Cells[2, idColumn]).Value2 = "ISS-1";
+                s.App.StatusBar = "";
+                s.Ribbon.buttonSave.PerformClick();
+                s.WaitFor(() => !s.AddIn.ProjectDiffManager.HasPendingProjectDiffs && (s.App.StatusBar as string ?? "").Contains("Query response complete"), "the refresh after the save");
+                Assert.Equal(5, rows(issues));
+            }
+        }
+
+        [Fact]
         public void IssuePiesShowEachTeamsStatusesAndTheProjectsInTheirColours()
         {
             using (var s = new AddInSession())

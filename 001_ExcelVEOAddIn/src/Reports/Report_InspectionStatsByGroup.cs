@@ -133,8 +133,9 @@ namespace ExcelVEOAddIn.Reports
           
             // Responses arrive later through handleRecordQueryResponse. The report is written
             // there, not in this method.
-            Globals.ThisAddIn.NetworkManagerCallback.SendQuery(q1.Build());
-            Globals.ThisAddIn.NetworkManagerCallback.SendQuery(q.Build());
+            // Sent straight to the network manager: a report's ranged queries are not the tables' latest queries.
+            Globals.ThisAddIn.NetworkManager.SendQuery(Globals.ThisAddIn.ActiveVEOProjectIdOrGroupId, q1.Build(), Guid.NewGuid());
+            Globals.ThisAddIn.NetworkManager.SendQuery(Globals.ThisAddIn.ActiveVEOProjectIdOrGroupId, q.Build(), Guid.NewGuid());
         }
 
         /// <summary>

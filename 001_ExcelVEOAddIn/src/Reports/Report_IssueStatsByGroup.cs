@@ -140,7 +140,8 @@ namespace ExcelVEOAddIn.Reports
             // received we remove them from the list.  When the list is empty all query
             // responses have been received.
             pendingQueryList.Add(tableId);
-            Globals.ThisAddIn.NetworkManagerCallback.SendQuery(rqb.Build());
+            // Sent straight to the network manager: a report's ranged query is not the table's latest query.
+            Globals.ThisAddIn.NetworkManager.SendQuery(Globals.ThisAddIn.ActiveVEOProjectIdOrGroupId, rqb.Build(), Guid.NewGuid());
         }
 
         protected override void reportComplete()
