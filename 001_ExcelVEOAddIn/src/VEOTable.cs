@@ -912,14 +912,25 @@ namespace ExcelVEOAddIn
 
         private void putRemovedRowsBack(Range Target, List<Record> removedRecords)
         {
-            Microsoft.Office.Interop.Excel.Range r = worksheet.Rows[Target.Row, System.Reflection.Missing.Value] as Microsoft.Office.Interop.Excel.Range;
-            int rowCount = Target.Rows.Count;
-            for (int j = 0; j < rowCount; j++)
+            // each area's first row and row count are read before anything is inserted: the areas move down with the rows inserted above them.
+            List<int[]> areas = new List<int[]>();
+            foreach (Range area in Target.Areas)
             {
-                r.Insert(Microsoft.Office.Interop.Excel.XlInsertShiftDirection.xlShiftDown, System.Reflection.Missing.Value);
+                areas.Add(new int[] { area.Row, area.Rows.Count });
             }
-            // add the rows that's been removed back.
-            addRowsOptimized(removedRecords, r.Row - rowCount);
+            int recordIndex = 0;
+            foreach (int[] area in areas.OrderBy(a => a[0]))
+            {
+                Microsoft.Office.Interop.Excel.Range r = worksheet.Rows[area[0], System.Reflection.Missing.Value] as Microsoft.Office.Interop.Excel.Range;
+                int rowCount = area[1];
+                for (int j = 0; j < rowCount; j++)
+                {
+                    r.Insert(Microsoft.Office.Interop.Excel.XlInsertShiftDirection.xlShiftDown, System.Reflection.Missing.Value);
+                }
+                // add the rows that's been removed back.
+                addRowsOptimized(removedRecords.GetRange(recordIndex, rowCount), r.Row - rowCount);
+                recordIndex += rowCount;
+            }
         }
 
         private void createRecordDiffsForNewRecords(List<Record> recordList)

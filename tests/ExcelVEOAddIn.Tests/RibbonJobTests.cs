@@ -129,6 +129,23 @@ namespace ExcelVEOAddIn.Tests
         }
 
         [Fact]
+        public void RowsDeletedFromTwoBlocksAndAnsweredNoComeBackInPlace()
+        {
+            using (var s = new AddInSession())
+            {
+                s.LogIn();
+                Excel.Worksheet ws = SavedTable(s, "A", "B", "C", "D", "E", "F", "G");
+                List<string> before = Items(ws);
+                using (new DialogAnswers(Press("No")))
+                    ws.get_Range("A2:A4,A6:A8").EntireRow.Delete();
+                Assert.Equal(before, Items(ws));
+                Assert.False(s.AddIn.ProjectDiffManager.HasPendingProjectDiffs);
+                ((Excel.Range)ws.Rows[3]).EntireRow.Delete();
+                Assert.Single(s.AddIn.ProjectDiffManager.DiffList);
+            }
+        }
+
+        [Fact]
         public void DiscardPendingChanges()
         {
             using (var s = new AddInSession())
