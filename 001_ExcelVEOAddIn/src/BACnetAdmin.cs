@@ -138,7 +138,7 @@ namespace ExcelVEOAddIn
                         List<object> rowValues = new List<object>();
                         for (int i = 0; i < rdr.FieldCount; i++)
                         {
-                            rowValues.Add(rdr.GetString(i));
+                            rowValues.Add(rdr.IsDBNull(i) ? "" : rdr.GetString(i));
                         }
 						values.Add(rowValues);
                     }
