@@ -42,9 +42,9 @@ namespace ExcelVEOAddIn.COBie_Tables
 
         }
         /// <summary>
-        /// Next data row to write; it starts at the value the base constructor sets up.
+        /// Next data row to write; it starts on row 2, just below the header row.
         /// </summary>
-        private int currentRow_Component;
+        private int currentRow_Component = 2;
         
         
         public ComponentTable(System.Guid tableId, Workbook workbook)
