@@ -22,7 +22,7 @@ namespace ExcelVEOAddIn.COBie_Tables
 	/// </summary>
 	internal class ContactTable : COBieTable
 	{
-		private int currentRow_Contact;
+		private int currentRow_Contact = 2;
 
 		public ContactTable(Guid tableId, Microsoft.Office.Interop.Excel.Workbook workbook) :
 			base(tableId, COBieTable.Sheets.Contact.ToString(),
