@@ -17,7 +17,7 @@ namespace ExcelVEOAddIn.COBie_Tables
         /// Next free row on the sheet, shared by property records and file rows so they append
         /// after each other.
         /// </summary>
-        private int currentRow_Document;
+        private int currentRow_Document = 2;
 
         /// <summary>
         /// Member values are 1-based column indexes; their order must match the header letters A to
