@@ -43,10 +43,10 @@ namespace ExcelVEOAddIn.COBie_Tables
         };
 
         /// <summary>
-        /// Starts at row 7, matching the value passed to the base constructor, and advances by one
+        /// Starts at row 2, directly below the header row, and advances by one
         /// per processed property, so each record gets its own row.
         /// </summary>
-        int currentRow_Resource = 7;
+        int currentRow_Resource = 2;
         #region Constructor
         public ResourceTable(Guid tableId, Workbook workbook)
             : base(tableId, "Resource", (Worksheet)workbook.Worksheets[Sheets.Resource], 7)
