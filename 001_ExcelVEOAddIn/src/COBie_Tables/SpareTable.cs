@@ -23,10 +23,9 @@ namespace ExcelVEOAddIn.COBie_Tables
 	internal class SpareTable : COBieTable
 	{
 		/// <summary>
-		/// Next row to write. It starts at zero and no shown code sets it, so the first write
-		/// targets row 0 unless the base class sets it.
+		/// Next row to write. It starts at row 2, below the header row.
 		/// </summary>
-		private int currentRow_Spare;
+		private int currentRow_Spare = 2;
 
 		public SpareTable(Guid tableId, Microsoft.Office.Interop.Excel.Workbook workbook) :
 			base(tableId, COBieTable.Sheets.Spare.ToString(),
