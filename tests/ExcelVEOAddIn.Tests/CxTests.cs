@@ -249,16 +249,21 @@ namespace ExcelVEOAddIn.Tests
             using (var s = new AddInSession())
             {
                 s.LogIn();
-                Record item = CxItem("CX-1", IntelCxItemRecord.FMD_CX_ITEM_DESCRIPTION, "Old pump");
-                Publish(s, new[] { item });
-                NewSheet(s, new object[] { DisplayName(IntelCxItemRecord.FMD_CX_ITEM_ID), DisplayName(IntelCxItemRecord.FMD_CX_ITEM_DESCRIPTION) },
-                    new object[] { "CX-1", "New pump" });
+                Record item = CxItem("CX-1", IntelCxItemRecord.FMD_CX_ITEM_DESCRIPTION, "Old pump"), phase = Phase(item);
+                Record phaseSet = New(IntelCxItemPhaseSetRecord.RecordMetadata, IntelCxItemPhaseSetRecord.FMD_WORKSPACE_NAME, "MEP", IntelCxItemPhaseSetRecord.FMD_PHASE_NAME, FirstPhase);
+                Publish(s, new[] { item, phase, phaseSet });
+                DateTime done = new DateTime(2025, 5, 2);
+                NewSheet(s, new object[] { DisplayName(IntelCxItemRecord.FMD_CX_ITEM_ID), DisplayName(IntelCxItemRecord.FMD_CX_ITEM_DESCRIPTION), FirstPhase + " Actual Date" },
+                    new object[] { "CX-1", "New pump", done.ToOADate() });
 
                 s.Ribbon.buttonImportUploadFile.PerformClick();
                 s.WaitFor(() => s.ActiveSheet.Name == "UF Summary", "the import summary");
                 ColumnUpdate update = Pending(s, IntelCxItemRecord.RecordMetadata).Single().ColumnUpdateList.Single();
                 Assert.Equal(item.InstanceId, Util.Convert(update.PrimaryKeyList.Single().Field.ValueGuid));
                 Assert.Equal("New pump", update.UpdateList.Single().Field.ValueString);
+                Field completed = Pending(s, IntelCxItemPhaseRecord.RecordMetadata).Single().ColumnUpdateList.Single()
+                    .UpdateList.Single(c => c.Index == IntelCxItemPhaseRecord.FMD_DATE_COMPLETED.Index).Field;
+                Assert.Equal(done, m6pb_cs.DateTime.Convert(completed.ValueTimestamp).Date);
                 Assert.Equal("CX-1", ((Excel.Range)s.ActiveSheet.Cells[5, 2]).Value2);
             }
         }

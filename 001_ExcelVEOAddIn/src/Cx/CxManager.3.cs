@@ -266,6 +266,33 @@ namespace ExcelVEOAddIn.Cx
                 }
             }
 
+            if (phaseDateMap.ContainsKey(phaseName + " Actual Date"))
+            {
+                DateTime date = phaseDateMap[phaseName + " Actual Date"];
+                if (!DateTime.MinValue.Equals(date))
+                {
+                    Field.Builder fb_old = phaseRecord.GetField(IntelCxItemPhaseRecord.FMD_DATE_COMPLETED);
+                    Field.Builder fb = Field.CreateBuilder();
+                    fb.ValueTimestamp = m6pb_cs.DateTime.Convert(date);
+                    phaseRecord.SetField(IntelCxItemPhaseRecord.FMD_DATE_COMPLETED, fb);
+                    if (!Record.FieldValuesEqual(IntelCxItemPhaseRecord.FMD_DATE_COMPLETED, fb_old, fb))
+                    {
+                        updated = true;
+                    }
+                }
+            }
+            else if (columnHeaders.Contains(phaseName + " Actual Date"))
+            {
+                //clear out existing dates
+                Field.Builder fb_old = phaseRecord.GetField(IntelCxItemPhaseRecord.FMD_DATE_COMPLETED);
+                if (fb_old.HasValueTimestamp)
+                {
+                    Field.Builder fb = Field.CreateBuilder();
+                    phaseRecord.SetField(IntelCxItemPhaseRecord.FMD_DATE_COMPLETED, fb);
+                    updated = true;
+                }
+            }
+
             // The user info is restamped only on a real change, so records that were not touched
             // keep their existing stamp.
             if (updated)
@@ -477,13 +504,14 @@ namespace ExcelVEOAddIn.Cx
                     // not from the selected cell.
                     Excel.Range excelRange = (Excel.Range)excelWs.Cells[r, cxItemTable.ColumnIndexUsedForInstanceId];
 
-                    if (excelRange == null)
+                    Guid instanceId = Guid.Empty;
+                    if (excelRange == null || excelRange.Value2 == null || !Guid.TryParse(excelRange.Value2.ToString(), out instanceId))
                     {
                         MessageBox.Show("Error determining instance id of selected cell.");
                         lockRelease();
                         return;
                     }
-                    Guid instanceId = new Guid(excelRange.Value2.ToString());
+
                     IntelCxItemRecord r2 = cxItemTable.getRecordWithInstanceId(instanceId) as IntelCxItemRecord;
 
                     if (r2 == null)
