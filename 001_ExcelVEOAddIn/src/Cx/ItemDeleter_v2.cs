@@ -521,6 +521,7 @@ using Scaffold_CSharp;
         // Set before the request so Go, on its way out, sees the pending work and leaves Status as
         // InProgress instead of firing the callback a second time.
         asyncFlag = true;
+        pendingQueries++;
         // The callback runs after Go has already returned; asyncFlag set above stops Go from
         // reporting Done early, so Status becomes Done and the callback fires only here, once the
         // responses have been added.
@@ -538,8 +539,11 @@ using Scaffold_CSharp;
 
           AddRecordsToDeletionSet( responses );
 
-          Status = ItemDeleterStatus.Done;
-          _callback();
+          pendingQueries--;
+          if ( pendingQueries == 0 ) {
+            Status = ItemDeleterStatus.Done;
+            _callback();
+          }
         } );
       }
     }
@@ -718,6 +722,7 @@ using Scaffold_CSharp;
     private HashSet<RecordMetadata> deletableRecordMetadatas = new HashSet<RecordMetadata>();
     private RecordMetadata targetType;
     private bool asyncFlag;
+    private int pendingQueries;
     private Action _callback;
   }
 }
