@@ -84,12 +84,12 @@ namespace ExcelVEOAddIn.Cx
 
                 List<IntelCxItemPhaseRecord> phases = cxManager.GetPhaseRecordsForCxItemWithoutQuery(x);
 
-                // Break, not continue: the first item with no phases ends the whole pass, and
-                // later items are never checked.
+                // Continue, not break: an item with no phases is skipped, and later items are
+                // still checked.
                 if (phases.Count == 0)
                 {
                     logger.WarnFormat("{0}\t{1}\tCx Item has empty phase list", x.InstanceId, cxItemId);
-                    break;
+                    continue;
                 }
 
                 foreach (IntelCxItemPhaseRecord y in phases)
@@ -172,7 +172,8 @@ namespace ExcelVEOAddIn.Cx
                                 // hold GUIDs, not names.
                                 System.Guid groupId = Globals.ThisAddIn.TeamManager.GetGroupIdForGroupName(teamName);
 
-                                if (false == "tester1".Equals(userName, StringComparison.CurrentCultureIgnoreCase) &&
+                                if (false == String.IsNullOrEmpty(userName) && false == String.IsNullOrEmpty(teamName) &&
+                                    false == "tester1".Equals(userName, StringComparison.CurrentCultureIgnoreCase) &&
                                     false == "tester2".Equals(userName, StringComparison.CurrentCultureIgnoreCase) &&
                                     false == "tester3".Equals(userName, StringComparison.CurrentCultureIgnoreCase) &&
                                     false == "tester4".Equals(userName, StringComparison.CurrentCultureIgnoreCase) &&
