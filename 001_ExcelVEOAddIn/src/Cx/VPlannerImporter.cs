@@ -64,8 +64,8 @@ namespace ExcelVEOAddIn.Cx
             string[] columnHeaders = new string[activeSheet.UsedRange.Columns.Count + 1];
             for (int i = 1; i <= activeSheet.UsedRange.Columns.Count; i++)
             {
-                // An empty header cell makes this ToString call throw.
-                string columnHeader = data[1, i].ToString();
+                // An empty header cell gives an empty string.
+                string columnHeader = Convert.ToString(data[1, i]);
                 columnHeaders[i] = columnHeader;
                 if ("Text2".Equals(columnHeader))
                 {
