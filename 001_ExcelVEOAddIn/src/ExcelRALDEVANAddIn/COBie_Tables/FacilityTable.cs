@@ -75,7 +75,7 @@ namespace ExcelVEOAddIn.COBie_Tables
         /// The next row to write; it advances only after every field of a property has been
         /// written.
         /// </summary>
-        private int currentRow_Facility;
+        private int currentRow_Facility = 2;
 
         public FacilityTable(System.Guid tableId, Workbook workbook)
             : base(tableId, "Facility", (Worksheet)workbook.Worksheets[Sheets.Facility], 14)
