@@ -68,10 +68,10 @@ namespace ExcelVEOAddIn.COBie_Tables
         }
 
         /// <summary>
-        /// The next data row to write; it starts at zero unless the base class or setup sets it,
+        /// The next data row to write; it starts at row 2, under the header row,
         /// and it goes up by one for each property processed.
         /// </summary>
-        private int currentRow_Job;
+        private int currentRow_Job = 2;
 
         public JobTable(System.Guid tableId, Workbook workbook)
             : base(tableId, "Job", (Worksheet)workbook.Worksheets[Sheets.Job], 16)
