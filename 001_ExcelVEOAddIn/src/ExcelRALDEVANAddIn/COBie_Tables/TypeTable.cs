@@ -71,7 +71,7 @@ namespace ExcelVEOAddIn.COBie_Tables
         /// <summary>
         /// The next row to write; it advances once for each property that is processed.
         /// </summary>
-        private int currentRow_Type;
+        private int currentRow_Type = 2;
 
         public TypeTable(System.Guid tableId, Workbook workbook)
             : base(tableId, "Type", (Worksheet)workbook.Worksheets[Sheets.Type], 16)
