@@ -253,7 +253,7 @@ namespace ExcelVEOAddIn
                     {
                         string viewerUrl = Globals.ThisAddIn.GetLocalViewerURL();
                         var autoFrame = true;
-                        ExternalRequestHelperResult resp = ExternalRequestHelper.RequestBatchAutoTag(autoTagPair, attributeTags, autoFrame, viewerUrl, System.Guid.Empty.ToString(), m6pb_cs.Guid.Convert(Globals.ThisAddIn.ActiveVEOProject.ProjectId), System.Guid.Empty);
+                        ExternalRequestHelperResult resp = ExternalRequestHelper.RequestBatchAutoTag(autoTagPair, attributeTags, autoFrame, viewerUrl, System.Guid.Empty.ToString(), Globals.ThisAddIn.ActiveVEOProject == null ? System.Guid.Empty : m6pb_cs.Guid.Convert(Globals.ThisAddIn.ActiveVEOProject.ProjectId), System.Guid.Empty);
                         if (resp.Success)
                         {
                             Globals.ThisAddIn.ReportStatus(resp.Response);
