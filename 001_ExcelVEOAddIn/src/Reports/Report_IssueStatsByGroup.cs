@@ -611,8 +611,9 @@ namespace ExcelVEOAddIn.Reports
 
                     // The totals chart is larger (350 by 270) and is placed at CHARTS_X_START on
                     // both axes.
-                    createPieChart(currentRow, CHARTS_X_START, CHARTS_X_START,
-                        "Project TOTALS", 350, 270, nonZeroStatusNames.ToArray(), nonZeroStatusCounts.ToArray());
+                    if (nonZeroStatusCounts.Count > 0)
+                        createPieChart(currentRow, CHARTS_X_START, CHARTS_X_START,
+                            "Project TOTALS", 350, 270, nonZeroStatusNames.ToArray(), nonZeroStatusCounts.ToArray());
                 }
                 
                 updateReportsProgress("Done", chartSheet.Name);
