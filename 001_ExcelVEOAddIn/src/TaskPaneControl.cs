@@ -250,7 +250,12 @@ namespace ExcelVEOAddIn
             if (tagNameValues.Count > 0)
             {
                 string viewerURL = Globals.ThisAddIn.GetLocalViewerURL();
-                ExternalRequestHelperResult res = ExternalRequestHelper.RequestTagSelected(tagNameValues, viewerURL, Guid.Empty.ToString(), true, m6pb_cs.Guid.Convert(Globals.ThisAddIn.ActiveVEOProject.ProjectId), Guid.Empty);
+                Guid projectGuid = Guid.Empty;
+                if (null != Globals.ThisAddIn.ActiveVEOProject)
+                {
+                    projectGuid = m6pb_cs.Guid.Convert(Globals.ThisAddIn.ActiveVEOProject.ProjectId);
+                }
+                ExternalRequestHelperResult res = ExternalRequestHelper.RequestTagSelected(tagNameValues, viewerURL, Guid.Empty.ToString(), true, projectGuid, Guid.Empty);
                 if (res.Success)
                 {
                     this.Log(res.Response);
@@ -366,7 +371,7 @@ namespace ExcelVEOAddIn
                         if (autoTagNameValues.Count > 0)
                         {
                             string viewerURL = Globals.ThisAddIn.GetLocalViewerURL();
-                            ExternalRequestHelperResult res = ExternalRequestHelper.RequestBatchAutoTag(uniqueIdTagNameValue, autoTagNameValues, true, viewerURL, Guid.Empty.ToString(), m6pb_cs.Guid.Convert(Globals.ThisAddIn.ActiveVEOProject.ProjectId), Guid.Empty);
+                            ExternalRequestHelperResult res = ExternalRequestHelper.RequestBatchAutoTag(uniqueIdTagNameValue, autoTagNameValues, true, viewerURL, Guid.Empty.ToString(), Globals.ThisAddIn.ActiveVEOProject == null ? Guid.Empty : m6pb_cs.Guid.Convert(Globals.ThisAddIn.ActiveVEOProject.ProjectId), Guid.Empty);
                             if (res.Success)
                             {
                                 this.Log(res.Response);
