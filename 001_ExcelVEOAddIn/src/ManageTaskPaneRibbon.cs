@@ -269,18 +269,12 @@ namespace ExcelVEOAddIn
         }
 
         /// <summary>
-        /// Adds or replaces the (table, name) query in the saved query list and menu. An empty id
-        /// keeps the id the query already has.
+        /// Adds or replaces the (table, name) query in the saved query list and menu.
         /// </summary>
         internal void AddSavedQueryToClient(string tableName, string queryName, m6pb_cs.Guid queryId, RecordQuery rq, bool isAdd)
         {
             KeyValuePair<string, string> key = new KeyValuePair<string, string>(tableName, queryName);
-            Dictionary<KeyValuePair<string, string>, KeyValuePair<m6pb_cs.Guid, RecordQuery>> map = Globals.ThisAddIn.SavedQueryMap;
-            if (Util.Convert(queryId).Equals(Guid.Empty) && map.ContainsKey(key))
-            {
-                queryId = map[key].Key;
-            }
-            map[key] = new KeyValuePair<m6pb_cs.Guid, RecordQuery>(queryId, rq);
+            Globals.ThisAddIn.SavedQueryMap[key] = new KeyValuePair<m6pb_cs.Guid, RecordQuery>(queryId, rq);
             if (!menuSavedQueries.Items.Any(i => key.Equals(i.Tag)))
             {
                 RibbonButton item = new RibbonButton { Label = tableName + ": " + queryName, Tag = key };

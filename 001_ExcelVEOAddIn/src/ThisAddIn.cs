@@ -577,6 +577,10 @@ namespace ExcelVEOAddIn
       Excel.Worksheet worksheet = workbook.ActiveSheet as Excel.Worksheet;
 
       String wks_name = worksheet.Name;
+      if (!Enum.IsDefined(typeof(Sheets), wks_name))
+      {
+        return null;
+      }
       Sheets wks = (Sheets)Enum.Parse(typeof(Sheets), wks_name);
       if (cobieTableMap.ContainsKey(wks))
       {
@@ -1101,7 +1105,10 @@ namespace ExcelVEOAddIn
       // appear later in the response than the group that names it.
       for (int i = 0; i < agIdList.Count; i++)
       {
-        ag = agMap[agIdList[i]];
+        if (!agMap.TryGetValue(agIdList[i], out ag))
+        {
+          continue;
+        }
         for (int j = 0; j < ag.UserIdCount; j++)
         {
           if (ag.UserIdList[j].Equals(networkManager.User.UserId))
@@ -1383,6 +1390,7 @@ namespace ExcelVEOAddIn
       // in the workbook but are no longer tracked in veoTableMap.
       projectDiffManager.Reset(true);
       veoTableMap.Clear();
+      VeoConfigTableMap.Clear();
       cobieTableMap.Clear();
       objectIsRoomVolumeMap.Clear();
       
@@ -1914,7 +1922,15 @@ namespace ExcelVEOAddIn
         }
         else if (result == DialogResult.Yes)
         {
+          projectDiffManager.Reset(false);
+          SpatialHierarchyManager.Reset();
           RefreshLatestQueries();
+          Globals.Ribbons.ManageTaskPaneRibbon.DiscardDiff();
+          discardQueryChanges();
+          foreach (KeyValuePair<string, VEOConfigTable> kvp in this.VeoConfigTableMap)
+          {
+            kvp.Value.Rollback();
+          }
           UpdatePending = false;
         }
       }
@@ -2123,7 +2139,7 @@ namespace ExcelVEOAddIn
         isAdd = true;
         newQueryId = Util.Convert(Guid.NewGuid());
       }
-      Globals.Ribbons.ManageTaskPaneRibbon.AddSavedQueryToClient(rmd.RecordTypeName, queryName, Util.Convert(Guid.Empty), rq, isAdd);
+      Globals.Ribbons.ManageTaskPaneRibbon.AddSavedQueryToClient(rmd.RecordTypeName, queryName, newQueryId, rq, isAdd);
       SavedQuery sq = new SavedQuery();
       Field.Builder queryIdField = Field.CreateBuilder();
       queryIdField.ValueGuid = newQueryId;

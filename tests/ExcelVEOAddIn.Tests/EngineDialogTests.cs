@@ -78,7 +78,7 @@ namespace ExcelVEOAddIn.Tests
                         session.Ribbon.buttonSaveQuery.PerformClick();
                 }
                 session.Ribbon.buttonSave.PerformClick();
-                session.WaitFor(() => SavedOnServer(session, Pumps) && SavedOnServer(session, Fans), "the saved queries back from the server");
+                session.WaitFor(() => !session.AddIn.ProjectDiffManager.HasPendingProjectDiffs, "the publish");
 
                 byte[] unfiltered = session.AddIn.SavedQueryMap[Pumps].Value.ToByteArray();
                 Action<Form> advanced = form =>

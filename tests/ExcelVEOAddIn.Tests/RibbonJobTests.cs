@@ -187,6 +187,14 @@ namespace ExcelVEOAddIn.Tests
                 s.Ribbon.buttonUpdate.PerformClick();
                 s.WaitFor(() => Items(ws).Count == 2, "the updated table");
                 Assert.Equal("Update", s.Ribbon.buttonUpdate.Label);
+
+                // With a pending edit, Discard and Update drops the edit and shows the server's rows.
+                Cell(ws, 2, ItemColumn).Value2 = "Valve";
+                using (new DialogAnswers(Press("Discard and Update")))
+                    s.Ribbon.buttonUpdate.PerformClick();
+                Assert.False(s.AddIn.ProjectDiffManager.HasPendingProjectDiffs);
+                Assert.False(s.Ribbon.buttonSave.Enabled);
+                s.WaitFor(() => "Pump".Equals(Cell(ws, 2, ItemColumn).Value2), "the table as the server has it");
             }
         }
 
