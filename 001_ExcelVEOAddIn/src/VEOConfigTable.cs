@@ -304,6 +304,9 @@ namespace ExcelVEOAddIn {
                 // Maps each worksheet row to its field descriptor index. Data starts at row 2, so
                 // the array is sized past count + 1 to allow indexing by row number.
                 fuidIndexs = new int[count + rowPointer + 1];
+                for (int k = 0; k < fuidIndexs.Length; k++) {
+                    fuidIndexs[k] = -1;
+                }
 
                 int i = rowPointer + 1;
                 for (int index = 0; index < count; index++) {
@@ -565,7 +568,7 @@ namespace ExcelVEOAddIn {
                 // Configuration grid layout: row 1 holds the headers and column 1 the field name,
                 // so only columns 2 to 4 of data rows are editable. Rows past the descriptor count
                 // plus the header row are also ignored.
-                if (row == headerRow || row > fieldCount + headerRow || col == 1 || col > 4) {
+                if (row == headerRow || row > fieldCount + headerRow || col == 1 || col > 4 || fuidIndexs[row] < 0) {
                     return;
                 }
 

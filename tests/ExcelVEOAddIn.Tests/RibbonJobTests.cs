@@ -249,6 +249,16 @@ namespace ExcelVEOAddIn.Tests
                 Assert.Equal("FMD_SPATIAL_NODE_LOCATION", Cell(config, 2, 1).Value2);
                 Cell(config, 2, 2).Value2 = "Location";
                 Assert.True(s.AddIn.ProjectDiffManager.HasPendingProjectDiffs);
+                // A cell just below the listed fields is no field's and is left alone.
+                int below = 2;
+                while (Cell(config, below, 1).Value2 != null) below++;
+                s.App.StatusBar = "";
+                var messages = new List<string>();
+                using (new DialogAnswers(DialogAnswers.Close(messages)))
+                    Cell(config, below, 2).Value2 = "Extra";
+                Assert.Empty(messages);
+                Assert.Equal("", s.App.StatusBar);
+                Assert.Single(s.AddIn.ProjectDiffManager.DiffList);
                 s.Ribbon.buttonSave.PerformClick();
 
                 Func<string> shown = () => ((RecordMetadata)item().Tag).DefaultRuid.FieldUiDescriptorList
