@@ -13,7 +13,7 @@ namespace ExcelVEOAddIn
             Excel.Worksheet sheet = Globals.ThisAddIn.Application.ActiveSheet;
             Excel.Range rng = sheet.get_Range("A1", System.Reflection.Missing.Value).EntireRow;
             object[,] values = (object[,])rng.Value2;
-            int cols = sheet.UsedRange.Columns.Count;
+            int cols = sheet.UsedRange.Column + sheet.UsedRange.Columns.Count - 1;
             // Sized one larger so index j matches Excel's 1-based column number, which leaves
             // index 0 unused.
             String[] regs = new String[cols + 1];
@@ -38,19 +38,28 @@ namespace ExcelVEOAddIn
 
             Excel.Worksheet sheet = Globals.ThisAddIn.Application.ActiveSheet;
             Excel.Range rng = (sheet.Cells[1,colNumber] as Excel.Range).EntireColumn.SpecialCells(Excel.XlCellType.xlCellTypeVisible);
-            object[,] values = (object[,])rng.Value2;
-
-            // The range is a single column, so the element count equals its row count.
-            int cols = values.Length;
+            // Hidden rows split the visible cells into several areas; each index is the sheet row number.
+            int cols = 0;
+            foreach (Excel.Range area in rng.Areas) cols = Math.Max(cols, area.Row + area.Rows.Count - 1);
             String[] regs = new String[cols + 1];
             // Entries below startingRow stay null, so excluding the header leaves regs[1] null,
             // not "".
-            for (int j = startingRow; j <= cols; j++)
+            foreach (Excel.Range area in rng.Areas)
             {
-                string v = "";
-                if (values[j, 1] != null) v = values[j, 1].ToString();
+                object raw = area.Value2;
+                object[,] values = raw as object[,];
+                int first = area.Row;
+                int count = area.Rows.Count;
+                for (int i = 1; i <= count; i++)
+                {
+                    int j = first + i - 1;
+                    if (j < startingRow) continue;
+                    string v = "";
+                    object cell = values != null ? values[i, 1] : raw;
+                    if (cell != null) v = cell.ToString();
 
-                regs[j] = v;
+                    regs[j] = v;
+                }
             }
             return regs;
 
