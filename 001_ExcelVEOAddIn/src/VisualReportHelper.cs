@@ -53,6 +53,17 @@ namespace ExcelVEOAddIn
             return cell.Text as string;
         }
 
+        private static IEnumerable<Range> getRowsOfAllAreas(Range range)
+        {
+            foreach (Range area in range.Areas)
+            {
+                foreach (Range row in area.Rows)
+                {
+                    yield return row;
+                }
+            }
+        }
+
         public static string HandleClick_SetReportIdColumn()
         {
             colIndex_ID = getSelectedColumn();
@@ -90,7 +101,7 @@ namespace ExcelVEOAddIn
 
                 // Within the visible area, rows that span several areas may be visited more than
                 // once, and each visit adds its ID again.
-                foreach (Range row in foundCells.Rows)
+                foreach (Range row in getRowsOfAllAreas(foundCells))
                 {
                     if (row.Row == 1)
                     {
