@@ -89,7 +89,7 @@ namespace ExcelVEOEngine
                     continue;
                 }
 
-                if (!String.IsNullOrEmpty(item))
+                if (!String.IsNullOrEmpty(item) && !_itemMap.ContainsKey(item))
                 {                    
                     _itemMap.Add(item, _columnCounter);
                     foreach (ComboBox comboBox in _comboBoxes)
@@ -141,11 +141,16 @@ namespace ExcelVEOEngine
         }
 
         /// <summary>
-        /// The first box has nothing to clash with, so it skips the duplicate check.
+        /// The first box can still clash with boxes mapped before it changes, so it runs the duplicate check too.
         /// </summary>
         private void comboBoxTemplate_SelectedIndexChanged(object sender, EventArgs e)
         {
             String template = comboBoxTemplate.SelectedItem.ToString();
+            if (!duplicateCheck(STRING_TEMPLATE, _itemMap[template]))
+            {
+                comboBoxTemplate.SelectedIndex = 0;
+                return;
+            }
             ColumnMap[STRING_TEMPLATE] = _itemMap[template];
             if (ColumnMap[STRING_TEMPLATE] != 0)
                 comboBoxParentCat.Enabled = true;
