@@ -471,7 +471,9 @@ namespace ExcelVEOEngine
             KeyValuePair<string, string> queryKey =
                 new KeyValuePair<string, string>(_selectedTableName, _selectedQueryName);
 
-            KeyValuePair<Guid, RecordQuery> pair = _savedQueryMap[queryKey];
+            KeyValuePair<Guid, RecordQuery> pair;
+            if (!_savedQueryMap.TryGetValue(queryKey, out pair))
+                return;
             RecordQuery recordQueryProto = pair.Value;
 
             //do some parsing through the particles and booleans
