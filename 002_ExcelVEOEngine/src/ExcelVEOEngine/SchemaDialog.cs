@@ -186,6 +186,10 @@ namespace ExcelVEOEngine {
             {
                 RemoveSchemaControl(schemaControls[CurrentNumberOfSchemaControls - 1]);
             }
+            if (CurrentNumberOfSchemaControls == 0)
+            {
+                AddSchemaControl();
+            }
             schemaControls[0].Reset();
         }
         private void focusFirstControlOfLastSchemaControl()
