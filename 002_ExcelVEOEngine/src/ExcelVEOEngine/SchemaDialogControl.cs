@@ -86,6 +86,13 @@ namespace ExcelVEOEngine
             _isTag = false;
             checkBoxTag.Checked = false;
             _isSpatialHierarchy = false;
+            _isShortString = false;
+            labelHierarchy.Visible = false;
+            textBoxName.Visible = true;
+            checkBoxTag.Visible = true;
+            comboBoxDependency.Visible = true;
+            checkBoxIdentifier.Visible = true;
+            comboBoxStorageType.Visible = true;
             _isIdentifier = false;
             checkBoxIdentifier.Checked = false;
             comboBoxStorageType.SelectedIndex = 0;
@@ -119,7 +126,12 @@ namespace ExcelVEOEngine
                     _isShortString = false;
                 }
 
+                Boolean isShort = _isShortString;
                 comboBoxStorageType.SelectedIndex = storageTypeMap.FirstOrDefault(x => x.Value == _storType).Key;
+                if (isShort)
+                {
+                    comboBoxStorageType.SelectedIndex = 1;
+                }
             }
         }
 
@@ -174,7 +186,12 @@ namespace ExcelVEOEngine
                         break;
                 }
 
+                Boolean isShort = _storType == FieldMetadata.Types.FieldValueStorageType.STRING && _isShortString;
                 comboBoxStorageType.SelectedIndex = storageTypeMap.FirstOrDefault(x => x.Value == _storType).Key;
+                if (isShort)
+                {
+                    comboBoxStorageType.SelectedIndex = 1;
+                }
             }
         }
 
@@ -303,8 +320,10 @@ namespace ExcelVEOEngine
             get { return _isSpatialHierarchy; }
             set
             {
-                _isSpatialHierarchy = value;
-                setupUIForSpatial(true);
+                if (value != _isSpatialHierarchy)
+                {
+                    setupUIForSpatial(value);
+                }
             }
         }
 
@@ -368,10 +387,7 @@ namespace ExcelVEOEngine
         {
             int selectedIndex = comboBoxStorageType.SelectedIndex;
             _storType = storageTypeMap[selectedIndex];
-            if (selectedIndex == 1)
-            {
-                _isShortString = true;
-            }
+            _isShortString = (selectedIndex == 1);
         }
 
         private void comboBoxDependency_SelectedIndexChanged(object sender, EventArgs e)
