@@ -326,6 +326,7 @@ namespace ExcelVEOEngine
         {
             this.rmdToBeCreated.Add(rmd);
             this.RmdWithNoTable.Remove(rmd);
+            this.RmdWithTable.Add(rmd);
             List<m6pb_cs.RecordMetadata> temp = new List<m6pb_cs.RecordMetadata>();
             temp.Add(rmd);
             excelUI.PopulateTables(temp);
@@ -406,6 +407,7 @@ namespace ExcelVEOEngine
 
         public void Query(m6pb_cs.RecordQuery rq)
         {
+            this.currentQueryMap[m6pb_cs.Guid.Convert(rq.TableId)] = rq;
             this.networkHelper.SendQuery(this.activeProjectGuid, rq);
         }
         public void Query(KeyValuePair<string, string> kvp)
@@ -610,6 +612,7 @@ namespace ExcelVEOEngine
             foreach (var rmd in rmdToBeCreated)
             {
                 this.RmdWithNoTable.Add(rmd);
+                this.RmdWithTable.Remove(rmd);
                 excelUI.RemoveTable(rmd.RecordTypeName);
             }
             rmdToBeCreated.Clear();
