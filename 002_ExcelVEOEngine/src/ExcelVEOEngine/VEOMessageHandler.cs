@@ -110,9 +110,11 @@ namespace ExcelVEOEngine
                         m6pb_cs.RecordQuery recordQuery = m6pb_cs.RecordQuery.ParseFrom(queryObjectAsBytes);
                         
                         m6pb_cs.Guid tableId = recordQuery.TableId;
-                        // First throws if a saved query names a table not in the current table
-                        // list.
-                        m6pb_cs.RecordMetadata dataTable = veoEngine.RmdWithTable.First(m => m.Id.Equals(tableId));
+                        // A saved query that names a table not in the current table list is
+                        // skipped.
+                        m6pb_cs.RecordMetadata dataTable = veoEngine.RmdWithTable.FirstOrDefault(m => m.Id.Equals(tableId));
+                        if (dataTable == null)
+                            continue;
                         string tableName = dataTable.RecordTypeName;
 
                         m6pb_cs.Guid queryId = recordList[indexOfNamedQuery].GetField(ExcelVEOAddIn.SavedQuery.FMD_QUERY_ID).ValueGuid;
