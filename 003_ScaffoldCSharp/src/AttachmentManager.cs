@@ -38,6 +38,7 @@ namespace Scaffold_CSharp
         /// only one batch should be in flight at a time.
         /// </summary>
         private List<ProjectDiff> diffList = new List<ProjectDiff>();
+        private Action<List<ProjectDiff>> completeCallback;
         public struct AttachmentRecordSection
         {
             public string Name { get; set; }
@@ -245,6 +246,7 @@ namespace Scaffold_CSharp
         {
             // Overwrites any batch still in progress, which would corrupt both batches' counts.
             total = fileInfoList.Count;
+            completeCallback = AddAttachmentsCompleteCallback;
             foreach (FileInfo fileInfo in fileInfoList)
             {
                 SetupDiffWorker(new DiffWorkerArgs(fileInfo, key, context, replaceExisting, AddAttachmentsCompleteCallback));
@@ -303,20 +305,14 @@ namespace Scaffold_CSharp
 
         void _diffWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A failed worker does not increment count, so count never reaches total and the
-            // callback for that batch is never invoked.
+            // A failed or cancelled worker adds no diff but still counts toward the total, so
+            // the callback for that batch is still invoked.
             if (e.Error != null)
             {
                 logger.ErrorFormat("_diffWorker_RunWorkerCompleted: {0}", e.Error.Message);
             }
-            else
+            else if (!e.Cancelled)
             {
-                if (e.Cancelled)
-                    return;
-
-                // Counts only successful workers, including those with no diff.
-                count++;
-
                 DiffWorkerArgs args = (DiffWorkerArgs)e.Result;
 
                 if (args.fileInfo != null)
@@ -327,17 +323,20 @@ namespace Scaffold_CSharp
                         diffList.Add(projectDiffBuilder.Build());
                     }
                 }
+            }
 
-                if (count == total)
-                {
-                    // Passes a copy, because the shared list is cleared straight afterwards for
-                    // the next batch.
-                    args.RunCompletedCallback(new List<ProjectDiff>(diffList));
+            // Counts every finished worker, including failed ones and those with no diff.
+            count++;
 
-                    diffList.Clear();
-                    count = 0;
-                    total = 0;
-                }
+            if (count == total)
+            {
+                // Passes a copy, because the shared list is cleared straight afterwards for
+                // the next batch.
+                completeCallback(new List<ProjectDiff>(diffList));
+
+                diffList.Clear();
+                count = 0;
+                total = 0;
             }
         }
     }
