@@ -253,15 +253,14 @@ namespace Scaffold_CSharp
                     }
 
                     List<Guid> mergeIds;
-                    // The alias list is only created when none exists for the target yet. A second
-                    // alias for the same target id is repointed but not added to the list, so
-                    // DeleteNode will not remove that key.
+                    // The alias list is only created when none exists for the target yet; every
+                    // alias is added to it, so DeleteNode removes each key.
                     if (!_mergedIds.TryGetValue(node.Id, out mergeIds))
                     {
                         mergeIds = new List<Guid>();
-                        mergeIds.Add(key); //okay, the diff was added after merging occurred.
                         _mergedIds[node.Id] = mergeIds;
                     }
+                    mergeIds.Add(key); //okay, the diff was added after merging occurred.
                 }
             }
 
@@ -355,8 +354,7 @@ namespace Scaffold_CSharp
             Guid nodeId = node.Id;
 
             // Each recursive call removes the child from this node's Children through the parent
-            // lookup. If a child id is missing from the node map, nothing removes it, so this loop
-            // never ends.
+            // lookup. A child id missing from the node map is removed from Children directly.
             while (node.Children.Count > 0)
             {
                 var child = node.Children.ElementAt(0);
@@ -365,6 +363,10 @@ namespace Scaffold_CSharp
                 if (_nodeMap.TryGetValue(child, out childNode))
                 {
                     RemoveNode(childNode);
+                }
+                else
+                {
+                    node.RemoveChild(child);
                 }
             }
 
@@ -411,7 +413,7 @@ namespace Scaffold_CSharp
         }
 
         /// <summary>
-        /// The alias list is looked up by nodeId but stored under node.Id. The new key is
+        /// The alias list is kept under node.Id. The new key is
         /// registered as an alias of the node it now points at. The map Add throws if nodeId is
         /// already a key.
         /// </summary>
@@ -419,14 +421,13 @@ namespace Scaffold_CSharp
         {
             _nodeMap.Add(nodeId, node);
             List<Guid> mergeIds;
-            // This registers the first alias only. An existing list for nodeId is left as is, and
-            // if node.Id already has a list, the Add below throws.
-            if (_mergedIds.TryGetValue(nodeId, out mergeIds) == false)
+            // Each alias is appended to the list kept under node.Id, which is created on first use.
+            if (_mergedIds.TryGetValue(node.Id, out mergeIds) == false)
             {
                 mergeIds = new List<Guid>();
-                mergeIds.Add(nodeId);
                 _mergedIds.Add(node.Id, mergeIds);
             }
+            mergeIds.Add(nodeId);
         }
 
         /// <summary>
@@ -709,9 +710,9 @@ namespace Scaffold_CSharp
         {
             if (_isInitialBuildOfArchiveDirectoryComplete == false)
             {
-                // Before the first load the list is copied rather than queued. A later call made
-                // before FromProtobuf runs replaces the earlier batch instead of adding to it.
-                _diffsDeferredAtStartup = new List<DirectoryDiff>(diffList);
+                // Before the first load the diffs are queued. A later call made before
+                // FromProtobuf runs adds to the earlier batch.
+                _diffsDeferredAtStartup.AddRange(diffList);
                 return;
             }
 
@@ -878,7 +879,12 @@ namespace Scaffold_CSharp
 
                     case DirectoryDiff.Types.DirectoryDiffType.DDIFF_CLEAR_ALL:
                         //clear the directory
+                        var deferredDiffs = _diffsDeferredAtStartup;
+                        bool wasLoaded = _isInitialBuildOfArchiveDirectoryComplete;
+                        _diffsDeferredAtStartup = new List<DirectoryDiff>();
                         Reset();
+                        _diffsDeferredAtStartup = deferredDiffs;
+                        _isInitialBuildOfArchiveDirectoryComplete = wasLoaded;
                         break;
 
                     default:
