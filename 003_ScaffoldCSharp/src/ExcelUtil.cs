@@ -68,8 +68,13 @@ namespace Scaffold_CSharp
         public static Range GetActualUsedRange(Worksheet worksheet)
         {
             // Searching backwards by rows from the start finds the last non-empty row. Find
-            // returns null on an empty sheet, so .Row would then throw.
-            int lastUsedRow = worksheet.Cells.Find("*", System.Reflection.Missing.Value, XlFindLookIn.xlValues, XlLookAt.xlWhole, XlSearchOrder.xlByRows, XlSearchDirection.xlPrevious, false, System.Reflection.Missing.Value, System.Reflection.Missing.Value).Row;
+            // returns null on an empty sheet, in which case A1 alone is returned.
+            Range lastRowCell = worksheet.Cells.Find("*", System.Reflection.Missing.Value, XlFindLookIn.xlValues, XlLookAt.xlWhole, XlSearchOrder.xlByRows, XlSearchDirection.xlPrevious, false, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
+            if (lastRowCell == null)
+            {
+                return worksheet.Cells[1, 1] as Range;
+            }
+            int lastUsedRow = lastRowCell.Row;
             // A second search by columns is needed because the last row's last cell is not always
             // in the furthest column.
             int lastUsedColumn = worksheet.Cells.Find("*", System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, XlSearchOrder.xlByColumns, XlSearchDirection.xlPrevious, false, System.Reflection.Missing.Value, System.Reflection.Missing.Value).Column;
@@ -138,13 +143,15 @@ namespace Scaffold_CSharp
             Range returnRange = null;
             // One bulk Value2 write is much cheaper than a COM call per cell. It is retried
             // because Excel can be busy.
+            // An empty recordList writes nothing and returns null.
+            if (rows > 0)
+            {
             ExcelTryCatchRepeat(() =>
             {
-                // With an empty recordList the end row is startRow - 1, so the range spans two
-                // rows over an empty array.
                 returnRange = worksheet.get_Range(worksheet.Cells[startRow, 1], worksheet.Cells[(startRow + rows - 1), columns]);
                 returnRange.Value2 = objectArray;
             });
+            }
 
             return returnRange;
         }
