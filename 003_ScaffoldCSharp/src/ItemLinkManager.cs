@@ -502,10 +502,10 @@ namespace Scaffold_CSharp
                     string linkedItemType = (itemLinkRecord.GetField(ExcelVEOAddIn.ItemLinkRecord.FMD_ITEM_TYPE_B).ValueString.Equals(itemTypeB)) ?
                         itemLinkRecord.GetField(ExcelVEOAddIn.ItemLinkRecord.FMD_ITEM_TYPE_B).ValueString :
                         itemLinkRecord.GetField(ExcelVEOAddIn.ItemLinkRecord.FMD_ITEM_TYPE_A).ValueString;
-                    // The key is chosen by the subject's side. If the record's A type is
-                    // itemTypeA, keyA sat on the A end, so KEY_B is the linked key; otherwise
+                    // The key is chosen by the subject's side. If the record's A key is
+                    // keyA, keyA sat on the A end, so KEY_B is the linked key; otherwise
                     // KEY_A is.
-                    Guid linkedItemKey = m6pb_cs.Guid.Convert((itemLinkRecord.GetField(ExcelVEOAddIn.ItemLinkRecord.FMD_ITEM_TYPE_A).ValueString.Equals(itemTypeA)) ?
+                    Guid linkedItemKey = m6pb_cs.Guid.Convert((m6pb_cs.Guid.Convert(itemLinkRecord.GetField(ExcelVEOAddIn.ItemLinkRecord.FMD_KEY_A).ValueGuid).Equals(keyA)) ?
                         itemLinkRecord.GetField(ExcelVEOAddIn.ItemLinkRecord.FMD_KEY_B).ValueGuid :
                         itemLinkRecord.GetField(ExcelVEOAddIn.ItemLinkRecord.FMD_KEY_A).ValueGuid);
 
@@ -575,6 +575,7 @@ namespace Scaffold_CSharp
                     if (null == itemLinkRecord)
                     {
                         logger.WarnFormat("Unable to create ItemLinkRecord from {0}", Record.FromRecord(pbRecord).DebugString());
+                        continue;
                     }
 
                     itemLinkRecordList.Add(itemLinkRecord);
@@ -613,6 +614,7 @@ namespace Scaffold_CSharp
                     if (null == itemLinkRecord)
                     {
                         logger.WarnFormat("Unable to create ItemLinkRecord from {0}", Record.FromRecord(pbRecord).DebugString());
+                        continue;
                     }
 
                     itemLinkRecordList.Add(itemLinkRecord);
