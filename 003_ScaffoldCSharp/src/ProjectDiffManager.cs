@@ -916,12 +916,16 @@ namespace Scaffold_CSharp
             Guid requestId = response.RequestId.Convert();
             Guid publishId = response.PublishId.Convert();
 
-            // currentSegment, returnedSegment, requestId and success are read but never decide
-            // anything; every response advances to the next segment whether or not it reports
-            // success.
+            // currentSegment, returnedSegment and requestId are read but never decide anything; a
+            // response reporting failure ends the publish and leaves the pending changes queued.
             int currentSegment = this._currentPublish.currentSegment;
             int returnedSegment = response.Segment;
             bool success = response.Success;
+            if (!success)
+            {
+                _currentPublish = null;
+                return;
+            }
             _currentPublish.currentSegment++;
             _currentPublish.currentRequestId = Guid.Empty;
             // After the last segment is acknowledged, clearing _currentPublish is what lets
@@ -961,6 +965,7 @@ namespace Scaffold_CSharp
             if (_currentPublish.nextPayloadSeqNum < this._currentPublish.totalPayloadCount)
             {
                 List<PersistenceManagerItemPayload> payloadsForSegment = this.GetPayloadsForPublish(_currentPublish.projectId, _currentPublish.nextPayloadSeqNum,  maxSize);
+                payloadsForSegment = payloadsForSegment.Take(_currentPublish.totalPayloadCount - _currentPublish.nextPayloadSeqNum).ToList();
                 // A single payload larger than the whole budget would otherwise never fit, and the
                 // publish would loop forever sending empty segments; adding it alone guarantees
                 // progress by at least one payload per segment, even though that segment then
@@ -986,6 +991,7 @@ namespace Scaffold_CSharp
             if (_currentPublish.nextDiffSeqNum < _currentPublish.totalDiffCount && maxSize >= 0)
             {
                 List<ProjectDiff> diffsForSegment = this.GetDiffsForPublish(_currentPublish.projectId, _currentPublish.nextDiffSeqNum, maxSize);
+                diffsForSegment = diffsForSegment.Take(_currentPublish.totalDiffCount - _currentPublish.nextDiffSeqNum).ToList();
                 // An oversized diff is forced in only when no payload used any budget in this
                 // segment, so it travels alone; otherwise it waits for the next segment, where the
                 // full budget is available again.
