@@ -168,17 +168,16 @@ namespace Scaffold_CSharp
             }
 
             // Completion compares counts only. A response for a table not in the list, such as
-            // Guid.Empty from a cancelled or faulted worker, adds to the count too. With an empty
+            // the fresh id from a cancelled or faulted worker, adds to the count too. With an empty
             // table list, completion happens only when some response arrives.
-            if (tablesThatHaveResponded.Count == tablesToQuery.Count)
+            if (tablesThatHaveResponded.Count == tablesToQuery.Count && !taskIsComplete)
             {
                 if (!useLocalPersistenceManager)
                     logger.InfoFormat("QueryTask {0} has responses for all tables.", queryTaskId);
                 if (allQueriesCompleteAction != null)
                 {
                     logger.InfoFormat("QueryTask {0} has completion action. Calling completion action", queryTaskId);
-                    // If several responses arrive after the counts match, the completion action
-                    // runs again for each one.
+                    // Responses that arrive after completion do not run the completion action again.
                     this.allQueriesCompleteAction(queryTaskId);
                 }
 
@@ -237,27 +236,23 @@ namespace Scaffold_CSharp
 
         private void _backgroundWorker_QueryLocalPersistenceManagerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The table id is not known here, so the failure is reported under Guid.Empty.
+            // The table id is not known here, so each failure is reported under a new id of its own.
             if (e.Cancelled)
             {
-                this.QueryResponseReceived(Guid.Empty, null, false, "cancelled");
+                this.QueryResponseReceived(Guid.NewGuid(), null, false, "cancelled");
                 return;
             }
 
             if (e.Error != null)
             {
-                this.QueryResponseReceived(Guid.Empty, null, false, e.Error.Message);
+                this.QueryResponseReceived(Guid.NewGuid(), null, false, e.Error.Message);
                 return;
             }
 
             BWResult result = e.Result as BWResult;
             PersistenceManagerResult pmr = result.Result;
 
-            // Written again inside QueryResponseReceived. This early assignment lets a later
-            // success clear a failure that was set before.
-            this.taskFailed = (pmr.Success == false);
-            this.errorMsg = pmr.Message;
-
+            // QueryResponseReceived records a failure, and a later success never clears it.
             QueryResponseReceived(result.TableId, pmr.QueryResponse, pmr.Success, pmr.Message);
         }
     }
