@@ -203,12 +203,20 @@ namespace Scaffold_CSharp
             }
             if (comparatorArray != null && ret.Count > 0)
             {
-                foreach (RecordComparer rc in comparatorArray)
+                // One sort compares by each comparer in turn, high-order first, and falls
+                // through to the next key only on ties.
+                ret.Sort((a, b) =>
                 {
-                    // Each comparer sorts the whole list again in turn. List.Sort is not stable,
-                    // so an earlier sort key is not kept for ties under a later one.
-                    ret.Sort(rc);
-                }
+                    foreach (RecordComparer rc in comparatorArray)
+                    {
+                        int c = rc.Compare(a, b);
+                        if (c != 0)
+                        {
+                            return c;
+                        }
+                    }
+                    return 0;
+                });
             }
 
             return ret;
