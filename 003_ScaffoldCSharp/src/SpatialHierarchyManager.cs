@@ -230,7 +230,7 @@ namespace Scaffold_CSharp
       var userId = m6pb_cs.Guid.Convert(managers.NetworkManager.User.UserId);
       var currentTime = DateTime.Now;
       record.SetCreationInfo(userName, userId, currentTime);
-      record.InstanceId = System.Guid.Empty;
+      record.InstanceId = id;
 
       bool existingRecord = this.records.ContainsKey(id);
       this.spatialHierarchies[id] = directory;
@@ -306,6 +306,7 @@ namespace Scaffold_CSharp
         // GetNodeByPath consumes dependentSpaceList, so the caller's list is emptied on success.
         // An unknown path gives null here.
         DirNode root = directory.GetNodeByPath(dependentSpaceList, false, false);
+        if (root != null)
         foreach (var childId in root.Children)
         {
           var childNode = directory.GetNodeById(childId);
