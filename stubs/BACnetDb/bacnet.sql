@@ -1,4 +1,4 @@
--- Stand-in for the BACnet system's MySQL database that BACnetAdmin (001_ExcelVEOAddIn/src/BACnetAdmin.cs)
+-- Stand-in for the BACnet system's MySQL database that BACnetAdmin (ExcelVEOAddIn/src/BACnetAdmin.cs)
 -- reads and writes, loaded into MariaDB: the schema its queries imply, a small seed, and the user and
 -- password its connection strings name. One database per connection string (the project id with '_'
 -- for '-'); the Demo one is a copy. Loading it again resets both. As root: mariadb < bacnet.sql
