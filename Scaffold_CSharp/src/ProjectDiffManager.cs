@@ -811,7 +811,6 @@ namespace Scaffold_CSharp
         }
 
         /// <summary>Publish current revision to project.</summary>
-        /// <remarks>BUG 4587</remarks>
         public void PublishRevision(Action<bool, string> action, Guid publishId, Action<string, string> HandleDirNodeRename = null)
         {
             Action<bool> actionSpiidsComplete = null;
@@ -910,7 +909,6 @@ namespace Scaffold_CSharp
         }
 
         /// <summary>Handle publish response</summary>
-        /// <remarks>Bug 5177.</remarks>
         public void handlePublishResponse(Msg_PublishResponse response)
         {
             Guid requestId = response.RequestId.Convert();
