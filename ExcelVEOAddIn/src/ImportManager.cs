@@ -88,7 +88,7 @@ namespace ExcelVEOAddIn {
             m6pb_cs.Record initRecord = b.Build();
 
             //get worksheet's values in an array
-            Excel.Worksheet ws = (Excel.Worksheet)worksheet;
+            Excel.Worksheet ws = worksheet;
             // When rowStart lies past the used rows, the result is an empty list rather than null.
             if (ws.UsedRange.Rows.Count < rowStart) {
                 // no records possible, because the rowstart is beyond

@@ -271,7 +271,7 @@ namespace ExcelVEOAddIn
             m6pb_cs.User user = Globals.ThisAddIn.NetworkManager.User;
             if (fieldModifiedBy != null)
             {
-                object by = (fieldModifiedBy.ValueStorageType == FieldMetadata.Types.FieldValueStorageType.GUID) ? (object)Util.Convert(user.UserId).ToString() : user.UserName;
+                object by = (fieldModifiedBy.ValueStorageType == FieldMetadata.Types.FieldValueStorageType.GUID) ? Util.Convert(user.UserId).ToString() : user.UserName;
                 record.SetField(fieldModifiedBy, Record.CreateFieldFromExcelValue(by, fieldModifiedBy, null));
             }
             if (fieldModifiedDate != null)

@@ -117,7 +117,7 @@ namespace ExcelVEOAddIn
                 System.Windows.Forms.MessageBox.Show("Multiple objects selected in VEO.  Please select a single object.");
                 return;
             }
-            Microsoft.Office.Interop.Excel.Range r = (Microsoft.Office.Interop.Excel.Range)Globals.ThisAddIn.Application.ActiveCell;
+            Microsoft.Office.Interop.Excel.Range r = Globals.ThisAddIn.Application.ActiveCell;
             r.Value2 = "{" + recordsRelatedObjectIds[0].ToString() + "}";
         }
 
@@ -145,7 +145,7 @@ namespace ExcelVEOAddIn
 
         public static void ConvertSelectedCellToTagAndSelectInViewer()
         {
-            Microsoft.Office.Interop.Excel.Range cell = (Microsoft.Office.Interop.Excel.Range)Globals.ThisAddIn.Application.ActiveCell;
+            Microsoft.Office.Interop.Excel.Range cell = Globals.ThisAddIn.Application.ActiveCell;
             string value = cell.Value2 == null ? "" : cell.Value2.ToString();
             Microsoft.Office.Interop.Excel.Worksheet ws = (Microsoft.Office.Interop.Excel.Worksheet)Globals.ThisAddIn.Application.ActiveSheet;
             // Row 1 is treated as the header row, so the tag name is the header of the active

@@ -584,7 +584,6 @@ namespace ExcelVEOAddIn
       Sheets wks = (Sheets)Enum.Parse(typeof(Sheets), wks_name);
       if (cobieTableMap.ContainsKey(wks))
       {
-        ExcelVEOAddIn.COBie_Tables.COBieTable table = cobieTableMap[wks];
         return cobieTableMap[wks];
       }
       return null;

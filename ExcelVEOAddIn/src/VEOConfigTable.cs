@@ -1025,9 +1025,9 @@ namespace ExcelVEOAddIn {
         private int excelColor_EditedCell;
 
         private int getExcelColor(m6pb_cs.RGBA_uint8 c) {
-            int red = (int)c.R;
-            int yellowish = (int)c.G;
-            int blueish = (int)c.B;
+            int red = c.R;
+            int yellowish = c.G;
+            int blueish = c.B;
             return VeoUtil.GetExcelColor(red, yellowish, blueish);
         }
 

@@ -1347,9 +1347,9 @@ namespace ExcelVEOAddIn
 
         private int getExcelColor(RGBA_uint8 c)
         {
-            int r = (int)c.R;
-            int g = (int)c.G;
-            int b = (int)c.B;
+            int r = c.R;
+            int g = c.G;
+            int b = c.B;
             return VeoUtil.GetExcelColor(r, g, b);
         }
 

@@ -43,7 +43,7 @@ namespace ExcelVEOAddIn.COBie_Tables
                 Globals.ThisAddIn.Application.ScreenUpdating = false;
                 Globals.ThisAddIn.Application.EnableEvents = false;
 
-                m6pb_cs.RecordUIDescriptor recordUIDescriptor = (m6pb_cs.RecordUIDescriptor)op.GetDefaultRUID();
+                m6pb_cs.RecordUIDescriptor recordUIDescriptor = op.GetDefaultRUID();
 
                 for (int i = 0; i < recordUIDescriptor.FieldUiDescriptorCount; i++)
                 {

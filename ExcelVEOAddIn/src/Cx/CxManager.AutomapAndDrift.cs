@@ -230,7 +230,7 @@ namespace ExcelVEOAddIn.Cx {
                     tablesWeHaveAlreadyQueried.Add(table);
                 }
                 QueryTask queryTask;
-                queryTask = new QueryTask((Managers)Globals.ThisAddIn, tablesToQuery, (xxx) => { automapChecklists_postFlight(callback); });
+                queryTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (xxx) => { automapChecklists_postFlight(callback); });
                 queryTask.SetActionForTable(actionHandleCxItem      , IntelCxItemRecord        .RecordMetadataId);
                 queryTask.SetActionForTable(actionHandleCxItemPhase , IntelCxItemPhaseRecord   .RecordMetadataId);
                 queryTask.SetActionForTable(actionHandleChecklistTemplates      , ChecklistTemplateRecord.RecordMetadataId);
@@ -392,7 +392,7 @@ namespace ExcelVEOAddIn.Cx {
             tableGuids.Add(IntelChecklistRecord.RecordMetadataId);
 
             if (tableGuids.Count > 0) {
-                QueryTask queryTask = new QueryTask((Managers)Globals.ThisAddIn, tableGuids, queryTaskSuccessCB);
+                QueryTask queryTask = new QueryTask(Globals.ThisAddIn, tableGuids, queryTaskSuccessCB);
                 queryTask.SetActionForTable(actionHandleCxItem, IntelCxItemRecord.RecordMetadataId);
                 queryTask.SetActionForTable(actionHandleCxItemPhase, IntelCxItemPhaseRecord.RecordMetadataId);
                 queryTask.SetActionForTable(actionHandleCxItemPhaseSet, IntelCxItemPhaseSetRecord.RecordMetadataId);

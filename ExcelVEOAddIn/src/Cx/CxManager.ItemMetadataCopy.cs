@@ -208,7 +208,7 @@ namespace ExcelVEOAddIn.Cx
 				{
 					// The CX item side holds the UPN as an integer; the checklist or issue side
 					// receives it as its decimal string, for example 42 becomes "42".
-					int checklistValue = (int)fbCxItem.ValueInt;
+					int checklistValue = fbCxItem.ValueInt;
 					Field.Builder fbChecklistOrIssue = m6pb_cs.Field.CreateBuilder();
 					fbChecklistOrIssue.ValueString = Convert.ToString(checklistValue);
 					return fbChecklistOrIssue;
@@ -263,7 +263,7 @@ namespace ExcelVEOAddIn.Cx
 				{
 					// The integer on the CX item side is compared numerically with the parsed
 					// string, so "007" matches 7.
-					int cxItemValue = (int)fbCxItem.ValueInt;
+					int cxItemValue = fbCxItem.ValueInt;
 					string checklistOrIssueString = fbIssueOrChecklist.ValueString;
 					// An empty string cannot be parsed, so it never matches, even against zero.
 					if ("".Equals(checklistOrIssueString))

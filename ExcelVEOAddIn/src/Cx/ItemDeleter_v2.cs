@@ -638,7 +638,7 @@ using Scaffold_CSharp;
     /// </summary>
     private void AddRecordsToDeletionSet<T>( IEnumerable<T> records ) where T : Record {
       foreach ( T item in records ) {
-        Record rec = item as Record;
+        Record rec = item;
         Guid recordMetadataGuid = rec.GetRecordMetadataId();
         Guid instanceId = rec.InstanceId;
         if ( !recordsToDelete.ContainsKey( recordMetadataGuid ) ) {

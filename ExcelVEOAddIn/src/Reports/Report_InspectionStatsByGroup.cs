@@ -296,7 +296,7 @@ namespace ExcelVEOAddIn.Reports
 
                 // Worked example with 12 subcontractors: 12 / 5 = 2, plus 2 gives numRows 4. The
                 // loop then sets the height of rows 4 to 8 (row < 4 + 3 + 2).
-                int numRows = (int)(subcontractorIdSet.Count / CHARTS_PER_ROW) + 2;
+                int numRows = (subcontractorIdSet.Count / CHARTS_PER_ROW) + 2;
                 for (int row = COL_LAST_STATUS; row < numRows + NUM_STATUSES + 2; )
                 {
                     ((Excel.Range)chartSheet.Rows[row++]).EntireRow.RowHeight = 140.25;

@@ -76,7 +76,7 @@ namespace ExcelVEOAddIn.Reports
             this.dateRangeStart = dateRangeStart;
             this.dateRangeEnd = dateRangeEnd;
 
-            ExcelObj.Workbook activeWorkbook = (ExcelObj.Workbook)Globals.ThisAddIn.Application.ActiveWorkbook;
+            ExcelObj.Workbook activeWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
             chartSheet = activeWorkbook.Worksheets.Add() as ExcelObj.Worksheet;
             setWorksheetName("VEO Issue Report", chartSheet);            
 
@@ -347,7 +347,7 @@ namespace ExcelVEOAddIn.Reports
                     chartSheet.Cells[Type.Missing, 1].EntireColumn.ColumnWidth = 175;
 
                     // Format chart rows
-                    int rowsReqdForChart = (int)(responsibleTeamIdSet.Count / CHARTS_PER_ROW) + 2;
+                    int rowsReqdForChart = (responsibleTeamIdSet.Count / CHARTS_PER_ROW) + 2;
                     for (int rowIdx = 4; rowIdx < rowsReqdForChart + 3 + 2; rowIdx++)
                     {
                         chartSheet.Rows[rowIdx, Type.Missing].EntireRow.RowHeight = 140.25; // in the chart row
