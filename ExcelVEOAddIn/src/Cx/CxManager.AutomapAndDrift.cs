@@ -230,7 +230,7 @@ namespace ExcelVEOAddIn.Cx {
                     tablesWeHaveAlreadyQueried.Add(table);
                 }
                 QueryTask queryTask;
-                queryTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (xxx) => { automapChecklists_postFlight(callback); });
+                queryTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (taskId) => { automapChecklists_postFlight(callback); });
                 queryTask.SetActionForTable(actionHandleCxItem      , IntelCxItemRecord        .RecordMetadataId);
                 queryTask.SetActionForTable(actionHandleCxItemPhase , IntelCxItemPhaseRecord   .RecordMetadataId);
                 queryTask.SetActionForTable(actionHandleChecklistTemplates      , ChecklistTemplateRecord.RecordMetadataId);

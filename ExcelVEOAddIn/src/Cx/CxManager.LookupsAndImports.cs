@@ -191,7 +191,7 @@ namespace ExcelVEOAddIn.Cx
                     tablesWeHaveAlreadyQueried.Add(tableId);
                 }
 
-                QueryTask phaseTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (xxx) => {
+                QueryTask phaseTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (taskId) => {
                     // The completion result is discarded. This call only runs the lookup, and its
                     // return value goes nowhere.
                     _getPhaseRecordsForCxItem(cxItem, null);
@@ -297,7 +297,7 @@ namespace ExcelVEOAddIn.Cx
                     tablesWeHaveAlreadyQueried.Add(tableId);
                 }
 
-                QueryTask issueTask = new QueryTask(Globals.ThisAddIn, tableIdsToQuery, (xxx) => {
+                QueryTask issueTask = new QueryTask(Globals.ThisAddIn, tableIdsToQuery, (taskId) => {
                     // we only need to take an action when issue records are received
                 });
 
@@ -718,7 +718,7 @@ namespace ExcelVEOAddIn.Cx
 
             List<Guid> tablesToQuery = new List<Guid>();
             tablesToQuery.Add(ChecklistQuestionResponseRecord.RecordMetadataId);
-            QueryTask responseTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (xxx) => {
+            QueryTask responseTask = new QueryTask(Globals.ThisAddIn, tablesToQuery, (taskId) => {
                 callback(responseRecordList);
             });
             responseTask.SetQueryForTable(rqb, ChecklistQuestionResponseRecord.RecordMetadataId);
@@ -827,7 +827,7 @@ namespace ExcelVEOAddIn.Cx
                     tablesWeHaveAlreadyQueried.Add(tableId);
                 }
 
-                QueryTask task = new QueryTask(Globals.ThisAddIn, tablesToQuery, (xxx) => {
+                QueryTask task = new QueryTask(Globals.ThisAddIn, tablesToQuery, (taskId) => {
                     // The import only starts after every requested table has been handled, so the
                     // item and phase lists are complete.
                     ImportVPlanner_postFlight(callback);
@@ -916,7 +916,7 @@ namespace ExcelVEOAddIn.Cx
                     tablesWeHaveAlreadyQueried.Add(tableId);
                 }
 
-                QueryTask task = new QueryTask(Globals.ThisAddIn, tablesToQuery, (xxx) => {
+                QueryTask task = new QueryTask(Globals.ThisAddIn, tablesToQuery, (taskId) => {
                     ImportIntelUploadFile_postFlight(callback);
                 });
                 // The UPN handler is registered even though the UPN table is not in the query

@@ -668,7 +668,7 @@ namespace ExcelVEOAddIn.Cx
                     this.tablesWeHaveAlreadyQueried.Add(id);
                 }
 
-                QueryTask qt = new QueryTask(Globals.ThisAddIn, tableIdList, xxx => { });
+                QueryTask qt = new QueryTask(Globals.ThisAddIn, tableIdList, taskId => { });
 
                 qt.SetActionForTable(this.actionHandleTaskDependencies, TaskDependencyRecord.RecordMetadataId);
                 queryRequestIdToQueryTaskMap[qt.TaskId] = qt;

@@ -276,7 +276,7 @@ namespace ExcelVEOAddIn.Cx {
             if (this.existingTableIdList.Contains(GenericPickListRecord.RecordMetadataId)) {
                 List<Guid> guidList = new List<Guid>();
                 guidList.Add(GenericPickListRecord.RecordMetadataId);
-                QueryTask qt = new QueryTask(Globals.ThisAddIn, guidList, xxx => { });
+                QueryTask qt = new QueryTask(Globals.ThisAddIn, guidList, taskId => { });
 
                 // setup query
                 QueryParticle.Builder qpb1 = QueryParticle.CreateBuilder();

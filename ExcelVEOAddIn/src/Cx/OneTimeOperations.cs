@@ -340,9 +340,9 @@ namespace ExcelVEOAddIn.Cx
                         // example "A\r\nB\tC" gives three cells.
                         string phaseChanges = changelogCxItemPhases[id].ToString().Replace("\r\n", "\t");
                         string[] changesList = phaseChanges.Split(new char[] { '\t' });
-                        List<object> bar = new List<object>(changesList);
+                        List<object> changeCells = new List<object>(changesList);
 
-                        data.Add(bar);
+                        data.Add(changeCells);
                     }
 
                     // The rows can differ in length; the 2D array takes its column count from the

@@ -686,13 +686,13 @@ namespace ExcelVEOEngine {
                     foreach (System.Xml.XmlNode node in nodes)
                     {
                         string columnName = "";
-                        System.Xml.XmlAttributeCollection foo = node.Attributes;
-                        foreach (System.Xml.XmlAttribute bar in foo)
+                        System.Xml.XmlAttributeCollection attributes = node.Attributes;
+                        foreach (System.Xml.XmlAttribute attribute in attributes)
                         {
-                            string bif = bar.Name;
-                            if (bif == "name")
+                            string attributeName = attribute.Name;
+                            if (attributeName == "name")
                             {
-                                columnName = bar.Value;
+                                columnName = attribute.Value;
                             }
                         }
                         string type = "";
@@ -702,13 +702,13 @@ namespace ExcelVEOEngine {
                         {
                             if (child.Name == "storageType")
                             {
-                                System.Xml.XmlAttributeCollection bar = child.Attributes;
-                                foreach (System.Xml.XmlAttribute bif in bar)
+                                System.Xml.XmlAttributeCollection storageTypeAttributes = child.Attributes;
+                                foreach (System.Xml.XmlAttribute storageTypeAttribute in storageTypeAttributes)
                                 {
-                                    string baz = bif.Name;
-                                    if (baz == "capacity")
+                                    string storageTypeAttributeName = storageTypeAttribute.Name;
+                                    if (storageTypeAttributeName == "capacity")
                                     {
-                                        capacity = int.Parse(bif.Value);
+                                        capacity = int.Parse(storageTypeAttribute.Value);
                                     }
                                 }
                                 type = child.InnerText;
