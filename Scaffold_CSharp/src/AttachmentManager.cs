@@ -219,21 +219,14 @@ namespace Scaffold_CSharp
             public Guid key;
             public string context;
             public bool replaceExisting;
-            public Action<List<ProjectDiff>> AddAttachmentsCompleteCallback;
             public ProjectDiff.Builder projectDiffBuilder;
 
-            public DiffWorkerArgs(FileInfo fileInfo, Guid key, string context, bool replaceExisting, Action<List<ProjectDiff>> AddAttachmentsCompleteCallback)
+            public DiffWorkerArgs(FileInfo fileInfo, Guid key, string context, bool replaceExisting)
             {
                 this.fileInfo = fileInfo;
                 this.key = key;
                 this.context = context;
                 this.replaceExisting = replaceExisting;
-                this.AddAttachmentsCompleteCallback = AddAttachmentsCompleteCallback;
-            }
-
-            public void RunCompletedCallback(List<ProjectDiff> diffList)
-            {
-                AddAttachmentsCompleteCallback(diffList);
             }
         }
 
@@ -249,7 +242,7 @@ namespace Scaffold_CSharp
             completeCallback = AddAttachmentsCompleteCallback;
             foreach (FileInfo fileInfo in fileInfoList)
             {
-                SetupDiffWorker(new DiffWorkerArgs(fileInfo, key, context, replaceExisting, AddAttachmentsCompleteCallback));
+                SetupDiffWorker(new DiffWorkerArgs(fileInfo, key, context, replaceExisting));
             }
         }
 
