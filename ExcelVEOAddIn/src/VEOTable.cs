@@ -536,14 +536,16 @@ namespace ExcelVEOAddIn
 
 
             {
-                // The first selected row must hold a parseable instance id that is present in the
-                // backing map. Otherwise this throws, for example on the header row.
+                // The task pane is updated only when the first selected row holds an instance id
+                // that is in the backing map; the header row, a new row and others are passed over.
                 Range propertyIdRange = worksheet.Cells[Target.Row, adapter.ColumnIndexUsedForPropertyId] as Range;
-                Guid instanceId = new Guid(propertyIdRange.Value2.ToString());
+                Guid instanceId;
+                if (propertyIdRange.Value2 != null && Guid.TryParse(propertyIdRange.Value2.ToString(), out instanceId) && objectPropertyMap.ContainsKey(instanceId))
+                {
+                    // Update the task pane
 
-                // Update the task pane
-
-                adapter.SelectionChanged(Target, objectPropertyMap[instanceId]);
+                    adapter.SelectionChanged(Target, objectPropertyMap[instanceId]);
+                }
 
                 // Save to the last selected cell value
                 lastSelectedCellValue = Target.Value2;

@@ -88,6 +88,12 @@ namespace ExcelVEOAddIn.Tests
             {
                 s.LogIn();
                 Excel.Worksheet ws = SavedTable(s, "Pump", "Fan");
+                Cell(ws, 2, ItemColumn).Select();
+                // Typing in the header row, selected after a row, puts the header back.
+                object header = Cell(ws, 1, ItemColumn).Value2;
+                Cell(ws, 1, ItemColumn).Select();
+                Cell(ws, 1, ItemColumn).Value2 = "Typed";
+                Assert.Equal(header, Cell(ws, 1, ItemColumn).Value2);
                 Cell(ws, 2, ItemColumn).Value2 = "Pump 2";
                 Assert.True(s.Ribbon.buttonSave.Enabled);
                 Save(s);
