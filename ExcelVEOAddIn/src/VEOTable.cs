@@ -1273,7 +1273,9 @@ namespace ExcelVEOAddIn
             int colNum = GetColumn(fmd);
             Range rangeToSearch = worksheet.Cells[missing, colNum] as Range;
             Range foundCell = rangeToSearch.Find(Record.GetFieldValueAsExcelObject(fieldToMatch, fuid), System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, XlSearchDirection.xlNext, System.Type.Missing, System.Type.Missing, System.Type.Missing);
-            foundCell.Select();
+            // Find gives null when no cell in the column holds the value; nothing is selected then.
+            if (foundCell != null)
+                foundCell.Select();
         }
 
         public Record GetRecordMatchingField(FieldMetadata fmd, Field.Builder fieldToMatch, FieldUIDescriptor fuid)

@@ -472,7 +472,8 @@ namespace ExcelVEOAddIn.Tests
             {
                 s.LogIn();
                 Record dependency = New(TaskDependencyRecord.RecordMetadata, TaskDependencyRecord.FMD_TASK_TYPE, "CxItem", TaskDependencyRecord.FMD_ID_A, "CX-2", TaskDependencyRecord.FMD_ID_B, "CX-1");
-                Publish(s, new[] { CxItem("CX-1"), CxItem("CX-2"), dependency });
+                Record toMissing = New(TaskDependencyRecord.RecordMetadata, TaskDependencyRecord.FMD_TASK_TYPE, "CxItem", TaskDependencyRecord.FMD_ID_A, "CX-9", TaskDependencyRecord.FMD_ID_B, "CX-1");
+                Publish(s, new[] { CxItem("CX-1"), CxItem("CX-2"), dependency, toMissing });
                 Query(s, TaskDependencyRecord.RecordMetadata);
                 Excel.Worksheet ws = Query(s, IntelCxItemRecord.RecordMetadata);
                 int row = Cell(ws, 2, IntelCxItemRecord.RecordMetadata, IntelCxItemRecord.FMD_CX_ITEM_ID).Value2 == "CX-2" ? 2 : 3;
@@ -486,7 +487,16 @@ namespace ExcelVEOAddIn.Tests
                 predecessors.Items[0].Selected = true;
                 typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(predecessors, new object[] { EventArgs.Empty });
                 Assert.Equal(5 - row, ((Excel.Range)s.App.Selection).Row);
-                Assert.Equal("CX-2", PaneControl<ListView>(s.AddIn.TaskPane_CxDependencies, "listView_Successors").Items.Cast<ListViewItem>().Single().Text);
+                var successors = PaneControl<ListView>(s.AddIn.TaskPane_CxDependencies, "listView_Successors");
+                Assert.Equal(new[] { "CX-2", "CX-9" }, successors.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+
+                // An item with no row in the sheet leaves the selection and the pane as they are.
+                string selected = PaneControl<Control>(s.AddIn.TaskPane_CxDependencies, "labelSelectedCxItem").Text;
+                Assert.NotEqual(IntPtr.Zero, successors.Handle);
+                successors.Items.Cast<ListViewItem>().Single(i => i.Text == "CX-9").Selected = true;
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(successors, new object[] { EventArgs.Empty });
+                Assert.Equal(5 - row, ((Excel.Range)s.App.Selection).Row);
+                Assert.Equal(selected, PaneControl<Control>(s.AddIn.TaskPane_CxDependencies, "labelSelectedCxItem").Text);
             }
         }
 
