@@ -368,17 +368,29 @@ namespace ExcelVEOAddIn.Tests
             {
                 s.LogIn();
                 Publish(s, new Record[0], ChecklistTemplateRecord.RecordMetadata);
-                NewSheet(s, new object[] { "Name of the checklist", "Parent category", "Name of the category", "Question text", "Question response type", "Options", "Acceptable to pass" },
-                    new object[] { "AHU start-up", "Mechanical", "Fans", "Do the fans turn?", "text", "", "" },
+                Excel.Worksheet source = NewSheet(s, new object[] { "Name of the checklist", "Parent category", "Name of the category", "Question text", "Question response type", "Options", "Acceptable to pass" },
+                    new object[] { "AHU start-up", "Mechanical", "Fans", "Do the fans turn?", "bogus", "", "" },
                     new object[] { "AHU start-up", "Mechanical", "Fans", "Are the belts tight?", "text", "", "" },
                     new object[] { "AHU start-up", "Mechanical", "Mechanical", "Is the unit level?", "text", "", "" });
+                Func<IEnumerable<string>> names = () => s.App.ActiveWorkbook.Worksheets.Cast<Excel.Worksheet>().Select(w => w.Name);
 
-                using (new DialogAnswers(Press("OK")))
+                // A run with an error shows it on the ERROR sheet; a second one replaces that sheet.
+                for (int run = 0; run < 3; run++)
                 {
-                    s.Ribbon.buttonChecklistTemplateTool.PerformClick();
+                    source.Activate();
+                    if (run == 2) ((Excel.Range)source.Cells[2, 5]).Value2 = "text";
+                    var answers = new List<Action<Form>> { Press("OK") };
+                    if (run > 0) answers.Add(Press("Yes"));
+                    if (run < 2) answers.Add(Press("OK"));
+                    using (new DialogAnswers(answers.ToArray()))
+                    {
+                        s.Ribbon.buttonChecklistTemplateTool.PerformClick();
+                        if (run < 2) s.WaitFor(() => s.ActiveSheet.Name == "ERROR" && names().Count(n => n == "ERROR") == 1, "the ERROR sheet");
+                    }
                 }
                 s.WaitFor(() => s.Ribbon.buttonImportChecklists.Enabled, "the generated data");
-                var sheets = s.App.ActiveWorkbook.Worksheets.Cast<Excel.Worksheet>().Select(w => w.Name).ToList();
+                var sheets = names().ToList();
+                Assert.DoesNotContain("ERROR", sheets);
                 Assert.Contains("Checklist Template Data", sheets);
                 Assert.Contains("Question Category Data", sheets);
                 Assert.Contains("Checklist Question Data", sheets);

@@ -567,8 +567,8 @@ namespace ExcelVEOAddIn.Checklists
                 Microsoft.Office.Interop.Excel.Workbook workbook = Globals.ThisAddIn.Application.ActiveWorkbook;
                 Microsoft.Office.Interop.Excel.Worksheet worksheet = workbook.Worksheets.Add()
                     as Microsoft.Office.Interop.Excel.Worksheet;
-                // A fixed sheet name is used here, and PreGenerationCheck never removes an earlier
-                // ERROR sheet.
+                // A fixed sheet name is used here; PreGenerationCheck removes an earlier ERROR
+                // sheet.
                 worksheet.Name = "ERROR";
 
                 // row 1
@@ -740,8 +740,8 @@ namespace ExcelVEOAddIn.Checklists
         private static string[] questionCriterias = null;
 
         /// <summary>
-        /// Deletes any earlier data sheets with the three generated names, but only after the user
-        /// agrees, so the new Worksheets.Add names do not clash.
+        /// Deletes any earlier data sheets with the three generated names and an earlier ERROR sheet,
+        /// but only after the user agrees, so the new Worksheets.Add names do not clash.
         /// </summary>
         internal static bool PreGenerationCheck(string[] headers)
         {
@@ -753,7 +753,8 @@ namespace ExcelVEOAddIn.Checklists
             {
                 if (s.Name == CHECKLIST_TEMPLATE_DATA_WORKSHEET_NAME ||
                     s.Name == CHECKLIST_QUESTION_CATEGORY_DATA_WORKSHEET_NAME ||
-                    s.Name == CHECKLIST_QUESTION_DATA_WORKSHEET_NAME)
+                    s.Name == CHECKLIST_QUESTION_DATA_WORKSHEET_NAME ||
+                    s.Name == "ERROR")
                 {
                     duplicateSheetMap.Add(s.Name, s);
                 }
