@@ -66,9 +66,18 @@ namespace ExcelVEOAddIn
             // Every row record is copied from this one built stamp, so it starts with only the
             // type id of rmd before the mapped fields are set.
             var recStamp = rec.Build();
+            // Turns a worksheet row number into an index into the Value2 array, as
+            // firstColBeforeHiddenOnes below does for columns: a used range starting at row 3 gives
+            // an offset of 2.
+            var firstRowBeforeHiddenOnes = 0;
+            if (worksheet.UsedRange.Row > 1)
+            {
+                firstRowBeforeHiddenOnes = worksheet.UsedRange.Row - 1;
+            }
+
             // If the used range ends before rowStart, the result is an empty list with an empty
             // errorMap.
-            if (worksheet.UsedRange.Rows.Count < rowStart)
+            if (worksheet.UsedRange.Rows.Count + firstRowBeforeHiddenOnes < rowStart)
             {
                 return recordList;
             }
@@ -86,14 +95,14 @@ namespace ExcelVEOAddIn
             // of a multi-cell range is a 1-based two-dimensional array.
             var values = (object[,])worksheet.UsedRange.Value2;
 
-            for (int i = rowStart; i <= worksheet.UsedRange.Rows.Count; i++)
+            for (int i = Math.Max(rowStart, firstRowBeforeHiddenOnes + 1); i <= worksheet.UsedRange.Rows.Count + firstRowBeforeHiddenOnes; i++)
             {
                 // A row is skipped only when every used cell is null or has empty text. Skipped
                 // rows add nothing to errorMap.
                 bool isEmpty = true;
                 for (int j2 = 1; j2 <= worksheet.UsedRange.Columns.Count; j2++)
                 {
-                    var cell = values[i, j2];
+                    var cell = values[i - firstRowBeforeHiddenOnes, j2];
                     if (cell != null && !string.IsNullOrEmpty(cell.ToString()))
                     {
                         isEmpty = false;
@@ -112,7 +121,7 @@ namespace ExcelVEOAddIn
                             // adds nothing to errorMap. Any other exception leaves the field unset
                             // and appends its message to this row's errorMap entry, joined with ";
                             // ".
-                            value = values[i, s.ColumnIndex - firstColBeforeHiddenOnes];
+                            value = values[i - firstRowBeforeHiddenOnes, s.ColumnIndex - firstColBeforeHiddenOnes];
                             if (value is string && ((string)value).Contains('‐'))
                             {
                                 // Replace special hyphen with normal hyphen
@@ -151,7 +160,7 @@ namespace ExcelVEOAddIn
                         {
                             // Cells that do not hold strings, such as numbers or blanks, go into
                             // the path list as null entries.
-                            var cell = values[i, IntPair.ColumnIndex - firstColBeforeHiddenOnes] as String;
+                            var cell = values[i - firstRowBeforeHiddenOnes, IntPair.ColumnIndex - firstColBeforeHiddenOnes] as String;
                             strList.Add(cell);
                         }
 

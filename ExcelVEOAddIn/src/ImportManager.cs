@@ -89,8 +89,14 @@ namespace ExcelVEOAddIn {
 
             //get worksheet's values in an array
             Excel.Worksheet ws = worksheet;
+            // As columnStart below does for columns, rowStart shifts sheet row numbers into block
+            // rows: a used range starting at row 3 gives 2.
+            int rowStartOffset = 0;
+            if(ws.UsedRange.Row > 1) {
+                rowStartOffset = ws.UsedRange.Row - 1;
+            }
             // When rowStart lies past the used rows, the result is an empty list rather than null.
-            if (ws.UsedRange.Rows.Count < rowStart) {
+            if (ws.UsedRange.Rows.Count + rowStartOffset < rowStart) {
                 // no records possible, because the rowstart is beyond
                 // range of worksheet data.
                 return results;
@@ -103,7 +109,7 @@ namespace ExcelVEOAddIn {
             object[,] workSheetBlock = (object[,])ws.UsedRange.Value2;
 
             // The upper bound is inclusive because Value2 rows are 1-based.
-            for (int row = rowStart; row <= ws.UsedRange.Rows.Count; row++) {
+            for (int row = Math.Max(rowStart, rowStartOffset + 1); row <= ws.UsedRange.Rows.Count + rowStartOffset; row++) {
 
                 // build record from int *keys into that worksheet block*.
                 //foreach col/field association, convert 
@@ -119,9 +125,9 @@ namespace ExcelVEOAddIn {
                         // Value2 returns a 1-based block that starts at the used range's first
                         // column, so columnStart shifts sheet column numbers into block columns.
                         // For example, if the used range starts at column C, columnStart is 2 and
-                        // sheet column 5 reads block column 3. The row number is used as the block
-                        // row with no shift.
-                        object excelVal = workSheetBlock[row, colField.ColumnIndex - columnStart];
+                        // sheet column 5 reads block column 3. rowStartOffset shifts the row the
+                        // same way.
+                        object excelVal = workSheetBlock[row - rowStartOffset, colField.ColumnIndex - columnStart];
                         if (excelVal is string) {
                             // Deal with non parsable characters
                             String s = (string)excelVal;
