@@ -344,9 +344,8 @@ namespace Scaffold_CSharp
         }
 
         /// <summary>
-        /// Matching is by substring of the summary text, so any diff whose summary contains the
-        /// record type name is removed, including ones for other types with names that contain it;
-        /// listeners are not notified.
+        /// Matching is by the record table diff's table id, so only diffs of this type's table are
+        /// removed; listeners are not notified.
         /// </summary>
         public void RemoveDiff(RecordMetadata rmd)
         {
@@ -355,7 +354,7 @@ namespace Scaffold_CSharp
 
             foreach (ProjectDiff diff in diffList)
             {
-                if (diff.SummaryText.Contains(rmd.RecordTypeName))
+                if (diff.HasProjectDiffRecordTable && rmd.Id.Convert().Equals(diff.ProjectDiffRecordTable.TableId.Convert()))
                 {
                     diffsToRemove.Add(diff);
                 }
