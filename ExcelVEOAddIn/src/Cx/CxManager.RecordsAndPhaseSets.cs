@@ -193,11 +193,12 @@ namespace ExcelVEOAddIn.Cx {
 
 
         private void processChecklistQuestionResponseRecords(IList<m6pb_cs.Record> questionResponseRecordList) {
-            // All three maps are rebuilt from this list alone. A response id seen twice keeps its
+            // All four maps are rebuilt from this list alone. A response id seen twice keeps its
             // last checklist id, but it is added to the checklist's id list twice.
             this.checklistIdToQuestionResponseIdListWithIssuesMap.Clear();
             this.checklistIdToChecklistQuestionResponseIdMap.Clear();
             this.checklistQuestionResponseIdToChecklistIdMap.Clear();
+            this.checklistQuestionResponseMap.Clear();
             foreach (m6pb_cs.Record r in questionResponseRecordList) {
                 ChecklistQuestionResponseRecord record = Record.FromRecord(r) as ChecklistQuestionResponseRecord;
                 if (null != record) {
@@ -209,6 +210,7 @@ namespace ExcelVEOAddIn.Cx {
                     Guid checklistGuid =  m6pb_cs.Guid.Convert(fbChecklistId.ValueGuid);
 
                     this.checklistQuestionResponseIdToChecklistIdMap[responseGuid] = checklistGuid;
+                    this.checklistQuestionResponseMap[responseGuid] = record;
 
                     // MAP from checklist to list of response IDs
                     if (!this.checklistIdToChecklistQuestionResponseIdMap.ContainsKey(checklistGuid)) {

@@ -61,6 +61,7 @@ namespace ExcelVEOAddIn.Cx
             this.checklistQuestionResponseIdToIssueIdListMap.Clear();
             this.checklistQuestionResponseIdToChecklistIdMap.Clear();
             this.checklistIdToChecklistQuestionResponseIdMap.Clear();
+            this.checklistQuestionResponseMap.Clear();
             this.commentMap.Clear();
             this.trackedIssueRecordList.Clear();
             this.issueHistoryRecordMapByParentId.Clear();
@@ -596,6 +597,14 @@ namespace ExcelVEOAddIn.Cx
         }
 
         /// <summary>
+        /// Map from checklistQuestionResponseId to ChecklistQuestionResponseRecord
+        /// </summary>
+        internal Dictionary<Guid, ChecklistQuestionResponseRecord> ChecklistQuestionResponseMap
+        {
+            get { return this.checklistQuestionResponseMap; }
+        }
+
+        /// <summary>
         /// Map from CommentId to CommentRecord
         /// </summary>
         internal Dictionary<Guid, CommentRecord> CommentMap
@@ -607,6 +616,7 @@ namespace ExcelVEOAddIn.Cx
         private Dictionary<Guid, List<Guid>> checklistQuestionResponseIdToIssueIdListMap = new Dictionary<Guid, List<Guid>>();
         private Dictionary<Guid, Guid> checklistQuestionResponseIdToChecklistIdMap = new Dictionary<Guid, Guid>();
         private Dictionary<Guid, List<Guid>> checklistIdToChecklistQuestionResponseIdMap = new Dictionary<Guid, List<Guid>>();
+        private Dictionary<Guid, ChecklistQuestionResponseRecord> checklistQuestionResponseMap = new Dictionary<Guid, ChecklistQuestionResponseRecord>();
         #endregion
 
         #region Handling Comments

@@ -187,6 +187,10 @@ namespace ExcelVEOAddIn.Cx
             {
                 recordMetadataId = ChecklistQuestionResponseRecord.RecordMetadataId;
                 recordMetdata = ChecklistQuestionResponseRecord.RecordMetadata;
+                if (cxManager.ChecklistQuestionResponseMap.ContainsKey(link.ItemId))
+                {
+                    recordToDelete = cxManager.ChecklistQuestionResponseMap[link.ItemId];
+                }
             }
             else if (link.ItemType.Equals(ItemLinkManager.ITEM_LINK_TYPE_Comment))
             {
