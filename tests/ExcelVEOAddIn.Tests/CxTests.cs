@@ -391,11 +391,11 @@ namespace ExcelVEOAddIn.Tests
                 s.WaitFor(() => s.Ribbon.buttonImportChecklists.Enabled, "the generated data");
                 var sheets = names().ToList();
                 Assert.DoesNotContain("ERROR", sheets);
-                // A header row left blank: the rows below it are read all the same.
-                ((Excel.Worksheet)s.App.ActiveWorkbook.Worksheets["Checklist Template Data"]).get_Range("A1:D1").Clear();
                 Assert.Contains("Checklist Template Data", sheets);
                 Assert.Contains("Question Category Data", sheets);
                 Assert.Contains("Checklist Question Data", sheets);
+                // A header row left blank: the rows below it are read all the same.
+                ((Excel.Worksheet)s.App.ActiveWorkbook.Worksheets["Checklist Template Data"]).get_Range("A1:D1").Clear();
 
                 var shown = new List<string>();
                 using (new DialogAnswers(DialogAnswers.Close(shown)))
